@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace FairyGUI
+{
+	/// <summary>
+	/// UILoadCallback callback.
+	/// </summary>
+	public delegate void UILoadCallback();
+}

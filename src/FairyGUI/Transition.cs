@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace FairyGUI
+{
+	/// <summary>
+	/// Callback for when a transition has finished playing.
+	/// </summary>
+	public delegate void PlayCompleteCallback();
+}
