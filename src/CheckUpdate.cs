@@ -7,7 +7,6 @@
  */
 using System;
 using FairyGUI;
-using SimpleJSON;
 using UniRx;
 using UnityEngine;
 

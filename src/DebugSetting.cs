@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using UnityEngine.Scripting;
-using SimpleJSON;
 using UniRx;
 
 public class DebugSetting : MonoBehaviour {

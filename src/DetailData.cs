@@ -712,7 +712,8 @@ public class DetailData{
         None,
         Waiting,
         Downloading,
-        Paused
+        Paused,
+        Complete
     }
 
     /// <summary>
@@ -783,6 +784,7 @@ public class DetailData{
                bool isDownLoading = false;
                int pausedCount = 0;
                int failedCount = 0;
+               int finishedCount = 0;
                // The loop runs backwards because finished tasks are removed from _tasks inside it.
                for (int i = _tasks.Count - 1; i >= 0; i--)
                {
@@ -805,6 +807,7 @@ public class DetailData{
                            break;
                        case DownloadState.Finished:
                            _tasks.Remove(task);
+                           finishedCount++;
                            break;
 					case DownloadState.Failed:
 						failedCount++;
@@ -848,9 +851,9 @@ public class DetailData{
 				else
 				{
 				// These counts are compared with _tasks.Count after finished tasks were removed.
-				// "All failed" and "all paused" both appear as Paused and end the polling. Any
-				// other idle mix, including an empty list, resets the state to None and also stops
-				// polling.
+				// "All failed" and "all paused" both appear as Paused and end the polling. The last
+				// tasks finishing in this round gives Complete; any other idle mix, including an
+				// empty list, resets the state to None. Both also stop polling.
 				if (failedCount != 0 && failedCount == _tasks.Count)
 						{
 							_resStatus = AudioResStatus.DOWNLOADING;
@@ -879,9 +882,10 @@ public class DetailData{
                     }
                     else
                     {
-                        if (_resDownloadingState != ResDownloadingState.None)
+                        ResDownloadingState idle = finishedCount != 0 && _tasks.Count == 0 ? ResDownloadingState.Complete : ResDownloadingState.None;
+                        if (_resDownloadingState != idle)
                         {
-                            _resDownloadingState = ResDownloadingState.None;
+                            _resDownloadingState = idle;
                             if (OnResDownloadStateChanged != null)
                                 OnResDownloadStateChanged(_resDownloadingState);
                         }

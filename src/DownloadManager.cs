@@ -8,7 +8,6 @@ using System.Runtime.Serialization.Formatters.Binary;
 using UniRx;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Utils;
 
 public class DownloadManager : MonoBehaviour
 {

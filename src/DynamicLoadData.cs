@@ -1,4 +1,3 @@
-using APIFunctionModel.Resources;
 using EasyAR;
 using FairyGUI;
 using System;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using PoetryBookVideo.Assets.Scripts.Util;
-using PoetryBookVideo.Assets.Scripts.Util.Message;
 using System;
 using UniRx;
 using UnityEngine.UI;

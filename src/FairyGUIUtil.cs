@@ -195,7 +195,7 @@ public class FairyGUIUtil
     /// Shows or hides the pop_no_volume tip. When visible is false and the tip was never created,
     /// nothing is created and nothing happens.
     /// </summary>
-    public static void VolumeTips(bool visible,string text)
+    public static void VolumeTips(bool visible,string text = null)
     {
         GComponent toast = null;
         if (GRoot.inst.numChildren > 0 && GROOT_NO_VOLUME_TIPS_INDEX >= 0)

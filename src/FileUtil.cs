@@ -19,7 +19,7 @@ public class FileUtil {
     /// Reads the source through ObservableWWW from the streaming path plus srcFilePath, then writes
     /// all the bytes to desFilePath and emits true once they are written.
     /// </summary>
-    public static IObservable<bool> CopyAssetsFileToPersistentData(string srcFilePath,string desFilePath){
+    public static System.IObservable<bool> CopyAssetsFileToPersistentData(string srcFilePath,string desFilePath){
         string assetPath = GetStreamingPathForWWW() + srcFilePath;
         string dataSavePath = desFilePath;
 

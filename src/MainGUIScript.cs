@@ -5,7 +5,6 @@ using UnityEngine;
 using FairyGUI;
 using UniRx;
 using PoetryBookVideo.Assets.Scripts.Util;
-using PoetryBookVideo.Assets.Scripts.Service;
 /// <summary>
 /// Owns the page stack. The bottom entry is IndexPage, and the top entry is the page on screen.
 /// </summary>

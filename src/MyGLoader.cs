@@ -479,7 +479,7 @@ public static string ImgCachePath;
         LoadFromWWWQueue.Enqueue(curSelfQueenWork);
     }
 
-    private IEnumerator LoadFromWWW_Enumerator(string tempUrl,IObserver<LoadFromWWW_TempData> observer, UniRx.CancellationToken cancellationToken)
+    private IEnumerator LoadFromWWW_Enumerator(string tempUrl,IObserver<LoadFromWWW_TempData> observer, System.Threading.CancellationToken cancellationToken)
     {
         // Runs as a main-thread coroutine that polls once per frame until the request finishes or
         // the subscription is disposed.

@@ -1,6 +1,5 @@
 using APIFunctionModel;
 using FairyGUI;
-using PoetryBookVideo.Assets.Scripts.Service;
 using PoetryBookVideo.Assets.Scripts.Util;
 using System;
 using UniRx;

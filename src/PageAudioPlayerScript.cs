@@ -552,7 +552,7 @@ public class PageAudioPlayerScript : FairyGUIPage {
         }
 
         public void OnSubscribeSuccess(
-            UniRx.Tuple<List<ResourceContent>, ResourceContent> tuple,
+            Tuple<List<ResourceContent>, ResourceContent> tuple,
             PageAudioPlayerScript page) {
             if (useless) {
                 return;

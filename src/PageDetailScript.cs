@@ -87,6 +87,11 @@ public class PageDetailScript : FairyGUIPage
 		_loadID = id;
 	}
 
+	public void SetData2(DetailType type, int id)
+	{
+		SetData2((int)type, id);
+	}
+
 	/// <summary>
 	/// Shortens the field's text until it fits its fixed height, ending it with "...", and returns
 	/// true only when the full text overflowed. The first 92 characters are kept without being

@@ -1,9 +1,7 @@
 using FairyGUI;
-using PoetryBookVideo.Assets.Scripts.CoreScripts.BookEvaluation;
 using PoetryBookVideo.Assets.Scripts.Util;
 using System;
 using System.Collections.Generic;
-using Transformer;
 using UniRx;
 using UnityEngine;
 
@@ -52,7 +50,7 @@ public class PageIndexScript : NavigationPage
                 FairyGUIUtil.DialogPage(this, "确定删除吗？", "从书架中删除，将同时删除该图书音频等资源。", () =>
                 {
                     //删除数据
-                    var todel = new List<UniRx.Tuple<int, int>>();
+                    var todel = new List<Tuple<int, int>>();
                     // Walks from the end so RemoveAt(i) never shifts an index still to be visited;
                     // CurAllItems and LocalDBBookList are removed at the same index, which holds
                     // only while both lists stay in the same order.
@@ -66,7 +64,7 @@ public class PageIndexScript : NavigationPage
                             // bookID is stored as a string and parsed here; a non-numeric id
                             // throws and stops the loop partway, leaving the earlier removals
                             // already done.
-                            todel.Add(new UniRx.Tuple<int, int>(int.Parse(localDBBook.bookID), localDBBook.type));
+                            todel.Add(new Tuple<int, int>(int.Parse(localDBBook.bookID), localDBBook.type));
                             MyDataStore.Instance.RemoveBookShelf(localDBBook.bookID + string.Empty, localDBBook.type);
                             list.RemoveChild(CurAllItems[i]);
                             CurAllItems[i].Dispose();

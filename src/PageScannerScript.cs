@@ -1,7 +1,5 @@
 using BarcodeScanner;
 using BarcodeScanner.Scanner;
-using Dragon;
-using Dragon.IO;
 using FairyGUI;
 using System;
 using System.Collections;

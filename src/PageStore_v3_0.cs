@@ -1,5 +1,4 @@
 using FairyGUI;
-using PoetryBookVideo.Assets.Scripts.Service;
 using APIFunctionModel;
 using System;
 using UniRx;

@@ -372,9 +372,9 @@ public class RecognitionResources
     /// overwrites the local contents.json, and on any network error falls back to the local copy,
     /// which errors if absent.
     /// </summary>
-    public UniRx.IObservable<List<ResourceContent>> GetContents(bool current = true)
+    public System.IObservable<List<ResourceContent>> GetContents(bool current = true)
     {
-        UniRx.IObservable<APIFunctionModel.ContentInfo> ret = null;
+        System.IObservable<APIFunctionModel.ContentInfo> ret = null;
         var net = ObservableWWW.Get(ContentInfoLink).Select(text =>
         {
             Debug.Log(Identity + " 网络下载");

@@ -9,7 +9,7 @@ using UniRx;
 using UnityEngine;
 using System.Security.Cryptography;
 
-public class Util
+public static class Util
 {
 
 	public static void PlayAudioClip( GameObject gameObject, AudioClip clip, float volume = 1f )
@@ -68,7 +68,7 @@ public class Util
 		}
 	}
 
-	public static void PlayMyAudioClip( GameObject gameObject, MyAudioClip clip, float volume = 1f )
+	public static void PlayMyAudioClip( this GameObject gameObject, MyAudioClip clip, float volume = 1f )
 	{
 		if (clip == null) {
 			return;

@@ -37,7 +37,24 @@ namespace BarcodeScanner.Parser
 
             try
             {
-                
+                // Unity's frames run from the bottom row up; ZXing reads from the top.
+                byte[] luminances = new byte[colors.Length];
+                for (int y = 0; y < height; y++)
+                {
+                    for (int x = 0; x < width; x++)
+                    {
+                        UnityEngine.Color32 c = colors[(height - 1 - y) * width + x];
+                        luminances[y * width + x] = (byte)((c.r * 299 + c.g * 587 + c.b * 114) / 1000);
+                    }
+                }
+                var reader = new BarcodeReaderGeneric();
+                reader.AutoRotate = true;
+                reader.Options.TryHarder = true;
+                Result decoded = reader.Decode(new PlanarYUVLuminanceSource(luminances, width, height, 0, 0, width, height, false));
+                if (decoded != null)
+                {
+                    result = new ParserResult(decoded.BarcodeFormat.ToString(), decoded.Text);
+                }
             }
             catch (Exception e)
             {
