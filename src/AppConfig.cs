@@ -1,7 +1,7 @@
 /*
  * Holds app-wide constants and two computed settings: the persistent data folder path, looked up
  * once and then cached, and whether the app version stored in PlayerPrefs differs from the running
- * build.
+ * build. The login API's addresses are settings: environment variables, with fixed defaults.
  */
 using UnityEngine;
 
@@ -9,6 +9,14 @@ public class AppConfig
 {
     public const string API_BASE_URL = "https://api.reader.example/";
     public const string CONFIT_VERSION_URL = "https://config.reader.example/b2/config/version.json";
+    public static readonly string LOGIN_API_URL = Setting("READER_LOGIN_API_URL", "http://203.0.113.130:8080");
+    public static readonly string TEST_LOGIN_API_URL = Setting("READER_TEST_LOGIN_API_URL", "http://203.0.113.10:8080");
+
+    private static string Setting(string name, string defaultValue)
+    {
+        string value = System.Environment.GetEnvironmentVariable(name);
+        return string.IsNullOrEmpty(value) ? defaultValue : value;
+    }
 
     static string _datapath;
     public static string DATA_PATH

@@ -6,6 +6,7 @@ using UnityEngine;
 /// </summary>
 public class PageBookShelfScript : FairyGUIPage {
     protected override void Start() {
+        base.Start();
         GComponent inputView = _mainView.GetChild("inputView").asCom;
         inputView.GetChild("startSeach").onClick.Set(e => {
             GetComponentInParent<MainGUIScript>().BackPage(this);

@@ -6,7 +6,7 @@ using FairyGUI;
 using cn.sharesdk.unity3d;
 public class PageLoginScript : FairyGUIPage
 {
-	static string LoginApiUrl = "http://203.0.113.130:8080";
+	static string LoginApiUrl = AppConfig.LOGIN_API_URL;
 	ShareSDK ssdk;
 
 	public string temp_user_id;

@@ -9,7 +9,7 @@ using UnityEngine.Networking;
 
 public class TestGetThirdPartyInfo : MonoBehaviour
 {
-    private static string LoginApiUrl = "http://203.0.113.10:8080";
+    private static string LoginApiUrl = AppConfig.TEST_LOGIN_API_URL;
 
     private ShareSDK ssdk;
 

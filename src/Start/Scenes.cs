@@ -5,6 +5,7 @@
 using System;
 using FairyGUI;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityEngine.Video;
 
 public static class Scenes
@@ -18,6 +19,7 @@ public static class Scenes
         Application.ProductVersion = VERSION;
         Player.RegisterScene("Splash", BuildSplash);
         Player.RegisterScene("Main", BuildMain);
+        Player.RegisterScene("Test", BuildTest);
         Player.AddCommand("open", "<page> - opens a Main page over the current one, as a button wired in the scene would", page =>
         {
             MainGUIScript main = UnityEngine.Object.FindObjectOfType<MainGUIScript>();
@@ -32,9 +34,9 @@ public static class Scenes
     }
 
     /// <summary>
-    /// A GameObject holding a UIPanel on a MainUI component.
+    /// A GameObject holding a UIPanel on a component of the package (MainUI unless named).
     /// </summary>
-    static GameObject Panel(string name, Transform parent, int sortingOrder, bool active)
+    static GameObject Panel(string name, Transform parent, int sortingOrder, bool active, string package = "MainUI")
     {
         var go = new GameObject(name);
         if (parent != null)
@@ -42,7 +44,7 @@ public static class Scenes
             go.transform.SetParent(parent);
         }
         var panel = go.AddComponent<UIPanel>();
-        panel.packageName = "MainUI";
+        panel.packageName = package;
         panel.componentName = name;
         panel.sortingOrder = sortingOrder;
         go.SetActive(active);
@@ -96,7 +98,47 @@ public static class Scenes
         services.AddComponent<ChannelAnalysis>();
         services.AddComponent<AppStatusBar>();
         services.AddComponent<AppEntrance>();
+        new GameObject("ShareSDK").AddComponent<cn.sharesdk.unity3d.ShareSDK>();
         var update = services.AddComponent<CheckUpdate>();
         update.page = Panel("Page_Update", null, 200, false).GetComponent<UIPanel>();
+    }
+
+    /// <summary>
+    /// The test scene: the preset book list and its detail on the Test package's views, the login
+    /// test with the user name it shows, BookUI, a NetworkImage, and a VideoPlayerController. No code
+    /// calls its PlayVideo and an inspector's button can't pass it a list, so two buttons play
+    /// Video/intro twice, from Resources and as files; a double tap stops it (its Update).
+    /// </summary>
+    static void BuildTest()
+    {
+        UIPackage.AddPackage("FairyGUI/Test");
+        var books = new GameObject("Books").transform;
+        Panel("BookList", books, 0, true, "Test").AddComponent<BookList>();
+        Panel("BookDetail", books, 0, false, "Test").AddComponent<BookDetail>();
+        new GameObject("ShareSDK").AddComponent<cn.sharesdk.unity3d.ShareSDK>();
+        new GameObject("TestGetThirdPartyInfo").AddComponent<TestGetThirdPartyInfo>();
+        new GameObject("BookUI").AddComponent<BookUI>();
+
+        var canvas = new GameObject("Canvas");
+        canvas.AddComponent<Canvas>();
+        var login = new GameObject("login-panel");
+        login.transform.SetParent(canvas.transform);
+        UI<Text>("UserName", login.transform);
+        UI<Image>("NetworkImage", canvas.transform).gameObject.AddComponent<NetworkImage>().imageUrl = "http://127.0.0.1:8090/img/avatar.png";
+
+        var video = new GameObject("Video");
+        video.AddComponent<VideoPlayer>().playOnAwake = false;
+        video.AddComponent<AudioSource>().playOnAwake = false;
+        var controller = video.AddComponent<VideoPlayerController>();
+        string clip = Application.dataPath + "/Resources/Video/intro.mp4";
+        UI<Button>("PlayVideo", canvas.transform).onClick.AddListener(() => controller.PlayVideo(new[] { "Video/intro", "Video/intro" }));
+        UI<Button>("PlayVideoFiles", canvas.transform).onClick.AddListener(() => controller.PlayVideo(new[] { clip, clip }, true));
+    }
+
+    static T UI<T>(string name, Transform parent) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent);
+        return go.AddComponent<T>();
     }
 }

@@ -1,0 +1,143 @@
+/*
+ * Issue 10: the third-party login page and its API, the menu and shelf-search pages, and the test
+ * scene (preset books and their detail, the login test, NetworkImage, BookUI, VideoPlayerController).
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using VALBETOR.ARStory.JSONPOJO;
+using Xunit;
+
+[Collection("server")]
+public class LoginAndTestSceneTests
+{
+    readonly ContentServer.Server _server;
+    public LoginAndTestSceneTests(ContentServerFixture f) { _server = f.Server; }
+
+    App TestScene(params (string, string)[] settings)
+    {
+        var app = new App(_server, null, settings.Append(("UNITY_SCENE", "Test")).ToArray());
+        app.Until("春天的种子", 20);
+        return app;
+    }
+
+    static int Count(string text, string part) { return Regex.Matches(text, Regex.Escape(part)).Count; }
+
+    [Fact]
+    public void LoginPageRegistersSignsInAndShares()
+    {
+        string wechat = "wx-" + Guid.NewGuid().ToString("N");
+        using (var app = new App(_server, null, ("READER_LOGIN_API_URL", _server.BaseUrl), ("UNITY_SHARESDK_WECHAT_ID", wechat),
+            ("UNITY_SHARESDK_QQ_ID", "demo-qq-openid"), ("UNITY_SHARESDK_AVATAR_URL", _server.BaseUrl + "/img/avatar.png")))
+        {
+            app.Until("video Page_Video: end intro", 20);
+            app.Do("wait 1", "open Page_Login", "wait 1", "click Page_Login/btn_login_wx");
+            string page = app.Until("[96x96]");
+            Assert.Contains("102：请使用第三方信息注册", page);
+            Assert.Contains("0：注册成功，请登录", page);
+            Assert.Matches(@"img loader url=\S+/img/avatar.png\s*\[96x96\]", page);
+
+            // The server's existing QQ user and the now registered WeChat user log in at once.
+            app.Do("send Page_Login TestQQ");
+            app.Until("演示用户");
+            app.Do("click Page_Login/btn_login_wx");
+            for (int i = 0; i < 20 && Count(page, "0：获取信息成功") < 3; i++) page = app.After(1);
+            Assert.Equal(3, Count(page, "0：获取信息成功"));
+            Assert.Equal(1, Count(page, "102："));
+
+            app.Do("click Page_Login/btn_2");
+            app.Until("分享成功", 5);
+        }
+    }
+
+    [Fact]
+    public void TestSceneLoginShowsTheUserName()
+    {
+        using (var app = TestScene(("READER_TEST_LOGIN_API_URL", _server.BaseUrl)))
+        {
+            app.Do("send TestGetThirdPartyInfo TestWeibo");
+            app.Until("UserName: Text \"SinaWeibo tester\"");
+        }
+    }
+
+    [Fact]
+    public void MenuShowsAndClearsTheCacheAndShelfSearchGoesBack()
+    {
+        using (var app = new App(_server))
+        {
+            app.Until("video Page_Video: end intro", 20);
+            app.Do("wait 1", "open Page_Menu", "wait 1", "click Page_Menu/n32");
+            app.Until("size: 0 MB", 5);
+            app.Do("wait 0.5", "click Page_Menu/n37");
+            app.Until("text \"size:0\"", 5);
+            app.Do("wait 0.5", "click Page_Menu/cancel", "wait 1", "open Page_BookShelf_Search", "wait 1");
+            Assert.Contains("startSeach", app.Screen());
+            app.Do("click Page_BookShelf_Search/inputView/startSeach");
+            Assert.StartsWith("--- screen (Main, Portrait)\nPage_Index", app.After(1.5).Replace("\r", ""));
+        }
+    }
+
+    [Fact]
+    public void PresetBooksOpenTheirDetail()
+    {
+        using (var app = TestScene())
+        {
+            string list = app.Screen();
+            Assert.Contains("url=http://127.0.0.1:8090/img/cover_1.jpg", list);
+            Assert.Contains("title text \"小熊过河\"", list);
+            app.Do("click BookList/list/1");
+            string detail = app.Until("BookDetail component", 5);
+            Assert.Contains("title text \"月亮船\"", detail.Substring(detail.IndexOf("BookDetail")));
+            foreach (string b in new[] { "buy 购买", "share 分享", "read 伴读" })
+            {
+                app.Do("click BookDetail/" + b.Split(' ')[0]);
+                app.Until("state text \"" + b.Split(' ')[1] + "\"", 5);
+            }
+            app.Do("click BookDetail/back");
+            Assert.DoesNotContain("BookDetail", app.After(1));
+        }
+    }
+
+    [Fact]
+    public void NetworkImageShowsItsPictureAndBookUILowersTheVolume()
+    {
+        using (var app = TestScene())
+        {
+            app.Do("send BookUI a", "send BookUI b", "send NetworkImage SetImage " + _server.BaseUrl + "/img/avatar.png");
+            app.Until("NetworkImage: Image sprite 96x96");
+            Assert.Contains("volume 0.4", app.Log);
+        }
+    }
+
+    [Fact]
+    public void VideoControllerPlaysItsListsAndStops()
+    {
+        using (var app = TestScene())
+        {
+            app.Do("click Canvas/PlayVideo");
+            app.Until("video Video: end intro", 10);
+            app.Until("video Video: end intro", 10);
+            Assert.Equal(2, Count(app.Output, "video Video: play intro"));
+            app.Do("click Canvas/PlayVideoFiles");
+            app.Until("video Video: play file:", 10);
+            app.Do("touch", "touch");
+            app.Until("video Video: stop file:", 5);
+        }
+    }
+
+    [Fact]
+    public void LoginApiRefusesUnknownIdentityBadTokenAndUnknownUser()
+    {
+        var http = new HttpClient();
+        Func<HttpResponseMessage, int> code = r => JsonUtility.FromJson<APIResult>(r.Content.ReadAsStringAsync().Result).code;
+        Func<Dictionary<string, string>, int> post = form =>
+            code(http.PostAsync(_server.BaseUrl + "/api/login", new FormUrlEncodedContent(form)).Result);
+        Assert.Equal(102, post(new Dictionary<string, string> { { "action", "login" }, { "identity_type", "wechat" }, { "identifier", "nobody" } }));
+        Assert.Equal(103, post(new Dictionary<string, string> { { "action", "verify" }, { "user_id", "10000" }, { "token", "bad" } }));
+        Assert.Equal(398, code(http.GetAsync(_server.BaseUrl + "/api/users/10000/info?token=bad").Result));
+        Assert.Equal(301, code(http.GetAsync(_server.BaseUrl + "/api/users/99999/info?token=demo-token-10000").Result));
+    }
+}
