@@ -102,8 +102,9 @@ public class PageScannerScript : FairyGUIPage
     public override void OnClose()
     {
         // The scanner is destroyed and 0.1 s passes before the page finishes closing and the
-        // scanner object is hidden.
-        StartCoroutine(StopCamera(() =>
+        // scanner object is hidden. Close has already hidden this page, so the coroutine runs on
+        // the active MainGUI.
+        GetComponentInParent<MainGUIScript>().StartCoroutine(StopCamera(() =>
         {
             base.OnClose();
             scannerObj.gameObject.SetActive(false);

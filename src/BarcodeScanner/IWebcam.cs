@@ -10,7 +10,6 @@ namespace BarcodeScanner {
 		int Height { get; }
 
 		void Play();
-		void Stop();
 		void Destroy();
 		/// <summary>True once the camera gives frames of its real size.</summary>
 		bool IsReady();

@@ -21,13 +21,10 @@ namespace BarcodeScanner.Scanner {
 		public IWebcam Camera { get; private set; }
 		public ScannerSettings Settings { get; private set; }
 
-		public Scanner() : this(null, null, null) {
-		}
-
-		public Scanner(ScannerSettings settings, IParser parser, IWebcam webcam) {
-			Settings = settings ?? new ScannerSettings();
-			Parser = parser ?? new ZXingParser(Settings);
-			Camera = webcam ?? new UnityWebcam(Settings);
+		public Scanner() {
+			Settings = new ScannerSettings();
+			Parser = new ZXingParser(Settings);
+			Camera = new UnityWebcam(Settings);
 		}
 
 		public ScannerStatus Status {

@@ -24,10 +24,6 @@ namespace BarcodeScanner.Webcam {
 			Webcam.Play();
 		}
 
-		public void Stop() {
-			Webcam.Stop();
-		}
-
 		public void Destroy() {
 			if (Webcam.isPlaying) {
 				Webcam.Stop();
