@@ -78,7 +78,7 @@ public static class Scenes
         Page<PageSearchScript>("Page_Search", t);
         Page<PageSearchResultScript>("Page_Search_Result", t);
         Page<PageSettingScript>("Page_Setting", t);
-        Page<PageScannerScript>("Page_Scanner", t);
+        Scanner(Page<PageScannerScript>("Page_Scanner", t));
         Page<PageScannerScript_Native>("Page_Scanner_Native", t);
         Page<PageLoginScript>("Page_Login", t);
         Page<PageMenuScript>("Page_Menu", t);
@@ -98,5 +98,32 @@ public static class Scenes
         services.AddComponent<AppEntrance>();
         var update = services.AddComponent<CheckUpdate>();
         update.page = Panel("Page_Update", null, 200, false).GetComponent<UIPanel>();
+    }
+
+    /// <summary>
+    /// The scanner page's objects: FairyGUI's stage camera, and the hidden scanner object whose
+    /// canvas shows the webcam's picture in a RawImage under the page.
+    /// </summary>
+    static void Scanner(PageScannerScript page)
+    {
+        var stage = new GameObject("Stage Camera", typeof(StageCamera));
+        page.stageCamera = stage.AddComponent<Camera>();
+        page.stageCamera.clearFlags = CameraClearFlags.SolidColor;
+        page.scannerObj = new GameObject("Scanner");
+        page.Audio = page.scannerObj.AddComponent<AudioSource>();
+        var cam = new GameObject("Canvas Camera");
+        cam.transform.SetParent(page.scannerObj.transform);
+        page.CanvasCamera = cam.AddComponent<Camera>();
+        var canvas = new GameObject("Canvas").AddComponent<Canvas>();
+        canvas.transform.SetParent(page.scannerObj.transform);
+        canvas.renderMode = RenderMode.ScreenSpaceCamera;
+        canvas.worldCamera = page.CanvasCamera;
+        var image = new GameObject("RawImage", typeof(RectTransform));
+        image.transform.SetParent(canvas.transform);
+        image.GetComponent<RectTransform>().sizeDelta = new Vector2(1080, 1440);
+        page.Image = image.AddComponent<UnityEngine.UI.RawImage>();
+        page.fit = image.AddComponent<UnityEngine.UI.AspectRatioFitter>();
+        page.fit.aspectMode = UnityEngine.UI.AspectRatioFitter.AspectMode.WidthControlsHeight;
+        page.scannerObj.SetActive(false);
     }
 }

@@ -85,10 +85,11 @@ namespace UnityEngine
         {
             this.name = name;
             _scene = Player.BuildingScene ?? SceneManager.GetActiveScene();
-            var t = new Transform();
+            // A uGUI object is made with typeof(RectTransform), which takes the Transform's place.
+            var t = Array.IndexOf(components, typeof(RectTransform)) < 0 ? new Transform() : new RectTransform();
             t.Attach(this);
             Player.AddRoot(this);
-            foreach (Type c in components) AddComponent(c);
+            foreach (Type c in components) if (c != t.GetType()) AddComponent(c);
         }
 
         public Transform transform { get { return (Transform)components[0]; } }
