@@ -5,6 +5,7 @@
 using System;
 using FairyGUI;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityEngine.Video;
 
 public static class Scenes
@@ -18,6 +19,7 @@ public static class Scenes
         Application.ProductVersion = VERSION;
         Player.RegisterScene("Splash", BuildSplash);
         Player.RegisterScene("Main", BuildMain);
+        Player.RegisterScene("DebugSetting", BuildDebugSetting);
         Player.AddCommand("open", "<page> - opens a Main page over the current one, as a button wired in the scene would", page =>
         {
             MainGUIScript main = UnityEngine.Object.FindObjectOfType<MainGUIScript>();
@@ -52,6 +54,17 @@ public static class Scenes
     static T Page<T>(string name, Transform parent, bool active = false) where T : Component
     {
         return Panel(name, parent, 0, active).AddComponent<T>();
+    }
+
+    /// <summary>
+    /// A GameObject holding a uGUI component.
+    /// </summary>
+    static T UI<T>(string name, Transform parent, bool active = true) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent);
+        go.SetActive(active);
+        return go.AddComponent<T>();
     }
 
     static void BuildSplash()
@@ -98,5 +111,24 @@ public static class Scenes
         services.AddComponent<AppEntrance>();
         var update = services.AddComponent<CheckUpdate>();
         update.page = Panel("Page_Update", null, 200, false).GetComponent<UIPanel>();
+
+        var toDebug = new GameObject("ToDebugSetting").AddComponent<ToDebugSetting>();
+        toDebug.SettingButton = UI<Button>("SettingButton", toDebug.transform, false);
+        UI<Button>("DisplayButton", toDebug.transform).onClick.AddListener(toDebug.DisplayButton);
+    }
+
+    static void BuildDebugSetting()
+    {
+        var debug = new GameObject("DebugSetting").AddComponent<DebugSetting>();
+        debug.Panel = new GameObject("Panel");
+        Transform p = debug.Panel.transform;
+        p.SetParent(debug.transform);
+        debug.Test_Field = UI<Toggle>("Test_Field", p);
+        debug.CoverTime = UI<InputField>("CoverTime", p);
+        debug.Channel = UI<Text>("Channel", p);
+        debug.changeSourceButton = UI<Button>("changeSourceButton", p);
+        debug.changeSourceText = UI<Text>("changeSourceText", debug.changeSourceButton.transform);
+        debug.changeSourceButton.onClick.AddListener(debug.SwitchSource);
+        UI<Button>("Close", p).onClick.AddListener(debug.Close);
     }
 }
