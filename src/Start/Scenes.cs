@@ -20,6 +20,7 @@ public static class Scenes
         Player.RegisterScene("Splash", BuildSplash);
         Player.RegisterScene("Main", BuildMain);
         Player.RegisterScene("Test", BuildTest);
+        Player.RegisterScene("DebugSetting", BuildDebugSetting);
         Player.AddCommand("open", "<page> - opens a Main page over the current one, as a button wired in the scene would", page =>
         {
             MainGUIScript main = UnityEngine.Object.FindObjectOfType<MainGUIScript>();
@@ -54,6 +55,17 @@ public static class Scenes
     static T Page<T>(string name, Transform parent, bool active = false) where T : Component
     {
         return Panel(name, parent, 0, active).AddComponent<T>();
+    }
+
+    /// <summary>
+    /// A GameObject holding a uGUI component.
+    /// </summary>
+    static T UI<T>(string name, Transform parent, bool active = true) where T : Component
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent);
+        go.SetActive(active);
+        return go.AddComponent<T>();
     }
 
     static void BuildSplash()
@@ -101,6 +113,25 @@ public static class Scenes
         new GameObject("ShareSDK").AddComponent<cn.sharesdk.unity3d.ShareSDK>();
         var update = services.AddComponent<CheckUpdate>();
         update.page = Panel("Page_Update", null, 200, false).GetComponent<UIPanel>();
+
+        var toDebug = new GameObject("ToDebugSetting").AddComponent<ToDebugSetting>();
+        toDebug.SettingButton = UI<Button>("SettingButton", toDebug.transform, false);
+        UI<Button>("DisplayButton", toDebug.transform).onClick.AddListener(toDebug.DisplayButton);
+    }
+
+    static void BuildDebugSetting()
+    {
+        var debug = new GameObject("DebugSetting").AddComponent<DebugSetting>();
+        debug.Panel = new GameObject("Panel");
+        Transform p = debug.Panel.transform;
+        p.SetParent(debug.transform);
+        debug.Test_Field = UI<Toggle>("Test_Field", p);
+        debug.CoverTime = UI<InputField>("CoverTime", p);
+        debug.Channel = UI<Text>("Channel", p);
+        debug.changeSourceButton = UI<Button>("changeSourceButton", p);
+        debug.changeSourceText = UI<Text>("changeSourceText", debug.changeSourceButton.transform);
+        debug.changeSourceButton.onClick.AddListener(debug.SwitchSource);
+        UI<Button>("Close", p).onClick.AddListener(debug.Close);
     }
 
     /// <summary>
@@ -133,13 +164,6 @@ public static class Scenes
         string clip = Application.dataPath + "/Resources/Video/intro.mp4";
         UI<Button>("PlayVideo", canvas.transform).onClick.AddListener(() => controller.PlayVideo(new[] { "Video/intro", "Video/intro" }));
         UI<Button>("PlayVideoFiles", canvas.transform).onClick.AddListener(() => controller.PlayVideo(new[] { clip, clip }, true));
-    }
-
-    static T UI<T>(string name, Transform parent) where T : Component
-    {
-        var go = new GameObject(name);
-        go.transform.SetParent(parent);
-        return go.AddComponent<T>();
     }
 
     /// <summary>

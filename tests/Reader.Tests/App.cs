@@ -52,6 +52,8 @@ public sealed class App : IDisposable
         psi.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Reader.dll"));
         psi.Environment["UNITY_DATA_PATH"] = DataPath;
         if (server != null) psi.Environment["READER_CONFIG_URL"] = server.VersionUrl;
+        // The desktop unless a test says otherwise, whatever this process's environment holds.
+        psi.Environment["UNITY_PLATFORM"] = "LinuxPlayer";
         foreach (var (name, value) in settings) psi.Environment[name] = value;
         _process = Process.Start(psi);
         _process.OutputDataReceived += (s, e) => { if (e.Data != null && !e.Data.StartsWith("> ")) lock (_out) _out.AppendLine(e.Data); };
