@@ -176,7 +176,7 @@ public class APIFunction
             if (AppConfig.VersionChanged)
             {
                 Debug.Log("版本不同了，移除旧版本json数据");
-                PlayerPrefs.SetString("config_version_url", "https://cdn.example/b2/config/version.json");
+                PlayerPrefs.SetString("config_version_url", AppConfig.CONFIT_VERSION_URL);
                 foreach (var item in ConfigDictionary)
                 {
                     PlayerPrefs.DeleteKey(item.Value.PlayerPrefsManagerKey);
@@ -185,7 +185,7 @@ public class APIFunction
                 }
                 PlayerPrefs.SetString("app_version", Application.version);
             }
-            string versionUrl = PlayerPrefs.GetString("config_version_url", "https://cdn.example/b2/config/version.json");
+            string versionUrl = PlayerPrefs.GetString("config_version_url", AppConfig.CONFIT_VERSION_URL);
             Debug.Log(versionUrl);
             
             IObservable<Version> fromNetwork = ObservableWWW.Get(versionUrl)

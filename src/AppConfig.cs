@@ -8,7 +8,7 @@ using UnityEngine;
 public class AppConfig
 {
     public const string API_BASE_URL = "https://api.reader.example/";
-    public const string CONFIT_VERSION_URL = "https://config.reader.example/b2/config/version.json";
+    public static readonly string CONFIT_VERSION_URL = System.Environment.GetEnvironmentVariable("READER_CONFIG_URL") ?? "https://config.reader.example/b2/config/version.json";
 
     static string _datapath;
     public static string DATA_PATH

@@ -68,7 +68,7 @@ public class DebugSetting : MonoBehaviour {
 
         // A missing key means the default server. The label names both the current server and the
         // one a press will switch to.
-        string originUrl = PlayerPrefs.GetString("config_version_url", "https://reader.example/b2/config/version.json");
+        string originUrl = PlayerPrefs.GetString("config_version_url", AppConfig.CONFIT_VERSION_URL);
         if (originUrl == b2_internal_link) {
             changeSourceText.text = "(内部测试源) 切换为T2测试源";
         } else if (originUrl == t2_test_link) {
@@ -79,7 +79,7 @@ public class DebugSetting : MonoBehaviour {
     }
 
     public void SwitchSource() {
-        string originUrl = PlayerPrefs.GetString("config_version_url", "https://reader.example/b2/config/version.json");
+        string originUrl = PlayerPrefs.GetString("config_version_url", AppConfig.CONFIT_VERSION_URL);
         Debug.Log(originUrl);
         // The cycle runs internal test, then T2 test, then default (key deleted), then back to
         // internal test. Any unrecognised saved address is treated as default.
