@@ -147,13 +147,15 @@ namespace FairyGUI
 		public bool touchable { get; set; } = true;
 		public bool enabled { get; set; } = true;
 
-		/// <summary>Shown: visible and, with a display gear, its parent's controller on one of its pages.</summary>
+		/// <summary>Shown: visible, not parked right of its parent, and, with a display gear, its parent's controller on one of its pages.</summary>
 		internal bool shown
 		{
 			get
 			{
 				if (!visible) return false;
 				if (parent == null) return true;
+				// placed at or past its parent's right edge: parked off screen
+				if (!(parent is GList) && parent.width > 0 && _x >= parent.width) return false;
 				if (groupName != null && parent.GetChild(groupName) is GGroup g && !g.visible) return false;
 				if (gearController == null) return true;
 				Controller c = parent.GetController(gearController);

@@ -8,7 +8,8 @@
  * kind, then its text or title quoted, a loader's url with [WxH] once loaded or (failed),
  * value=v/max, each controller as name=index(page) (a button's own "button" controller only when
  * not up), a list's selected=i, and "untouchable"; a list's items are shown with [index] and its
- * pull-down header, while open, as [header]. Hidden objects and what they hold are left out.
+ * pull-down header, while open, as [header]. Hidden objects (and those parked off screen, see
+ * GObject.shown) and what they hold are left out.
  */
 using System;
 using System.Collections.Generic;

@@ -175,11 +175,12 @@ namespace FairyGUI
 
 	/// <summary>
 	/// A transition of a component: it plays for its duration (the longest of its own and its labelled
-	/// items' delay plus duration) in real time, scaled by timeScale, then calls back.
+	/// items' delay plus duration) in real time, scaled by timeScale, then calls back. An item with a
+	/// target child and an x (&lt;item target="part" x="0"/&gt;) moves that child there when it completes.
 	/// </summary>
 	public class Transition
 	{
-		sealed class Item { public string label; public float delay, duration; }
+		sealed class Item { public string label, target; public float delay, duration; public float? x; }
 		readonly List<Item> _items = new List<Item>();
 		readonly float _duration;
 		double _elapsed, _last;
@@ -200,7 +201,8 @@ namespace FairyGUI
 			autoPlay = GObject.Flag(el, "autoPlay", false);
 			autoPlayTimes = (int)GObject.Num(el, "times", -1);
 			foreach (XElement i in el.Elements("item"))
-				_items.Add(new Item { label = GObject.Attr(i, "label"), delay = GObject.Num(i, "delay", 0), duration = GObject.Num(i, "duration", 0) });
+				_items.Add(new Item { label = GObject.Attr(i, "label"), delay = GObject.Num(i, "delay", 0), duration = GObject.Num(i, "duration", 0),
+					target = GObject.Attr(i, "target"), x = GObject.Attr(i, "x") == null ? (float?)null : GObject.Num(i, "x", 0) });
 		}
 		float Total { get { return Math.Max(_duration, _items.Select(i => i.delay + i.duration).DefaultIfEmpty(0).Max()); } }
 
@@ -226,6 +228,9 @@ namespace FairyGUI
 			Stage.playing.Remove(this);
 			PlayCompleteCallback cb = _onComplete;
 			_onComplete = null;
+			if (setToComplete)
+				foreach (Item i in _items.Where(i => i.target != null && i.x != null))
+					if (_owner.GetChild(i.target) is GObject o) o.x = i.x.Value;
 			if (processCallback) cb?.Invoke();
 		}
 		public void SetDuration(string label, float value) { foreach (Item i in _items.Where(i => i.label == label)) i.duration = value; }

@@ -16,11 +16,13 @@
  * richtext, input, loader, image, graph, group. A container's child elements are its children
  * (a list's are its items), except:
  *   <controller name pages selected/>  pages: names separated by commas, or a count ("4");
- *   <transition name duration autoPlay times> with <item label delay duration/> children (the
- *       labelled parts that SetDuration reaches): it plays for the longest of them, in seconds;
- *       autoPlay="true" starts it when made, times="-1" (the default) repeats it until stopped.
+ *   <transition name duration autoPlay times> with <item label delay duration target x/> children
+ *       (the labelled parts that SetDuration reaches): it plays for the longest of them, in seconds;
+ *       autoPlay="true" starts it when made, times="-1" (the default) repeats it until stopped; an
+ *       item's target child moves to its x when the transition completes.
  * Attributes, all optional:
- *   name (the item's name for an item; a src instance keeps Comp's unless given); x, y, width,
+ *   name (the item's name for an item; a src instance keeps Comp's unless given); x (at or past
+ *   the parent's width, outside a list: off screen, as hidden), y, width,
  *   height (0; text fields size themselves; a panel's view without a size takes the screen's);
  *   alpha; visible, touchable,
  *   enabled ("false" to turn off); src="Comp": an instance of the package's item Comp, with its
