@@ -1,7 +1,8 @@
 /*
  * Holds app-wide constants and two computed settings: the persistent data folder path, looked up
  * once and then cached, and whether the app version stored in PlayerPrefs differs from the running
- * build.
+ * build. The manifest's address is read from the READER_CONFIG_URL setting, the literal being its
+ * default.
  */
 using UnityEngine;
 
