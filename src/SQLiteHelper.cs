@@ -19,7 +19,7 @@ public class SQLiteHelper
         _connection.Open();
     }
 
-    public SqliteDataReader ExecuteQuery(string queryString)
+    private SqliteDataReader ExecuteQuery(string queryString)
     {
         _command = _connection.CreateCommand();
         _command.CommandText = queryString;
