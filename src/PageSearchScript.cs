@@ -520,8 +520,8 @@ public class PageSearchScript : FairyGUIPage
 
     private void RenderListItem(int index, GObject obj)
     {
-        // The closing separator has no data to fill.
-        if (index == _gList.numItems - 1)
+        // The closing separator has no data to fill; a single row holding only tag hits is the header.
+        if (index == _gList.numItems - 1 && index != 0)
         {
             return;
         }
