@@ -177,7 +177,7 @@ public class BrowsingTests
         finally { server.Stop(); }
     }
 
-    static string CopyData()
+    internal static string CopyData()
     {
         string from = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "Server", "data");
         string to = App.NewDataPath() + "-server";
