@@ -109,6 +109,14 @@ namespace UnityEngine
             get { return _orientation; }
             set
             {
+                // AutoRotation keeps the screen as it is if that is allowed, else turns it to the first allowed one.
+                if (value == ScreenOrientation.AutoRotation)
+                {
+                    var order = new[] { ScreenOrientation.Portrait, ScreenOrientation.LandscapeLeft, ScreenOrientation.LandscapeRight, ScreenOrientation.PortraitUpsideDown };
+                    var allowed = new[] { autorotateToPortrait, autorotateToLandscapeLeft, autorotateToLandscapeRight, autorotateToPortraitUpsideDown };
+                    int now = Array.IndexOf(order, _orientation);
+                    value = now >= 0 && allowed[now] ? _orientation : order[Math.Max(0, Array.IndexOf(allowed, true))];
+                }
                 if (_orientation != value) Player.Host("screen orientation " + value);
                 _orientation = value;
             }
@@ -282,6 +290,7 @@ namespace UnityEngine
         public static void RegisterPrefab(string path, Func<GameObject> build) { _prefabs[path] = build; }
         static readonly Dictionary<string, GameObject> _loadedPrefabs = new Dictionary<string, GameObject>();
 
+        internal static bool IsPrefab(GameObject go) { return _loadedPrefabs.ContainsValue(go); }
         public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
         public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static Object Load(string path, Type type)

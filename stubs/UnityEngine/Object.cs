@@ -66,7 +66,14 @@ namespace UnityEngine
         }
         public static Object Instantiate(Object original)
         {
-            if (original is GameObject go) return go.Clone(null);
+            if (original is GameObject go)
+            {
+                // Named as Unity names a copy; a prefab (kept inactive while loaded) gives an active copy.
+                GameObject copy = go.Clone(null);
+                copy.name = go.name + "(Clone)";
+                if (Resources.IsPrefab(go)) copy.SetActive(true);
+                return copy;
+            }
             if (original is Component c) return c.gameObject.Clone(null).GetComponent(c.GetType());
             throw new ArgumentException("Instantiate takes a GameObject or a Component");
         }
@@ -85,10 +92,11 @@ namespace UnityEngine
         {
             this.name = name;
             _scene = Player.BuildingScene ?? SceneManager.GetActiveScene();
-            var t = new Transform();
+            // A RectTransform asked for becomes the object's transform, as uGUI objects have.
+            var t = Array.IndexOf(components, typeof(RectTransform)) >= 0 ? new RectTransform() : new Transform();
             t.Attach(this);
             Player.AddRoot(this);
-            foreach (Type c in components) AddComponent(c);
+            foreach (Type c in components) if (c != typeof(RectTransform)) AddComponent(c);
         }
 
         public Transform transform { get { return (Transform)components[0]; } }
@@ -188,7 +196,7 @@ namespace UnityEngine
 
         internal GameObject Clone(Transform parent)
         {
-            var copy = new GameObject(name) { _activeSelf = _activeSelf, tag = tag, layer = layer };
+            var copy = new GameObject(name, transform is RectTransform ? new[] { typeof(RectTransform) } : new Type[0]) { _activeSelf = _activeSelf, tag = tag, layer = layer };
             copy._activeSelf = false;
             copy.transform.CopyFrom(transform);
             if (parent != null) copy.transform.SetParent(parent, false);

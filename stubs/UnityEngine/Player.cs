@@ -413,6 +413,15 @@ namespace UnityEngine
             });
             AddCommand("back", "- presses the back key", a => { Input.Press(KeyCode.Escape); return true; });
             AddCommand("touch", "- touches the screen once", a => { Input.Touch(); return true; });
+            AddCommand("shake", "- shakes the phone", a => { Input.Accelerate(new Vector3(0.5f, 0.3f, -1), new Vector3(-0.5f, -0.3f, -1)); return true; });
+            AddCommand("swipe", "<x1> <y1> <x2> <y2> - drags a finger across the screen (pixels from the top-left)", a =>
+            {
+                float[] p = a.Split(' ').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+                // One frame a step of 50 pixels at most (a brisk drag); touches count from the bottom-left.
+                int steps = Math.Max(1, (int)Math.Ceiling(Math.Max(Math.Abs(p[2] - p[0]), Math.Abs(p[3] - p[1])) / 50));
+                Input.Touch(Enumerable.Range(0, steps + 1).Select(i => new Vector2(p[0] + (p[2] - p[0]) * i / steps, Screen.height - (p[1] + (p[3] - p[1]) * i / steps))).ToArray());
+                return true;
+            });
             AddCommand("camera", "<file>|none - holds a picture in front of the camera, or takes it away", a =>
             {
                 WebCamTexture.HoldUp(a.Length == 0 || a == "none" ? null : Path.GetFullPath(a));

@@ -82,7 +82,8 @@ namespace FairyGUI
 		{
 			if (isDisposed) return;
 			foreach (Transition t in transitionList) t.Stop(false, false);
-			foreach (GObject c in children.ToArray()) c.Dispose();
+			// As FairyGUI does, the children are disposed but stay in the list, so GetChild still finds them.
+			foreach (GObject c in children.ToArray()) { c.parent = null; c.Dispose(); }
 			base.Dispose();
 		}
 
