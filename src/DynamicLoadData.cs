@@ -164,7 +164,7 @@ public class DynamicLoadData : MonoBehaviour
         }
         // Evicts only the oldest entry, so the queue is bounded at two ids only when one book is
         // added at a time.
-        if (_readQueue.Count > 1)
+        if (_readQueue.Count > 2)
         {
             string temp = _readQueue[0];
             _readQueue.Remove(temp);

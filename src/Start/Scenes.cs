@@ -4,7 +4,9 @@
  */
 using System;
 using FairyGUI;
+using EasyAR;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityEngine.Video;
 
 public static class Scenes
@@ -18,6 +20,8 @@ public static class Scenes
         Application.ProductVersion = VERSION;
         Player.RegisterScene("Splash", BuildSplash);
         Player.RegisterScene("Main", BuildMain);
+        Player.RegisterScene("Reading", BuildReading);
+        Resources.RegisterPrefab("RawImage", () => new GameObject("RawImage", typeof(RectTransform), typeof(RawImage)));
         Player.AddCommand("open", "<page> - opens a Main page over the current one, as a button wired in the scene would", page =>
         {
             MainGUIScript main = UnityEngine.Object.FindObjectOfType<MainGUIScript>();
@@ -98,5 +102,66 @@ public static class Scenes
         services.AddComponent<AppEntrance>();
         var update = services.AddComponent<CheckUpdate>();
         update.page = Panel("Page_Update", null, 200, false).GetComponent<UIPanel>();
+    }
+
+    static T Ui<T>(string name, Transform parent) where T : Component
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent);
+        return go.AddComponent<T>();
+    }
+
+    static void BuildReading()
+    {
+        var root = new GameObject("MainGUI");
+        var main = root.AddComponent<MainGUIScript>();
+        Transform t = root.transform;
+        PageReading reading = Page<PageReading>("Page_Reading", t, true);
+        main.IndexPage = reading;
+        PageVideo video = Page<PageVideo>("Page_Video", t);
+        video.mVideoPlayer = video.gameObject.AddComponent<VideoPlayer>();
+        video.mVideoPlayer.playOnAwake = false;
+        video.mVideoPlayer.clip = Resources.Load<VideoClip>("Video/help");
+        Panel("Page_SwitchScene", t, 100, true).AddComponent<PageSwitchScene>();
+        PageReadingBlack black = Panel("PageReadingBlack", t, 50, true).AddComponent<PageReadingBlack>();
+
+        var camera = new GameObject("CameraDevice").AddComponent<CameraDeviceBehaviour>();
+        var render = new GameObject("RenderCamera").AddComponent<RenderCameraBehaviour>();
+        // The render camera looks down from 1 unit above the targets, so a target fills about a third of the view.
+        render.transform.position = new Vector3(0, 1, 0);
+        new GameObject("Stage Camera", typeof(Camera), typeof(StageCamera));
+        var easyAR = new GameObject("EasyAR", typeof(EasyARBehaviour)).AddComponent<DynamicLoadData>();
+        easyAR.PageReadingBlack = black;
+
+        Transform canvas = new GameObject("Canvas", typeof(RectTransform), typeof(Canvas)).transform;
+        var tips = Ui<ColorQuadTips>("ColorQuadTips", canvas);
+        tips.gameObject.AddComponent<Text>().text = "请将书页放在摄像头下方";
+        tips._pageReading = reading;
+        var gradient = Ui<GradientBlackScreen>("GradientBlackScreen", canvas);
+        gradient.gameObject.AddComponent<RawImage>().color = new Color(0, 0, 0, 0);
+        gradient.blackScreenTips = Ui<RawImage>("BlackScreenTips", gradient.transform);
+        gradient.blackScreenTipsText = Ui<Text>("BlackScreenTipsText", gradient.transform);
+        gradient.blackScreenTipsText.text = "点击屏幕继续阅读";
+        gradient._MainGUIStript = main;
+        gradient._Page_Reading_black = black;
+        gradient.gameObject.SetActive(false);
+        tips.gradientBlackScreen = gradient;
+        var volumeTips = Ui<VolumeTips>("VolumeTips", canvas);
+        volumeTips.gameObject.AddComponent<Text>();
+        volumeTips.colorQuadTips = tips;
+        video.mColorQuadTips = tips;
+        video.mCameraDeviceBaseBehaviour = camera;
+
+        // The frame that ResController copies onto a found target (found by name, so active); only its copies are drawn.
+        var quad = new GameObject("Quad", typeof(MeshRenderer));
+        quad.GetComponent<Renderer>().enabled = false;
+        quad.AddComponent<ColorQuad>().colorQuadTips = tips;
+
+        new GameObject("TipsController").AddComponent<TipsController>();
+        var services = new GameObject("Services");
+        services.AddComponent<EnergySaving>();
+        reading.VolumeAdjust = services.AddComponent<VolumeAdjust>();
+        services.AddComponent<AppStatusBar>();
+        new GameObject("AudioPlayer").AddComponent<AudioPlayerControllerCreator>();
     }
 }
