@@ -425,6 +425,7 @@ namespace UnityEngine
                 Broadcast("OnApplicationPause", !f);
                 return true;
             });
+            AddCommand("network", "<wifi|carrier|none> - the phone changes network", a => { Application.SetReachability(a); return true; });
             AddCommand("send", "<object> <method> [text] - calls a public method of a scene object (UnitySendMessage)", a =>
             {
                 string[] p = a.Split(new[] { ' ' }, 3);
