@@ -1,7 +1,7 @@
 /*
  * Runs the app as a person does: the built player started with its settings and a data folder of
  * its own, the player's commands written to its standard input, and the screen prints and host
- * lines read back from its output. ContentServerFixture starts the content server stand-in once.
+ * lines read back from its output. ContentServerFixture starts a content server stand-in for a test class.
  */
 using System;
 using System.Collections.Generic;
@@ -17,9 +17,6 @@ public sealed class ContentServerFixture : IDisposable
     public ContentServer.Server Server { get; } = ContentServer.Server.Start(0);
     public void Dispose() { Server.Stop(); }
 }
-
-[CollectionDefinition("server")]
-public class ServerCollection : ICollectionFixture<ContentServerFixture> { }
 
 public sealed class App : IDisposable
 {

@@ -10,8 +10,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
-[Collection("server")]
-public class AudioPlayerTests
+public class AudioPlayerTests : IClassFixture<ContentServerFixture>
 {
     const string P = "Page_AudioPlayer/detail_part/", C = P + "player_control/";
     readonly ContentServer.Server _server;

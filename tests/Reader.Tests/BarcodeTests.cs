@@ -13,8 +13,7 @@ using UnityEngine;
 using Xunit;
 using ZXing;
 
-[Collection("server")]
-public class BarcodeTests
+public class BarcodeTests : IClassFixture<ContentServerFixture>
 {
     readonly ContentServer.Server _server;
     public BarcodeTests(ContentServerFixture f) { _server = f.Server; }

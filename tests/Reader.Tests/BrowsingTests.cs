@@ -9,8 +9,7 @@ using System.IO;
 using System.Threading;
 using Xunit;
 
-[Collection("server")]
-public class BrowsingTests
+public class BrowsingTests : IClassFixture<ContentServerFixture>
 {
     readonly ContentServer.Server _server;
     public BrowsingTests(ContentServerFixture f) { _server = f.Server; }

@@ -13,8 +13,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
-[Collection("server")]
-public class DownloadTests
+public class DownloadTests : IClassFixture<ContentServerFixture>
 {
     const string Book3 = "Page_Store/list/4/list/0", Book4 = "Page_Store/list/4/list/1", Set8 = "Page_Store/list/4/list/3";
     const string Btn = "Page_Detail/detail_part/btn_download";

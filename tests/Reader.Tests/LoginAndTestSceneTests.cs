@@ -11,8 +11,7 @@ using UnityEngine;
 using VALBETOR.ARStory.JSONPOJO;
 using Xunit;
 
-[Collection("server")]
-public class LoginAndTestSceneTests
+public class LoginAndTestSceneTests : IClassFixture<ContentServerFixture>
 {
     readonly ContentServer.Server _server;
     public LoginAndTestSceneTests(ContentServerFixture f) { _server = f.Server; }

@@ -10,8 +10,7 @@ using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 using Xunit;
 
-[Collection("server")]
-public class ReadingTests
+public class ReadingTests : IClassFixture<ContentServerFixture>
 {
     readonly ContentServer.Server _server;
     public ReadingTests(ContentServerFixture f) { _server = f.Server; }
@@ -147,7 +146,7 @@ public class ReadingTests
     public void SetVolumesQueueWithTheirCoverTheListStopsAndResumesAndOneOtherBookStaysLoaded()
     {
         var server = ContentServer.Server.Start(0);
-        server.FileDelay = 1000;
+        server.FileDelay = 2000;
         string data = Data(server);
         try
         {

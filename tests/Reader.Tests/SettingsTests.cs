@@ -7,8 +7,7 @@ using System.IO;
 using System.Reflection;
 using Xunit;
 
-[Collection("server")]
-public class SettingsTests
+public class SettingsTests : IClassFixture<ContentServerFixture>
 {
     readonly ContentServer.Server _server;
     public SettingsTests(ContentServerFixture f) { _server = f.Server; }

@@ -13,8 +13,7 @@ using UnityEngine;
 using Xunit;
 using M = APIFunctionModel;
 
-[Collection("server")]
-public class ShelfAndSearchTests
+public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
 {
     readonly ContentServer.Server _server;
     public ShelfAndSearchTests(ContentServerFixture f) { _server = f.Server; }

@@ -4,8 +4,7 @@
  */
 using Xunit;
 
-[Collection("server")]
-public class StartTests
+public class StartTests : IClassFixture<ContentServerFixture>
 {
     readonly ContentServer.Server _server;
     public StartTests(ContentServerFixture f) { _server = f.Server; }
