@@ -146,7 +146,7 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
     public void SetVolumesQueueWithTheirCoverTheListStopsAndResumesAndOneOtherBookStaysLoaded()
     {
         var server = ContentServer.Server.Start(0);
-        server.FileDelay = 2000;
+        server.FileDelay = 1500;
         string data = Data(server);
         try
         {
