@@ -47,7 +47,8 @@ public class BookController
             return;
         }
         _waitForImages = Observable.Interval(TimeSpan.FromSeconds(1))
-            .Where(_ => Resources != null && Resources.IsRelateReady() && Resources.IsImageReady())
+            .Select(_ => Resources)
+            .Where(res => res != null && res.IsRelateReady() && res.IsImageReady())
             .First()
             .Subscribe(_ => Load(), e => Debug.LogWarning(e));
     }
