@@ -146,6 +146,7 @@ public static class Scenes
     static void BuildTest()
     {
         UIPackage.AddPackage("FairyGUI/Test");
+        UIObjectFactory.SetLoaderExtension(typeof(MyGLoader));
         var books = new GameObject("Books").transform;
         Panel("BookList", books, 0, true, "Test").AddComponent<BookList>();
         Panel("BookDetail", books, 0, false, "Test").AddComponent<BookDetail>();
@@ -158,7 +159,7 @@ public static class Scenes
         var login = new GameObject("login-panel");
         login.transform.SetParent(canvas.transform);
         UI<Text>("UserName", login.transform);
-        UI<Image>("NetworkImage", canvas.transform).gameObject.AddComponent<NetworkImage>().imageUrl = "http://127.0.0.1:8090/img/avatar.png";
+        UI<Image>("NetworkImage", canvas.transform).gameObject.AddComponent<NetworkImage>().imageUrl = AppConfig.TEST_LOGIN_API_URL + "/img/avatar.png";
 
         var video = new GameObject("Video");
         video.AddComponent<VideoPlayer>().playOnAwake = false;

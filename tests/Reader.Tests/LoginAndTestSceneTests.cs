@@ -80,32 +80,40 @@ public class LoginAndTestSceneTests : IClassFixture<ContentServerFixture>
     }
 
     [Fact]
-    public void PresetBooksOpenTheirDetail()
+    public void PresetBooksShowTheirCoversAndOpenTheirDetail()
     {
-        using (var app = TestScene())
+        // preset.json holds the server stand-in's default address.
+        var server = ContentServer.Server.Start(8090);
+        try
         {
-            string list = app.Screen();
-            Assert.Contains("url=http://127.0.0.1:8090/img/cover_1.jpg", list);
-            Assert.Contains("title text \"小熊过河\"", list);
-            app.Do("click BookList/list/1");
-            string detail = app.Until("BookDetail component", 5);
-            Assert.Contains("title text \"月亮船\"", detail.Substring(detail.IndexOf("BookDetail")));
-            foreach (string b in new[] { "buy 购买", "share 分享", "read 伴读" })
+            using (var app = new App(server, null, ("UNITY_SCENE", "Test")))
             {
-                app.Do("click BookDetail/" + b.Split(' ')[0]);
-                app.Until("state text \"" + b.Split(' ')[1] + "\"", 5);
+                string list = app.Until("cover_3.jpg [240x320]");
+                Assert.Contains("url=http://127.0.0.1:8090/img/cover_1.jpg [240x320]", list);
+                Assert.Contains("title text \"小熊过河\"", list);
+                app.Do("click BookList/list/1");
+                string detail = app.Until("BookDetail component", 5);
+                detail = detail.Substring(detail.IndexOf("BookDetail"));
+                Assert.Contains("title text \"月亮船\"", detail);
+                Assert.Contains("cover_2.jpg [240x320]", detail);
+                foreach (string b in new[] { "buy 购买", "share 分享", "read 伴读" })
+                {
+                    app.Do("click BookDetail/" + b.Split(' ')[0]);
+                    app.Until("state text \"" + b.Split(' ')[1] + "\"", 5);
+                }
+                app.Do("click BookDetail/back");
+                Assert.DoesNotContain("BookDetail", app.After(1));
             }
-            app.Do("click BookDetail/back");
-            Assert.DoesNotContain("BookDetail", app.After(1));
         }
+        finally { server.Stop(); }
     }
 
     [Fact]
     public void NetworkImageShowsItsPictureAndBookUILowersTheVolume()
     {
-        using (var app = TestScene())
+        using (var app = TestScene(("READER_TEST_LOGIN_API_URL", _server.BaseUrl)))
         {
-            app.Do("send BookUI a", "send BookUI b", "send NetworkImage SetImage " + _server.BaseUrl + "/img/avatar.png");
+            app.Do("send BookUI a", "send BookUI b");
             app.Until("NetworkImage: Image sprite 96x96");
             Assert.Contains("volume 0.4", app.Log);
         }
