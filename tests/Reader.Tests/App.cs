@@ -2,6 +2,7 @@
  * Runs the app as a person does: the built player started with its settings and a data folder of
  * its own, the player's commands written to its standard input, and the screen prints and host
  * lines read back from its output. ContentServerFixture starts a content server stand-in for a test class.
+ * The helpers that several test files share are here too.
  */
 using System;
 using System.Collections.Generic;
@@ -60,6 +61,33 @@ public sealed class App : IDisposable
     }
 
     public static string NewDataPath() { return Path.Combine(Path.GetTempPath(), "reader-test-" + Guid.NewGuid().ToString("N")); }
+
+    /// <summary>The server stand-in's data folder.</summary>
+    public static readonly string ServerData = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Server/data"));
+
+    /// <summary>A copy of the server stand-in's data, for a test that changes it.</summary>
+    public static string CopyData()
+    {
+        string to = NewDataPath() + "-server";
+        foreach (string f in Directory.GetFiles(ServerData, "*", SearchOption.AllDirectories))
+        {
+            string dest = Path.Combine(to, Path.GetRelativePath(ServerData, f));
+            Directory.CreateDirectory(Path.GetDirectoryName(dest));
+            File.Copy(f, dest);
+        }
+        return to;
+    }
+
+    /// <summary>Starts the app (a first launch waits out the intro video) and opens the store.</summary>
+    public static App Store(ContentServer.Server server, string data = null, params (string, string)[] settings)
+    {
+        bool first = data == null || !File.Exists(Path.Combine(data, "PlayerPrefs.json"));
+        var app = new App(server, data, settings);
+        app.Until(first ? "video Page_Video: end intro" : "Page_Index component", 20);
+        app.Do("wait 1", "click Page_Index/nav_bar/btn2");
+        app.Until("ListItem2 component", 20);
+        return app;
+    }
 
     /// <summary>All that the player wrote but its echoes of the commands: host lines and screen prints.</summary>
     public string Output { get { lock (_out) return _out.ToString(); } }
@@ -128,6 +156,13 @@ public sealed class App : IDisposable
             if (clock.Elapsed.TotalSeconds > seconds) throw new TimeoutException("no " + what + " within " + seconds + " s.\nOUTPUT:\n" + Tail(Output) + "\nLOG:\n" + Tail(Log));
             Thread.Sleep(20);
         }
+    }
+
+    /// <summary>Waits until the app's log shows the text.</summary>
+    public void LogShows(string text, double seconds = 30)
+    {
+        for (var end = DateTime.Now.AddSeconds(seconds); !Log.Contains(text); Thread.Sleep(100))
+            Assert.True(DateTime.Now < end, "'" + text + "' is not in the log:\n" + Tail(Log));
     }
 
     static string Tail(string s) { return s.Length > 6000 ? s.Substring(s.Length - 6000) : s; }

@@ -111,7 +111,7 @@ public class AudioPlayerTests : IClassFixture<ContentServerFixture>
     }
 
     [Fact]
-    public void PlayPausesAndResumesPreviousAndNextWrapAndTheSliderShowsAndSeeks()
+    public void PlayPausesAndResumesPreviousAndNextWrapAndTheSliderShowsAndSeeksAlsoWhilePaused()
     {
         using (var app = Detail(_server))
         {
@@ -128,11 +128,15 @@ public class AudioPlayerTests : IClassFixture<ContentServerFixture>
             string s = app.After(0.5);
             Assert.Contains("c1=1(playing)", Item(s, 0));
             Assert.Contains("t2 text \"00:24\"", s);
-            // half of 24.69 s is 0.6 s into the sixth part
-            Then(app, "play a5.mp3 at 0.6s", "slide " + C + "slider_bar 50");
-            s = app.After(0.5);
+            // half of 24.69 s is 0.6 s into the sixth part; a seek while paused stays paused there
+            app.Do("wait 0.5", "click " + C + "btn_play");
+            app.Until("btn_play button c1=0(play)");
+            Then(app, "pause a5.mp3 at 0.6s", "slide " + C + "slider_bar 50");
+            s = app.After(1);
+            Assert.Contains("btn_play button c1=0(play)", s);
             Assert.Contains("text text \"00:12\"", s);
-            Assert.Contains("t1 text \"00:1", s);
+            Then(app, "play a5.mp3 at 0.6s", "wait 0.5", "click " + C + "btn_play");
+            Assert.Contains("t1 text \"00:1", app.After(0.5));
         }
     }
 
@@ -237,20 +241,6 @@ public class AudioPlayerTests : IClassFixture<ContentServerFixture>
             app.Do("wait 0.5", "click " + P + "btn_playmode");
             Then(app, "play song.mp3 at 0.0s", "wait 0.5", "click " + P + "list/1/btn_sound");
             Assert.DoesNotContain("Services: play a0", Since(app, () => Then(app, "play song.mp3 at 0.0s")));
-        }
-    }
-
-    [Fact]
-    public void ASeekWhilePausedStaysPausedAtTheNewPlace()
-    {
-        using (var app = Detail(_server))
-        {
-            Then(app, "play a0.mp3", "click Page_Detail/btn_sound");
-            app.Do("wait 0.5", "click " + C + "btn_play");
-            app.Until("btn_play button c1=0(play)");
-            Then(app, "pause a5.mp3 at 0.6s", "slide " + C + "slider_bar 50");
-            Assert.Contains("btn_play button c1=0(play)", app.After(1));
-            Then(app, "play a5.mp3 at 0.6s", "wait 0.5", "click " + C + "btn_play");
         }
     }
 }

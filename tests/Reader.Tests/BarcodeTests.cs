@@ -46,8 +46,10 @@ public class BarcodeTests : IClassFixture<ContentServerFixture>
             app.Do("camera " + Picture(app, BarcodeFormat.EAN_13, "9787530700037"));
             app.Until("已加入书架：春天的种子", 20);
             app.Do("wait 0.5", "click Page_Scanner/btn_back");
+            app.Until("webcam off", 10);
             string home = app.Until("title text \"春天的种子\"", 20);
             Assert.StartsWith("--- screen (Main, Portrait)\nPage_Index", home.Replace("\r", ""));
+            Assert.DoesNotContain("RawImage", home);
         }
     }
 
@@ -68,20 +70,6 @@ public class BarcodeTests : IClassFixture<ContentServerFixture>
             int results = Regex.Matches(app.Output, "vibrate").Count - before;
             Assert.InRange(results, 1, 5);
             Assert.DoesNotContain("已加入书架", app.Output + app.Screen());
-        }
-    }
-
-    [Fact]
-    public void BackClosesTheCameraAndReturns()
-    {
-        using (var app = OpenScanner(_server))
-        {
-            app.Until("[ui] Scanner/Canvas/RawImage: RawImage WebCamTexture", 20);
-            app.Do("wait 0.5", "click Page_Scanner/btn_back");
-            app.Until("webcam off", 10);
-            string home = app.After(1);
-            Assert.StartsWith("--- screen (Main, Portrait)\nPage_Index", home.Replace("\r", ""));
-            Assert.DoesNotContain("RawImage", home);
         }
     }
 
@@ -107,7 +95,9 @@ public class BarcodeTests : IClassFixture<ContentServerFixture>
             {
                 c.Open();
                 var cmd = c.CreateCommand();
-                cmd.CommandText = "INSERT INTO BookShelf (bookID, type, time) VALUES ('5', 0, $t)";
+                cmd.CommandText = "INSERT INTO BookShelf (bookID, type, time) VALUES ($id, $type, $t)";
+                cmd.Parameters.AddWithValue("$id", "5");
+                cmd.Parameters.AddWithValue("$type", 0);
                 cmd.Parameters.AddWithValue("$t", DateTime.Now.ToFileTime().ToString());
                 cmd.ExecuteNonQuery();
             }

@@ -6,23 +6,12 @@
  */
 using System;
 using System.IO;
-using System.Threading;
 using Xunit;
 
 public class BrowsingTests : IClassFixture<ContentServerFixture>
 {
     readonly ContentServer.Server _server;
     public BrowsingTests(ContentServerFixture f) { _server = f.Server; }
-
-    /// <summary>Starts the app (a first launch waits out the intro video) and opens the store.</summary>
-    static App Store(ContentServer.Server server, string data = null, bool first = true, string url = null)
-    {
-        var app = url == null ? new App(server, data) : new App(null, data, ("READER_CONFIG_URL", url));
-        app.Until(first ? "video Page_Video: end intro" : "Page_Index component", 20);
-        app.Do("wait 1", "click Page_Index/nav_bar/btn2");
-        app.Until("ListItem2 component", 20);
-        return app;
-    }
 
     static string Open(App app, string path, string shows)
     {
@@ -32,16 +21,10 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
 
     static void Back(App app, string page) { app.Do("wait 0.5", "click " + page + "/topBar/btn_back", "wait 0.5"); }
 
-    static void LogShows(App app, string text, double seconds = 20)
-    {
-        for (var end = DateTime.Now.AddSeconds(seconds); !app.Log.Contains(text); Thread.Sleep(100))
-            Assert.True(DateTime.Now < end, "'" + text + "' is not in the log:\n" + app.Log);
-    }
-
     [Fact]
     public void StoreHomeTurnsItsBannersAndOpensWhatEachEntryNames()
     {
-        using (var app = Store(_server))
+        using (var app = App.Store(_server))
         {
             string home = app.Screen();
             Assert.Contains("[0] banner_point component c1=1(on)", home);
@@ -82,7 +65,7 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
     [Fact]
     public void ThemeAndNewBooksListsAndATagChipOpenTheirPages()
     {
-        using (var app = Store(_server))
+        using (var app = App.Store(_server))
         {
             string theme = Open(app, "Page_Store/list/3/btn_more", "夏夜萤火虫");
             Assert.Contains("\nPage_Theme component", theme);
@@ -103,7 +86,7 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
     [Fact]
     public void DetailShowsABookAndASetWithTheTagsPageAndTheBuyLink()
     {
-        using (var app = Store(_server))
+        using (var app = App.Store(_server))
         {
             string book = Open(app, "Page_Store/list/2/list/0", "小熊要去河对岸");
             Assert.Contains("icon loader url=" + _server.BaseUrl + "/img/cover_1.jpg", book);
@@ -132,7 +115,7 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
     [Fact]
     public void GoodsDetailShowsItsTextsShopLinkAndHelpVideo()
     {
-        using (var app = Store(_server))
+        using (var app = App.Store(_server))
         {
             string goods = Open(app, "Page_Store/list/5/list/0", "¥129.00");
             Assert.Contains("\nPage_Detail_Holder component", goods);
@@ -152,7 +135,7 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
         var server = ContentServer.Server.Start(0);
         try
         {
-            using (var app = Store(server))
+            using (var app = App.Store(server))
             {
                 Open(app, "Page_Store/list/1/list/0", "月亮船");
                 Back(app, "Page_Category");
@@ -162,10 +145,10 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
                 Back(app, "Page_Category");
                 // a list read before comes from its saved copy
                 Open(app, "Page_Store/list/1/list/0", "月亮船");
-                LogShows(app, "category 1 use local");
+                app.LogShows("category 1 use local");
                 Back(app, "Page_Category");
                 app.Do("pull Page_Store/list");
-                LogShows(app, "store.json use local");
+                app.LogShows("store.json use local");
 
                 server = ContentServer.Server.Start(new Uri(server.BaseUrl).Port);
                 Open(app, "Page_Store/list/1/list/1", "btn_reload");
@@ -176,35 +159,22 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
         finally { server.Stop(); }
     }
 
-    internal static string CopyData()
-    {
-        string from = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "Server", "data");
-        string to = App.NewDataPath() + "-server";
-        foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-        {
-            string dest = Path.Combine(to, Path.GetRelativePath(from, f));
-            Directory.CreateDirectory(Path.GetDirectoryName(dest));
-            File.Copy(f, dest);
-        }
-        return to;
-    }
-
     [Fact]
     public void AListIsFetchedAgainOnlyWhenItsVersionChanges()
     {
-        string files = CopyData(), data = App.NewDataPath();
+        string files = App.CopyData(), data = App.NewDataPath();
         var server = ContentServer.Server.Start(0, files);
         try
         {
-            using (var app = Store(server, data)) LogShows(app, "store.json use network");
-            using (var app = Store(server, data, false))
+            using (var app = App.Store(server, data)) app.LogShows("store.json use network");
+            using (var app = App.Store(server, data))
             {
-                LogShows(app, "store.json use local");
+                app.LogShows("store.json use local");
                 Assert.Contains("store.json old version", app.Log);
             }
             string store = Path.Combine(files, "store.json");
             File.WriteAllText(store, File.ReadAllText(store).Replace("精选好物", "好物推荐"));
-            using (var app = Store(server, data, false))
+            using (var app = App.Store(server, data))
             {
                 Assert.Contains("title text \"好物推荐\"", app.Until("好物推荐"));
                 Assert.Contains("store.json new version", app.Log);
@@ -221,18 +191,18 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
         string url = server.VersionUrl;
         try
         {
-            using (var app = Store(server, data)) LogShows(app, "store.json use network");
+            using (var app = App.Store(server, data)) app.LogShows("store.json use network");
         }
         finally { server.Stop(); }
-        using (var app = Store(null, data, false, url))
+        using (var app = App.Store(null, data, ("READER_CONFIG_URL", url)))
         {
-            LogShows(app, "store.json use local");
+            app.LogShows("store.json use local");
             Assert.Contains("version use local", app.Log);
         }
-        using (var app = Store(null, fresh, true, url))
+        using (var app = App.Store(null, fresh, ("READER_CONFIG_URL", url)))
         {
             Assert.Contains("title text \"精选好物\"", app.Screen());
-            LogShows(app, "store.json use default");
+            app.LogShows("store.json use default");
             Assert.Contains("version use default", app.Log);
         }
         Directory.Delete(data, true);
@@ -246,15 +216,15 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
         var old = ContentServer.Server.Start(0);
         try
         {
-            using (var app = Store(old, data)) LogShows(app, "store.json use network");
+            using (var app = App.Store(old, data)) app.LogShows("store.json use network");
         }
         finally { old.Stop(); }
         string prefs = Path.Combine(data, "PlayerPrefs.json");
         File.WriteAllText(prefs, File.ReadAllText(prefs).Replace("\"app_version\":\"1.2.0\"", "\"app_version\":\"1.1.0\""));
         // the saved address is the stopped server's; the update sends the app to the setting's
-        using (var app = Store(_server, data, false))
+        using (var app = App.Store(_server, data))
         {
-            LogShows(app, "store.json use network");
+            app.LogShows("store.json use network");
             Assert.Contains("store.json new version", app.Log);
             Assert.Contains("version from network", app.Log);
         }

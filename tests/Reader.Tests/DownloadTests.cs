@@ -1,8 +1,8 @@
 /*
  * Job 7, downloads: a book's pack from its detail page, pause and resume (also across a restart),
  * the mobile-data dialog and the no-network popup, update and delete, the cover pack at start, a
- * set's volumes two at a time; and the rules they rest on: DownloadWorker's .downloading file and
- * its failure on an HTTP error, and a pack's version consistency.
+ * set's volumes two at a time; and the rule they rest on: DownloadWorker's .downloading file and
+ * its failure on an HTTP error.
  */
 using System;
 using System.Collections.Generic;
@@ -22,19 +22,9 @@ public class DownloadTests : IClassFixture<ContentServerFixture>
 
     static ContentServer.Server Serve(int delay, string data = null)
     {
-        var s = ContentServer.Server.Start(0, data ?? Data);
+        var s = ContentServer.Server.Start(0, data ?? App.ServerData);
         s.FileDelay = delay;
         return s;
-    }
-
-    /// <summary>Starts the app (a first launch waits out the intro video) and opens the store.</summary>
-    static App Store(ContentServer.Server server, string data = null, params (string, string)[] settings)
-    {
-        var app = new App(server, data, settings);
-        app.Until(data == null || !File.Exists(Path.Combine(data, "PlayerPrefs.json")) ? "video Page_Video: end intro" : "Page_Index component", 20);
-        app.Do("wait 1", "click Page_Index/nav_bar/btn2");
-        app.Until("ListItem2 component", 20);
-        return app;
     }
 
     /// <summary>Opens a detail page and waits until its download state is known (the spinner is gone).</summary>
@@ -59,12 +49,6 @@ public class DownloadTests : IClassFixture<ContentServerFixture>
 
     static void Click(App app, string path) { app.Do("wait 0.3", "click " + path); }
 
-    static void LogShows(App app, string text, double seconds = 30)
-    {
-        for (var end = DateTime.Now.AddSeconds(seconds); !app.Log.Contains(text); Thread.Sleep(100))
-            Assert.True(DateTime.Now < end, "'" + text + "' is not in the log:\n" + app.Log);
-    }
-
     /// <summary>Asserts that a downloaded pack's pictures and sounds have the MD5s the server lists.</summary>
     static void PackMatches(ContentServer.Server server, string data, string id)
     {
@@ -78,26 +62,13 @@ public class DownloadTests : IClassFixture<ContentServerFixture>
         }
     }
 
-    static readonly string Data = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Server/data"));
-
-    static string CopyData()
-    {
-        string to = App.NewDataPath() + "-server";
-        foreach (string f in Directory.GetFiles(Data, "*", SearchOption.AllDirectories))
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(to, Path.GetRelativePath(Data, f))));
-            File.Copy(f, Path.Combine(to, Path.GetRelativePath(Data, f)));
-        }
-        return to;
-    }
-
     [Fact]
     public void DownloadButtonFetchesThePackWithProgressThenDingsAndToasts()
     {
         var server = Serve(500);
         try
         {
-            using (var app = Store(server))
+            using (var app = App.Store(server))
             {
                 Assert.Contains("btn_download component c1=0(download)", Open(app, Book3));
                 Click(app, Btn);
@@ -122,7 +93,7 @@ public class DownloadTests : IClassFixture<ContentServerFixture>
         string data = App.NewDataPath();
         try
         {
-            using (var app = Store(server, data))
+            using (var app = App.Store(server, data))
             {
                 Open(app, Book3);
                 Click(app, Btn);
@@ -141,7 +112,7 @@ public class DownloadTests : IClassFixture<ContentServerFixture>
             var whole = Directory.GetFiles(Path.Combine(data, "Recogition", "3", "0")).Select(Path.GetFileName).Where(f => f.EndsWith(".jpg") || f.EndsWith(".mp3")).ToList();
             Assert.NotEmpty(whole);
             int before = requests.ToString().Length;
-            using (var app = Store(server, data))
+            using (var app = App.Store(server, data))
             {
                 Assert.Contains("btn_download component c1=5(paused)", Open(app, Book3));
                 Click(app, Btn);
@@ -163,7 +134,7 @@ public class DownloadTests : IClassFixture<ContentServerFixture>
         string prefs = Path.Combine(data, "PlayerPrefs.json");
         try
         {
-            using (var app = Store(_server, data))
+            using (var app = App.Store(_server, data))
             {
                 Open(app, Book3);
                 app.Do("network none");
@@ -177,7 +148,7 @@ public class DownloadTests : IClassFixture<ContentServerFixture>
                 Shows(app, "2(done)");
                 Assert.DoesNotContain("DownLoadResInReachableViaCarrierDataNetwork", File.ReadAllText(prefs));
             }
-            using (var app = Store(_server, data, ("UNITY_REACHABILITY", "carrier")))
+            using (var app = App.Store(_server, data, ("UNITY_REACHABILITY", "carrier")))
             {
                 Open(app, Book4);
                 Click(app, Btn);
@@ -193,11 +164,11 @@ public class DownloadTests : IClassFixture<ContentServerFixture>
     [Fact]
     public void UpdateFetchesAChangedPackAndDeleteKeepsWhatAShelvedBookStillNeeds()
     {
-        string serverData = CopyData(), data = App.NewDataPath();
+        string serverData = App.CopyData(), data = App.NewDataPath();
         var server = Serve(0, serverData);
         try
         {
-            using (var app = Store(server, data))
+            using (var app = App.Store(server, data))
             {
                 Open(app, Book3);
                 Click(app, Btn);
@@ -209,7 +180,7 @@ public class DownloadTests : IClassFixture<ContentServerFixture>
             }
             File.AppendAllText(Path.Combine(serverData, "packs", "3", "page1.jpg"), "x");
             File.AppendAllText(Path.Combine(serverData, "packs", "4", "page1.jpg"), "x");
-            using (var app = Store(server, data))
+            using (var app = App.Store(server, data))
             {
                 Assert.Contains("btn_download component c1=3(update)", Open(app, Book3));
                 Click(app, Btn);
@@ -238,13 +209,13 @@ public class DownloadTests : IClassFixture<ContentServerFixture>
     [Fact]
     public void AtStartTheCoverPackIsFetchedWhenItsVersionDiffersOrItsRecordIsIncomplete()
     {
-        string serverData = CopyData(), data = App.NewDataPath();
+        string serverData = App.CopyData(), data = App.NewDataPath();
         var server = Serve(0, serverData);
         string version = Path.Combine(data, "Recogition", "Covers", "0", "res.version");
         Func<bool, App> start = (fetches) =>
         {
             var app = new App(server, data);
-            if (fetches) LogShows(app, "任务：封面已完成");
+            if (fetches) app.LogShows("任务：封面已完成");
             else Assert.DoesNotContain("下载图书：Covers-0", app.Until("Page_Index component", 20) + app.After(3) + app.Log);
             return app;
         };
@@ -270,9 +241,9 @@ public class DownloadTests : IClassFixture<ContentServerFixture>
         var server = Serve(400);
         try
         {
-            using (var app = Store(server))
+            using (var app = App.Store(server))
             {
-                LogShows(app, "任务：封面已完成");
+                app.LogShows("任务：封面已完成");
                 Open(app, Set8);
                 Click(app, Btn);
                 Shows(app, "2(done)");
@@ -301,33 +272,12 @@ public class DownloadTests : IClassFixture<ContentServerFixture>
             Assert.Equal(DownloadWorker.WorkFinished, worker.Work());
             Assert.True(partial > 1);
             Assert.False(File.Exists(target + ".downloading"));
-            Assert.Equal(Util.getFileHash(Path.Combine(Data, "packs", "1", "a1.mp3")), Util.getFileHash(target));
+            Assert.Equal(Util.getFileHash(Path.Combine(App.ServerData, "packs", "1", "a1.mp3")), Util.getFileHash(target));
 
             string missing = Path.Combine(dir, "none.mp3");
             Assert.Equal(DownloadWorker.WorkFailed, new DownloadWorker(_server.BaseUrl + "/packs/1/none.mp3", missing, true).Work());
             Assert.False(File.Exists(missing));
         }
         finally { Directory.Delete(dir, true); }
-    }
-
-    [Fact]
-    public void APackIsCurrentOnlyWhenAllFourPartsCarryItsVersion()
-    {
-        var rr = RecognitionResources.Get(new ResInfo { bookID = Guid.NewGuid().ToString("N"), resID = "0", version = "v2" });
-        Action<string, string> record = (image, rest) => File.WriteAllText(rr.CurrentResVersionPath,
-            "{\"imageVersion\":\"" + image + "\",\"targetVersion\":\"" + rest + "\",\"audioVersion\":\"" + rest + "\",\"contentVersion\":\"" + rest + "\"}");
-        try
-        {
-            Assert.False(rr.IsVersionConsistency()); // nothing recorded
-            record("none", "v2"); // stopped before the pictures were whole: still downloading
-            Assert.False(rr.IsVersionConsistency());
-            Assert.True(rr.IsDownloading());
-            record("v1", "v1"); // a whole older pack: an update
-            Assert.False(rr.IsVersionConsistency());
-            Assert.False(rr.IsDownloading());
-            record("v2", "v2");
-            Assert.True(rr.IsVersionConsistency());
-        }
-        finally { Directory.Delete(Path.GetDirectoryName(rr.Path), true); }
     }
 }

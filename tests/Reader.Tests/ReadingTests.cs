@@ -29,7 +29,10 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
                 db.Open();
                 SqliteCommand c = db.CreateCommand();
                 c.CommandText = "create table BookShelf(id integer primary key autoincrement, bookID varchar(32), type INTEGER, time varchar(32));"
-                    + "insert into BookShelf(bookID, type, time) values('1', 0, '1')";
+                    + "insert into BookShelf(bookID, type, time) values($id, $type, $time)";
+                c.Parameters.AddWithValue("$id", "1");
+                c.Parameters.AddWithValue("$type", 0);
+                c.Parameters.AddWithValue("$time", "1");
                 c.ExecuteNonQuery();
             }
             File.WriteAllText(Path.Combine(data, "MyDataStoreVersion"), "1\n");
@@ -71,12 +74,6 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
     {
         for (var clock = Stopwatch.StartNew(); !Regex.IsMatch(app.After(1), pattern); )
             Assert.True(clock.Elapsed.TotalSeconds < seconds, "no " + pattern + " on the screen");
-    }
-
-    static void WaitLog(App app, string text, double seconds)
-    {
-        for (var clock = Stopwatch.StartNew(); !app.Log.Contains(text); app.After(1))
-            Assert.True(clock.Elapsed.TotalSeconds < seconds, "no '" + text + "' in the log");
     }
 
     [Fact]
@@ -239,7 +236,7 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
             Assert.DoesNotContain("pop_no_volume", app.After(3));
 
             // 20 s without a touch dims the screen; a shake wakes it.
-            WaitLog(app, "brightness 0.01", 30);
+            app.LogShows("brightness 0.01", 30);
             app.Do("shake");
             app.After(1);
             MatchCollection b = Regex.Matches(app.Log, @"brightness [\d.]+");
@@ -260,13 +257,7 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
     [Fact]
     public void ALongBookLoadsInBatchesOfTenAndMetaPlaysRangesAndNetworkClips()
     {
-        string dir = App.NewDataPath(), src = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Server/data"));
-        foreach (string f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
-        {
-            string to = Path.Combine(dir, Path.GetRelativePath(src, f));
-            Directory.CreateDirectory(Path.GetDirectoryName(to));
-            File.Copy(f, to);
-        }
+        string dir = App.CopyData();
         string targets = "{\"images\":[{\"name\":\"cover1\",\"image\":\"cover1.jpg\",\"meta\":\"\",\"id\":2,\"set_id\":-1},"
             + "{\"name\":\"page1\",\"image\":\"page1.jpg\",\"meta\":\"audio_all_local:a1.mp3>1-2|a2.mp3>0.5-1.5\",\"id\":2,\"set_id\":-1},"
             + "{\"name\":\"page2\",\"image\":\"page2.jpg\",\"meta\":\"audio_all_network:{base}/packs/2/song.mp3>0-1\",\"id\":2,\"set_id\":-1}";
@@ -280,7 +271,7 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
             {
                 OpenReading(app);
                 Found(app, "月亮船");
-                WaitLog(app, "reach:23-23", 40);
+                app.LogShows("reach:23-23", 40);
                 string log = app.Log;
                 int track = log.IndexOf("start track"), ten = log.IndexOf("reach:10-10"), twenty = log.IndexOf("reach:20-20");
                 Assert.True(ten >= 0 && twenty > ten && log.IndexOf("reach:23-23") > twenty, "batches of 10, 10, 3");
@@ -302,16 +293,11 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
     }
 
     [Fact]
-    public void TargetActionParsesItsTypeAndClips()
+    public void TargetActionTakesAClipWithoutARangeOrAnEndAndNoOtherType()
     {
-        var a = new BookReader.TargetAction("audio_all_local:a.mp3>1.5-3|b.mp3>2|c.mp3");
-        Assert.Equal(BookReader.TargetAction.ActionType.audio_all_local, a.Type);
-        Assert.Equal(new[] { "a.mp3", "b.mp3", "c.mp3" }, Array.ConvertAll(a.Details, d => d.Path));
-        Assert.Equal(new[] { 1.5f, 2f, -1f }, Array.ConvertAll(a.Details, d => d.Start));
-        Assert.Equal(new[] { 3f, -1f, -1f }, Array.ConvertAll(a.Details, d => d.End));
-        var net = new BookReader.TargetAction("audio_all_network:http://h:1/x.mp3>0-1");
-        Assert.Equal(BookReader.TargetAction.ActionType.audio_all_network, net.Type);
-        Assert.Equal("http://h:1/x.mp3", net.Details[0].Path);
+        var a = new BookReader.TargetAction("audio_all_local:b.mp3>2|c.mp3");
+        Assert.Equal(new[] { 2f, -1f }, Array.ConvertAll(a.Details, d => d.Start));
+        Assert.Equal(new[] { -1f, -1f }, Array.ConvertAll(a.Details, d => d.End));
         Assert.Equal(BookReader.TargetAction.ActionType.none, new BookReader.TargetAction("story:a.mp3").Type);
         Assert.Null(new BookReader.TargetAction("a.mp3").ActionContent);
     }

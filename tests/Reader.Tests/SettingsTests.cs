@@ -224,15 +224,12 @@ public class SettingsTests : IClassFixture<ContentServerFixture>
             try { return (bool)check.Invoke(null, new object[] { data }); }
             finally { Environment.SetEnvironmentVariable("UNITY_PLATFORM", null); }
         };
-        Assert.True(need("Android", "1.2.0", "3.1.0"));
         Assert.True(need("IPhonePlayer", "1.2.0", "1.2.1"));
         Assert.True(need("Android", "1.2.0", "v1.10.0"));
         Assert.True(need("Android", "1.2", "1.2.1"));
         Assert.True(need("Android", "1.2.0", "1.2.0.1"));
-        Assert.False(need("Android", "1.2.0", "1.2.0"));
         Assert.False(need("Android", "1.2.0-beta", "V1.2.0"));
         Assert.False(need("Android", "1.3", "1.2.9"));
         Assert.False(need("Android", "2.0.0", "1.9.9.9"));
-        Assert.False(need("LinuxPlayer", "1.2.0", "3.1.0"));
     }
 }

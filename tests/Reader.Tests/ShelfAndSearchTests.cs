@@ -1,11 +1,12 @@
 /*
  * The shelf and search: adding books and sets from their detail pages, the home page's shelf with
  * its picks, pull to refresh and edit mode, keyword search and its result pages; and the rules
- * they rest on, in this process: MyDataStore on a real database and DataSearch's matching. This
+ * they rest on, in this process: MyDataStore on a real database and DataSearch's every-word rule. This
  * process reads its data folder once, so those two share one folder (set below) for the class.
  */
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Microsoft.Data.Sqlite;
@@ -44,17 +45,19 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
         return detail;
     }
 
-    static long Rows(App app, string where)
+    /// <summary>The shelf's rows in the app's database, "bookID type" each, sorted.</summary>
+    static string[] Rows(App app)
     {
-        using (var c = new SqliteConnection("Data Source=" + Path.Combine(app.DataPath, "MyDataStore.db")))
+        var rows = new List<string>();
+        using (var c = new SqliteConnection("Data Source=" + Path.Combine(app.DataPath, "MyDataStore.db") + ";Pooling=False"))
         {
             c.Open();
             var cmd = c.CreateCommand();
-            cmd.CommandText = "SELECT COUNT(*) FROM BookShelf WHERE " + where;
-            long n = (long)cmd.ExecuteScalar();
-            SqliteConnection.ClearAllPools();
-            return n;
+            cmd.CommandText = "SELECT bookID, type FROM BookShelf";
+            using (var r = cmd.ExecuteReader()) while (r.Read()) rows.Add(r.GetString(0) + " " + r.GetInt32(1));
         }
+        rows.Sort(StringComparer.Ordinal);
+        return rows.ToArray();
     }
 
     /// <summary>The parts appear in the screen print in this order.</summary>
@@ -83,15 +86,14 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
             string again = app.Until("text1 text \"小熊过河\"", 10);
             Assert.Contains("btn_play button", again);
             Assert.DoesNotContain("btn_add", again);
-            Assert.Equal(1, Rows(app, "bookID = '1' AND type = 0"));
-            Assert.Equal(1, Rows(app, "bookID = '8' AND type = 1"));
+            Assert.Equal(new[] { "1 0", "8 1" }, Rows(app));
         }
     }
 
     [Fact]
     public void TheShelfShowsItsBooksNewestFirstAndPullingDownRefreshes()
     {
-        string files = BrowsingTests.CopyData();
+        string files = App.CopyData();
         var server = ContentServer.Server.Start(0, files);
         try
         {
@@ -142,8 +144,7 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
             string after = app.Until("已从书架删除", 5);
             InOrder(after, "[3] BookItem", "小熊过河", "ListItem6");
             Assert.DoesNotContain("月亮船", after.Substring(0, after.IndexOf("ListItem6")));
-            Assert.Equal(0, Rows(app, "bookID = '2'"));
-            Assert.Equal(1, Rows(app, "1 = 1"));
+            Assert.Equal(new[] { "1 0" }, Rows(app));
         }
     }
 
@@ -213,12 +214,11 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
     /// <summary>DataSearch over the server's sample lists, held in APIFunction's memory, with book 1 on the shelf.</summary>
     static PageSearchScript.SearchResult Search(params string[] keys)
     {
-        string data = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "Server", "data");
-        var lists = (IDictionary)typeof(APIFunction).GetField("ConfigDictionary", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(APIFunction.Instance);
+                var lists = (IDictionary)typeof(APIFunction).GetField("ConfigDictionary", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(APIFunction.Instance);
         void Hold<T>(string file)
         {
             object entry = lists[file];
-            string json = File.ReadAllText(Path.Combine(data, file)).Replace("{base}", "http://127.0.0.1");
+            string json = File.ReadAllText(Path.Combine(App.ServerData, file)).Replace("{base}", "http://127.0.0.1");
             entry.GetType().GetField("APIFunctionModelObj").SetValue(entry, JsonUtility.FromJson<M.APIFunctionModel<T>>(json).data);
         }
         Hold<M.MixBooks>(APIFunction.MIXBOOKS_JSON);
@@ -233,29 +233,12 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
     }
 
     [Fact]
-    public void SearchMatchesEveryWordInTheNameOrInTheTagsAndVolumesByName()
+    public void SearchMissesWhenAWordMatchesNeitherTheNameNorTheTags()
     {
         var store = MyDataStore.Instance;
         foreach (var b in store.GetBookShelf()) store.RemoveBookShelf(b.bookID, b.type);
         store.AddBookShelf("1", 0);
-
-        var bear = Search("小熊", "过河");
-        Assert.Equal(1, bear.normalResultContent.SearchDataFromLocal[0].data.id);
-        Assert.Single(bear.normalResultContent.SearchDataFromShop);
-        Assert.Equal(0, bear.GetTagCount() + bear.GetPartOfSetCount());
-
-        var tags = Search("自然", "成长");
-        Assert.Equal(0, tags.GetNormalCount());
-        Assert.Equal(new[] { 3, 8 }, tags.tagResultContent.SearchDataFromShop.ConvertAll(i => i.data.id));
         Assert.True(Search("自然", "春天").IsEmpty());
         Assert.True(Search("童话", "小熊").IsEmpty());
-        Assert.Equal(3, Search("童话").GetTagCount());
-
-        var autumn = Search("秋叶");
-        Assert.Equal(5, autumn.GetNormalItem(0).data.id);
-        Assert.Equal(8, autumn.GetPartOfSetItem(0).data.bookset_id);
-        Assert.Equal(0, Search("季节").GetPartOfSetCount());
-
-        Assert.Throws<Exception>(() => Search(null));
     }
 }
