@@ -359,11 +359,13 @@ public static string ImgCachePath;
 
         // The thumbnail name joins the URL's hash with the truncated width. Widths 200 and 200.7
         // share "hash_200", while width 300 gets its own file.
-        return string.Empty + url.GetHashCode() + "_" + (int)this.width;
+        return GetImageFileName(url) + "_" + (int)this.width;
     }
     private string GetImageFileName(string url)
     {
-        return string.Empty + url.GetHashCode();
+        // The URL's MD5, so a later run finds the file under the same name.
+        using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+            return BitConverter.ToString(md5.ComputeHash(Encoding.UTF8.GetBytes(url))).Replace("-", string.Empty).ToLowerInvariant();
     }
 
     public void Cancel()

@@ -2,10 +2,11 @@
  * Jobs 3-5, browsing: the store home, classification and category lists, theme, new-books and tag
  * lists, book, set and goods details, the reload overlay offline; and the rules they rest on: a
  * list is fetched again only when the manifest's version of it changes, the fallbacks (network,
- * saved copy, bundled copy) and the reset after an app update.
+ * saved copy, bundled copy), pictures found again in the image cache, and the reset after an app update.
  */
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using Xunit;
 
 public class BrowsingTests : IClassFixture<ContentServerFixture>
@@ -20,6 +21,18 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
     }
 
     static void Back(App app, string page) { app.Do("wait 0.5", "click " + page + "/topBar/btn_back", "wait 0.5"); }
+
+    /// <summary>Waits until every web picture on the screen is loaded (shows its size), and returns that screen.</summary>
+    static string Pictures(App app)
+    {
+        for (int i = 0; ; i++)
+        {
+            string s = app.After(0.5);
+            int shown = Regex.Matches(s, @"loader url=http\S+ \[\d+x\d+\]").Count;
+            if (shown > 0 && shown == Regex.Matches(s, "loader url=http").Count) return s;
+            Assert.True(i < 40, "the pictures did not load:\n" + s);
+        }
+    }
 
     [Fact]
     public void StoreHomeTurnsItsBannersAndOpensWhatEachEntryNames()
@@ -164,13 +177,23 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
     {
         string files = App.CopyData(), data = App.NewDataPath();
         var server = ContentServer.Server.Start(0, files);
+        var requests = new StringWriter();
+        server.Log = TextWriter.Synchronized(requests);
         try
         {
-            using (var app = App.Store(server, data)) app.LogShows("store.json use network");
+            using (var app = App.Store(server, data))
+            {
+                app.LogShows("store.json use network");
+                Pictures(app);
+            }
+            int before = requests.ToString().Length;
             using (var app = App.Store(server, data))
             {
                 app.LogShows("store.json use local");
                 Assert.Contains("store.json old version", app.Log);
+                // the pictures come from the image cache
+                Pictures(app);
+                Assert.DoesNotContain("GET /img/", requests.ToString().Substring(before));
             }
             string store = Path.Combine(files, "store.json");
             File.WriteAllText(store, File.ReadAllText(store).Replace("精选好物", "好物推荐"));
@@ -191,12 +214,17 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
         string url = server.VersionUrl;
         try
         {
-            using (var app = App.Store(server, data)) app.LogShows("store.json use network");
+            using (var app = App.Store(server, data))
+            {
+                app.LogShows("store.json use network");
+                Pictures(app);
+            }
         }
         finally { server.Stop(); }
         using (var app = App.Store(null, data, ("READER_CONFIG_URL", url)))
         {
             app.LogShows("store.json use local");
+            Assert.Contains("banner_1.jpg [480x200]", Pictures(app));
             Assert.Contains("version use local", app.Log);
         }
         using (var app = App.Store(null, fresh, ("READER_CONFIG_URL", url)))
