@@ -116,9 +116,10 @@ namespace UnityEngine
         {
             if (_activeSelf == value) return;
             bool was = activeInHierarchy;
+            // Deactivating disables the subtree's components while they are still active, as Unity does.
+            if (was && !value) Player.ActivationChanged(this, false);
             _activeSelf = value;
-            bool now = activeInHierarchy;
-            if (was != now) Player.ActivationChanged(this, now);
+            if (!was && activeInHierarchy) Player.ActivationChanged(this, true);
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }

@@ -1,6 +1,6 @@
 /*
  * Job 1, the start: the splash and its skip, the first-run intro video, the nav bar's tabs, and the
- * back key on Android.
+ * back key on Android (also during the intro).
  */
 using Xunit;
 
@@ -66,12 +66,22 @@ public class StartTests : IClassFixture<ContentServerFixture>
     }
 
     [Fact]
-    public void BackKeyOnAndroidAsksOnceThenExits()
+    public void BackKeyOnAndroidClosesTheIntroAndPagesThenAsksOnceThenExits()
     {
         using (var app = new App(_server, null, ("UNITY_PLATFORM", "Android")))
         {
-            app.Until("video Page_Video: end intro", 10);
-            app.Do("wait 1", "back");
+            app.Until("video Page_Video: play intro", 10);
+            app.Do("wait 0.5", "back");
+            app.Until("video Page_Video: stop intro", 3);
+            // past the clip's end, the pages still open
+            app.Do("wait 3", "click Page_Index/nav_bar/btn2");
+            app.Until("btn2 button \"书城\" button=1(down)", 5);
+            app.Do("wait 0.5", "click Page_Store/action_bar/btn_mine");
+            app.Until("Page_Setting component", 5);
+            Assert.DoesNotContain("[Exception]", app.Log);
+            app.Do("wait 0.5", "back");
+            Assert.DoesNotContain("Page_Setting", app.After(1));
+            app.Do("back");
             Assert.Contains("再点一次回到桌面", app.Until("再点一次回到桌面", 3));
             app.Do("back");
             Assert.True(app.Exited(5), "a second back within 2 s exits the app");
