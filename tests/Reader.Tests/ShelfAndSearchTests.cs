@@ -175,7 +175,7 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
             app.Until("尚未收录此书，敬请期待", 10);
             app.Do("type Page_Search/inputView/input", "enter");
             app.After(1);
-            for (int i = 0; i < 50 && !app.Log.Contains("搜索出错"); i++) System.Threading.Thread.Sleep(100);
+            app.LogShows("搜索出错", 5);
             Assert.Contains("[Log] 搜索出错：System.Exception: 未准备好 keys null", app.Log);
             Assert.DoesNotContain("[Exception]", app.Log);
             app.Do("wait 0.3", "click Page_Search/inputView/btn_del");
