@@ -233,8 +233,8 @@ public class PageLoginScript : FairyGUIPage
         form.AddField("user_name", userInfo.NickName);
         form.AddField("avatar", userInfo.Avatar);
         form.AddField("data", "{\"gender\":"+ userInfo.Gender+
-            (string.IsNullOrEmpty(userInfo.Phone) ? string.Empty :",\"phone\":"+userInfo.Phone)+
-            (string.IsNullOrEmpty(userInfo.Email) ? string.Empty : ",\"email\":" + userInfo.Email)+
+            (string.IsNullOrEmpty(userInfo.Phone) ? string.Empty :",\"phone\":"+MiniJSON.jsonEncode(userInfo.Phone))+
+            (string.IsNullOrEmpty(userInfo.Email) ? string.Empty : ",\"email\":" + MiniJSON.jsonEncode(userInfo.Email))+
             "}");
         temp_user_id = userInfo.UserId;
         ObservableWWW.PostWWW(LoginApiUrl + "/api/register", form).Subscribe(

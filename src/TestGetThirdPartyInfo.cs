@@ -210,8 +210,8 @@ public class TestGetThirdPartyInfo : MonoBehaviour
         formData.AddField("user_name", userInfo.NickName);
         formData.AddField("avatar", userInfo.Avatar);
         formData.AddField("data", "{\"gender\":" + userInfo.Gender +
-        (string.IsNullOrEmpty(userInfo.Phone) ? string.Empty : ",\"phone\":" + userInfo.Phone) +
-        (string.IsNullOrEmpty(userInfo.Email) ? string.Empty : ",\"email\":" + userInfo.Email) + "}");
+        (string.IsNullOrEmpty(userInfo.Phone) ? string.Empty : ",\"phone\":" + MiniJSON.jsonEncode(userInfo.Phone)) +
+        (string.IsNullOrEmpty(userInfo.Email) ? string.Empty : ",\"email\":" + MiniJSON.jsonEncode(userInfo.Email)) + "}");
         var www = UnityWebRequest.Post(LoginApiUrl + "/api/register", formData);
         yield return www.SendWebRequest();
         if (www.isNetworkError || www.isHttpError)

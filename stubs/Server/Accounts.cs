@@ -104,7 +104,7 @@ namespace ContentServer
             string type = Get(form, "identity_type"), identifier = Get(form, "identifier");
             if (type == "" || identifier == "" || Find(type, identifier) != null)
                 return Result(201, "注册失败");
-            // data is the client's JSON-like text: {"gender":1,"phone":...,"email":...}, strings unquoted
+            // data is the client's JSON text: {"gender":1,"phone":"...","email":"..."}
             string extra = Get(form, "data");
             int gender;
             int.TryParse(Value(extra, "gender"), out gender);
