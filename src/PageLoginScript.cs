@@ -51,7 +51,7 @@ public class PageLoginScript : FairyGUIPage
             MyLog("get user info result :");
             MyLog(MiniJSON.jsonEncode(result));
 
-            MyLog("AuthInfo:" + MiniJSON.jsonEncode(ssdk.GetAuthInfo(PlatformType.QQ)));
+            MyLog("AuthInfo:" + MiniJSON.jsonEncode(ssdk.GetAuthInfo(type)));
 
             MyLog("Get userInfo success !Platform :" + type);
             FairyGUIUtil.ToastCenter("分享成功", 2);
