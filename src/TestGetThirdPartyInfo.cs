@@ -162,6 +162,7 @@ public class TestGetThirdPartyInfo : MonoBehaviour
                 Debug.Log("103：token无效(第三方登录不应该出现)");
             }
         }
+        www.Dispose();
     }
 
     IEnumerator Login(UserInfo userInfo)
@@ -234,6 +235,7 @@ public class TestGetThirdPartyInfo : MonoBehaviour
                 Debug.Log("201：注册失败");
             }
         }
+        www.Dispose();
     }
 
     IEnumerator GetUserInfo(UserInfo userInfo)
@@ -274,6 +276,7 @@ public class TestGetThirdPartyInfo : MonoBehaviour
             }
         }
 
+        www.Dispose();
     }
 
 }
