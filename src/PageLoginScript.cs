@@ -51,7 +51,7 @@ public class PageLoginScript : FairyGUIPage
             MyLog("get user info result :");
             MyLog(MiniJSON.jsonEncode(result));
 
-            MyLog("AuthInfo:" + MiniJSON.jsonEncode(ssdk.GetAuthInfo(PlatformType.QQ)));
+            MyLog("AuthInfo:" + MiniJSON.jsonEncode(ssdk.GetAuthInfo(type)));
 
             MyLog("Get userInfo success !Platform :" + type);
             FairyGUIUtil.ToastCenter("分享成功", 2);
@@ -233,8 +233,8 @@ public class PageLoginScript : FairyGUIPage
         form.AddField("user_name", userInfo.NickName);
         form.AddField("avatar", userInfo.Avatar);
         form.AddField("data", "{\"gender\":"+ userInfo.Gender+
-            (string.IsNullOrEmpty(userInfo.Phone) ? string.Empty :",\"phone\":"+userInfo.Phone)+
-            (string.IsNullOrEmpty(userInfo.Email) ? string.Empty : ",\"email\":" + userInfo.Email)+
+            (string.IsNullOrEmpty(userInfo.Phone) ? string.Empty :",\"phone\":"+MiniJSON.jsonEncode(userInfo.Phone))+
+            (string.IsNullOrEmpty(userInfo.Email) ? string.Empty : ",\"email\":" + MiniJSON.jsonEncode(userInfo.Email))+
             "}");
         temp_user_id = userInfo.UserId;
         ObservableWWW.PostWWW(LoginApiUrl + "/api/register", form).Subscribe(

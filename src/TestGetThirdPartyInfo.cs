@@ -162,6 +162,7 @@ public class TestGetThirdPartyInfo : MonoBehaviour
                 Debug.Log("103：token无效(第三方登录不应该出现)");
             }
         }
+        www.Dispose();
     }
 
     IEnumerator Login(UserInfo userInfo)
@@ -210,8 +211,8 @@ public class TestGetThirdPartyInfo : MonoBehaviour
         formData.AddField("user_name", userInfo.NickName);
         formData.AddField("avatar", userInfo.Avatar);
         formData.AddField("data", "{\"gender\":" + userInfo.Gender +
-        (string.IsNullOrEmpty(userInfo.Phone) ? string.Empty : ",\"phone\":" + userInfo.Phone) +
-        (string.IsNullOrEmpty(userInfo.Email) ? string.Empty : ",\"email\":" + userInfo.Email) + "}");
+        (string.IsNullOrEmpty(userInfo.Phone) ? string.Empty : ",\"phone\":" + MiniJSON.jsonEncode(userInfo.Phone)) +
+        (string.IsNullOrEmpty(userInfo.Email) ? string.Empty : ",\"email\":" + MiniJSON.jsonEncode(userInfo.Email)) + "}");
         var www = UnityWebRequest.Post(LoginApiUrl + "/api/register", formData);
         yield return www.SendWebRequest();
         if (www.isNetworkError || www.isHttpError)
@@ -234,6 +235,7 @@ public class TestGetThirdPartyInfo : MonoBehaviour
                 Debug.Log("201：注册失败");
             }
         }
+        www.Dispose();
     }
 
     IEnumerator GetUserInfo(UserInfo userInfo)
@@ -274,6 +276,7 @@ public class TestGetThirdPartyInfo : MonoBehaviour
             }
         }
 
+        www.Dispose();
     }
 
 }
