@@ -333,7 +333,8 @@ public class ContentPlayer : MonoBehaviour, PlayerInterface
                 if (www.error != null)
                 {
                     Debug.Log("网络错误，加载音频失败：" + www.error);
-                    break;
+                    Stop();
+                    yield break;
                 }
                 Debug.Log("音频加载完成");
                 AudioClip ac = www.GetAudioClip(false, true);

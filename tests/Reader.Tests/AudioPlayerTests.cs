@@ -227,6 +227,26 @@ public class AudioPlayerTests : IClassFixture<ContentServerFixture>
     }
 
     [Fact]
+    public void APartThatCannotLoadStopsTheStoryInsteadOfRepeatingIt()
+    {
+        var server = ContentServer.Server.Start(0);
+        try
+        {
+            using (var app = Detail(server))
+            {
+                Then(app, "play a0.mp3", "click Page_Detail/btn_sound");
+                // repeat one; the server goes away while the story streams, so its next part can't load
+                app.Do("wait 0.5", "click " + P + "btn_playmode", "wait 0.5", "click " + P + "btn_playmode");
+                server.Stop();
+                Then(app, "加载音频失败");
+                Assert.Contains("btn_play button c1=0(play)", app.After(0.5));
+                Assert.DoesNotContain("PlayContentAt", Since(app, () => app.After(3)));
+            }
+        }
+        finally { server.Stop(); }
+    }
+
+    [Fact]
     public void AtAStorysEndStoriesNotDownloadedAreSkipped()
     {
         using (var app = Detail(_server))
