@@ -375,7 +375,7 @@ public class IOSContentPlayer : MonoBehaviour, PlayerInterface
 
 
                     int curIndex = IOSContentPlayer.NativePlayer.GetCurIndex();
-                    if (_playList == null || curIndex >= _playList.Count)
+                    if (_playList == null || curIndex >= _playList.Count || (curIndex < 0 && !data.StartsWith("end")))
                     {
                         Debug.Log("有误");
                         if (_playList != null)

@@ -227,6 +227,20 @@ public class AudioPlayerTests : IClassFixture<ContentServerFixture>
     }
 
     [Fact]
+    public void OnIOSTheNativePlayersReportsUpdateThePage()
+    {
+        using (var app = Detail(_server, ("UNITY_PLATFORM", "IPhonePlayer")))
+        {
+            app.Do("wait 0.5", "click Page_Detail/btn_sound");
+            app.Until("btn_play button c1=1(pause)");
+            // the native player's UnitySendMessage: an update while it has no current story (index -1), then the end
+            app.Do("send Services InAppAudioPlayerReceived audio:playing", "send Services InAppAudioPlayerReceived audio:end");
+            Assert.Contains("c1=2(idle)", Item(app.Until("btn_play button c1=0(play)"), 0));
+            Assert.DoesNotContain("[Exception]", app.Log);
+        }
+    }
+
+    [Fact]
     public void APartThatCannotLoadStopsTheStoryInsteadOfRepeatingIt()
     {
         var server = ContentServer.Server.Start(0);
