@@ -96,7 +96,7 @@ public class VideoPlayerController:MonoBehaviour{
 
 			if(absolute){
 				videoPlayer.source = VideoSource.Url;
-				videoPlayer.url = videolist[CurVideoIndex];
+				videoPlayer.url = FileUtil.GetLocalFileScheme()+videolist[CurVideoIndex];
 				Debug.Log ("播放视频： "+videoPlayer.url);
 				videoPlayer.Prepare();
 			}else{

@@ -125,6 +125,9 @@ public class LoginAndTestSceneTests : IClassFixture<ContentServerFixture>
             Assert.Equal(2, Count(app.Output, "video Video: end intro"));
             Assert.Equal(2, Count(app.Output, "video Video: play intro"));
             app.Do("click Canvas/PlayVideoFiles");
+            // the list's first file goes by a file URL, as the next one will; only the two from Resources were before it
+            app.LogShows("播放视频： file:");
+            Assert.Equal(3, Count(app.Log, "播放视频： "));
             app.Until("video Video: play file:", 10);
             app.Do("touch", "touch");
             app.Until("video Video: stop file:", 5);
