@@ -258,7 +258,10 @@ public class AndroidContentPlayer : MonoBehaviour, PlayerInterface
 	}
 
     private void OnApplicationQuit() {
-        Clear();
+        if (Application.platform == RuntimePlatform.Android)
+        {
+            Clear();
+        }
     }
 
     public long GetCacheSize()
