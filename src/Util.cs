@@ -79,7 +79,7 @@ public static class Util
 		} else {
 			source.Stop ();
 		}
-		playAudioWithStreamingAssets (source, clip.StreamingAssetPath);
+		playAudioWithStreamingAssets (source, clip.StreamingAssetPath, volume);
 	}
 
 	public static void PlayMyAudioClip( AudioSource source, MyAudioClip clip, float volume = 1f )
@@ -93,23 +93,28 @@ public static class Util
 			return;
 		}
 		source.Stop ();
-		playAudioWithStreamingAssets (source, clip.StreamingAssetPath);
+		playAudioWithStreamingAssets (source, clip.StreamingAssetPath, volume);
 	}
 
-	public static void playAudioWithStreamingAssets(AudioSource _source, string path)
+	static System.Collections.Generic.Dictionary<AudioSource, IDisposable> _loading = new System.Collections.Generic.Dictionary<AudioSource, IDisposable> ();
+
+	public static void playAudioWithStreamingAssets(AudioSource _source, string path, float volume = 1f)
 	{
 		var source = _source;
 		Resources.UnloadUnusedAssets ();
-		// The request is asynchronous, so this returns before anything plays; the callback stops
-		// the source again, so the last download to finish is the one heard. Failures are only
-		// logged.
-		ObservableWWW
+		// The request is asynchronous, so this returns before anything plays; a newer request on
+		// the same source cancels one still loading, so the last clip asked for is the one heard.
+		// Failures are only logged.
+		IDisposable loading;
+		if (_loading.TryGetValue (source, out loading)) {
+			loading.Dispose ();
+		}
+		_loading[source] = ObservableWWW
 			.GetWWW (Path.Combine(FileUtil.GetStreamingPathForWWW(),  path))
 			.Subscribe (
 				www => {
 					source.Stop();
-					// Volume is fixed at 1 here whatever the caller passed.
-					source.volume = 1;
+					source.volume = volume;
 					source.clip = www.GetAudioClip();
 					source.minDistance = 1f;
 					source.maxDistance = 50f;
