@@ -79,7 +79,7 @@ public class PageVideo : FairyGUIPage
         }
         mVideoPlayer.Stop();
         mVideoPlayer.targetTexture = null;
-        rt.Release();
+        RenderTexture.ReleaseTemporary(rt);
         rt = null;
 
         GetComponentInParent<MainGUIScript>().BackPage(this);
