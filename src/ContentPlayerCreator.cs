@@ -18,7 +18,7 @@ public class ContentPlayerCreator : MonoBehaviour
     {
         // Reuses a player already on the object instead of adding a second component.
         Player = gameObject.GetComponent<T>();
-        if (Player == null)
+        if ((T)Player == null)
         {
             gameObject.AddComponent<T>();
             Player = gameObject.GetComponent<T>();
