@@ -249,7 +249,7 @@ public class PageAudioPlayerScript : FairyGUIPage {
                         sliderBar.GetChild("t2").text = formatLongToTimeStr(allDuration);
                         // While a drag is pending, the slider is left alone so the timer does not
                         // pull the grip away from the user's finger.
-                        if (progressBarChangeValue == -1) {
+                        if (progressBarChangeValue == -1 && allDuration > 0) {
                             sliderBar.value = ((float) currentPosition / (float) allDuration) * 100;
                         }
                     },
@@ -572,8 +572,8 @@ public class PageAudioPlayerScript : FairyGUIPage {
                     page.checkNetworkBeforePlay(page._playList.IndexOf(first));
                 }
             }
-            catch {
-                Debug.LogWarning("存在异常");
+            catch (Exception e) {
+                Debug.LogWarning("存在异常：" + e);
             }
             // The loading spinner is hidden even when the list handling throws.
             page.ShowLoading(false);
