@@ -123,6 +123,7 @@ public class UnityAudioPlayerController : MonoBehaviour, AudioPlayerController
                 currentAudioURL = audioPath;
                 _currentDetail = detail;
                 _audioSource.Stop();
+                Destroy(_audioSource.clip);
                 AudioClip clip = www.GetAudioClip(false, true);
                 _audioSource.clip = clip;
                 _audioSource.time = detail.Start;
