@@ -333,7 +333,8 @@ public class ContentPlayer : MonoBehaviour, PlayerInterface
                 if (www.error != null)
                 {
                     Debug.Log("网络错误，加载音频失败：" + www.error);
-                    break;
+                    Stop();
+                    yield break;
                 }
                 Debug.Log("音频加载完成");
                 AudioClip ac = www.GetAudioClip(false, true);
@@ -356,7 +357,7 @@ public class ContentPlayer : MonoBehaviour, PlayerInterface
                 }
                 float duration = end - audio.StartTime;
                 Debug.Log("本段音频时长：" + duration);
-                if (play)
+                if (_isPlaying)
                 {
                     _audioSource.Play();
                 }

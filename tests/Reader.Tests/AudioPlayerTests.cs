@@ -227,6 +227,40 @@ public class AudioPlayerTests : IClassFixture<ContentServerFixture>
     }
 
     [Fact]
+    public void OnIOSTheNativePlayersReportsUpdateThePage()
+    {
+        using (var app = Detail(_server, ("UNITY_PLATFORM", "IPhonePlayer")))
+        {
+            app.Do("wait 0.5", "click Page_Detail/btn_sound");
+            app.Until("btn_play button c1=1(pause)");
+            // the native player's UnitySendMessage: an update while it has no current story (index -1), then the end
+            app.Do("send Services InAppAudioPlayerReceived audio:playing", "send Services InAppAudioPlayerReceived audio:end");
+            Assert.Contains("c1=2(idle)", Item(app.Until("btn_play button c1=0(play)"), 0));
+            Assert.DoesNotContain("[Exception]", app.Log);
+        }
+    }
+
+    [Fact]
+    public void APartThatCannotLoadStopsTheStoryInsteadOfRepeatingIt()
+    {
+        var server = ContentServer.Server.Start(0);
+        try
+        {
+            using (var app = Detail(server))
+            {
+                Then(app, "play a0.mp3", "click Page_Detail/btn_sound");
+                // repeat one; the server goes away while the story streams, so its next part can't load
+                app.Do("wait 0.5", "click " + P + "btn_playmode", "wait 0.5", "click " + P + "btn_playmode");
+                server.Stop();
+                Then(app, "加载音频失败");
+                Assert.Contains("btn_play button c1=0(play)", app.After(0.5));
+                Assert.DoesNotContain("PlayContentAt", Since(app, () => app.After(3)));
+            }
+        }
+        finally { server.Stop(); }
+    }
+
+    [Fact]
     public void AtAStorysEndStoriesNotDownloadedAreSkipped()
     {
         using (var app = Detail(_server))
