@@ -357,7 +357,7 @@ public class ContentPlayer : MonoBehaviour, PlayerInterface
                 }
                 float duration = end - audio.StartTime;
                 Debug.Log("本段音频时长：" + duration);
-                if (_isPlaying)
+                if (play && _isPlaying)
                 {
                     _audioSource.Play();
                 }
