@@ -165,7 +165,6 @@ namespace UnityEngine
     public class WWW : CustomYieldInstruction, IDisposable
     {
         readonly Task<WebResult> _task;
-        Texture2D _texture;
         public string url { get; }
 
         public WWW(string url) : this(url, null, null) { }
@@ -185,16 +184,18 @@ namespace UnityEngine
         public byte[] bytes { get { return Result?.data ?? new byte[0]; } }
         public string text { get { return Result == null ? string.Empty : Encoding.UTF8.GetString(Result.data); } }
         public Dictionary<string, string> responseHeaders { get { return Result?.headers ?? new Dictionary<string, string>(); } }
+        /// <summary>
+        /// As in Unity, each read decodes a new texture; an HTTP error's body decodes too (to the
+        /// placeholder when it is no picture), and only a network error gives null.
+        /// </summary>
         public Texture2D texture
         {
             get
             {
-                if (_texture == null && Result != null && Result.error == null)
-                {
-                    _texture = new Texture2D(2, 2);
-                    _texture.LoadImage(Result.data);
-                }
-                return _texture;
+                if (Result == null || Result.networkError) return null;
+                var texture = new Texture2D(2, 2);
+                texture.LoadImage(Result.data);
+                return texture;
             }
         }
         public AudioClip GetAudioClip() { return GetAudioClip(false, false); }
