@@ -499,7 +499,10 @@ public static string ImgCachePath;
         {
             observer.OnError(new Exception(www.error));
         }
-        if (www == null || www.texture == null || CurDisposable == null)
+        // Each read of www.texture decodes a new texture, so it is read once; after an error there
+        // is no picture to show, only the placeholder, so it is not read at all.
+        Texture2D wwwTexture = www.error == null ? www.texture : null;
+        if (www == null || wwwTexture == null || CurDisposable == null)
         {
             complete();
             onExternalLoadFailed();
@@ -520,16 +523,16 @@ public static string ImgCachePath;
             // Example with loader width 300: a 1200x800 image is shrunk to 300x200 and JPG-encoded
             // as the thumbnail, while a 250-wide image reuses its raw bytes. The texture is shown
             // before the bytes are emitted for saving.
-            if (this.width >= www.texture.width)
+            if (this.width >= wwwTexture.width)
             {
                 temp.thumb = www.bytes;
-                this.onExternalLoadSuccess(new NTexture(www.texture));
+                this.onExternalLoadSuccess(new NTexture(wwwTexture));
                 complete();
-                AddToMemoryCacheTextureList(tempUrl, www.texture);
+                AddToMemoryCacheTextureList(tempUrl, wwwTexture);
             }
             else
             {
-                Texture2D tempTex1 = ResizeTexture(www.texture, this.width);
+                Texture2D tempTex1 = ResizeTexture(wwwTexture, this.width);
                 this.onExternalLoadSuccess(new NTexture(tempTex1));
                 complete();
                 AddToMemoryCacheTextureList(tempUrl, tempTex1);

@@ -58,6 +58,20 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
     }
 
     [Fact]
+    public void APictureMissingOnTheServerLeavesNoLoadingMark()
+    {
+        string files = App.CopyData();
+        File.Delete(Path.Combine(files, "img", "thumb_9.jpg"));
+        var server = ContentServer.Server.Start(0, files);
+        try
+        {
+            using (var app = App.Store(server))
+                Assert.DoesNotContain("passage", Pictures(app));
+        }
+        finally { server.Stop(); Directory.Delete(files, true); }
+    }
+
+    [Fact]
     public void ClassificationOpensACategoryWithItsBooksTagsAndScores()
     {
         using (var app = new App(_server))
