@@ -463,11 +463,12 @@ public static string ImgCachePath;
     }
     private void LoadFromWWW(string url)
     {
-        // Cold observable: nothing is downloaded until the queue subscribes. ObserveOn(ThreadPool)
-        // delivers the result, and so the file writes, off the main thread.
+        // Cold observable: nothing is downloaded until the queue subscribes. ObserveOn(MainThread)
+        // delivers the result, and so the file writes and the shared index, on the main thread,
+        // where the loader and the cache sweep touch them too.
         IObservable<LoadFromWWW_TempData> tempObssrvable1 = Observable
         .FromCoroutine<LoadFromWWW_TempData>((observer, cancellationToken) => LoadFromWWW_Enumerator(url, observer, cancellationToken))
-        .ObserveOn(Scheduler.ThreadPool);
+        .ObserveOn(Scheduler.MainThread);
 
         // At most one pending job per loader: any earlier one is flagged before the new one is
         // enqueued.
