@@ -68,10 +68,11 @@ public class GComUtil {
                 remain.Remove(tags[i]);
                 t.text = str;
                 // On overflow, tags are dropped from the end, including the one just added, until
-                // the text plus "..." fits; e.g. "A，BB，CCC" becomes "A，BB...".
+                // the text plus "..." fits; e.g. "A，BB，CCC" becomes "A，BB...". The first tag has
+                // no "，" before it, so dropping it leaves only "...".
                 if (t.textHeight > t.height) {
                     for (int j = ta.Count - 1; j >= 0; j--) {
-                        str = str.Substring(0, str.Length - ta[j].Length - "，".Length);
+                        str = str.Substring(0, Mathf.Max(0, str.Length - ta[j].Length - "，".Length));
                         t.text = str + "...";
                         remain.Add(ta[j]);
                         ta.RemoveAt(j);

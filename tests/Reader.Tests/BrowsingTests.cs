@@ -74,19 +74,28 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
     [Fact]
     public void ClassificationOpensACategoryWithItsBooksTagsAndScores()
     {
-        using (var app = new App(_server))
+        // the second book's first tag fills its line by itself
+        string files = App.CopyData(), books = Path.Combine(files, "category", "1.json");
+        File.WriteAllText(books, File.ReadAllText(books).Replace("睡前故事", "适合三到六岁孩子在睡前和爸爸妈妈一起读的童话故事"));
+        var server = ContentServer.Server.Start(0, files);
+        try
         {
-            app.Until("video Page_Video: end intro", 20);
-            app.Do("wait 1", "click Page_Index/nav_bar/btn4");
-            string list = app.Until("科普自然");
-            Assert.Contains("[0] ListItem3 component", list);
-            Assert.Contains("title text \"童话故事\"", list);
-            string category = Open(app, "Page_Classification/list/0", "秋叶飘飘");
-            Assert.Contains("\nPage_Category component", category);
-            Assert.Contains("text2 text \"童话，动物\"", category);
-            Assert.Contains("text1 text \"9.6\"", category);
-            Assert.Contains("BookShelfSearchSeparator_NoMore", category);
+            using (var app = new App(server))
+            {
+                app.Until("video Page_Video: end intro", 20);
+                app.Do("wait 1", "click Page_Index/nav_bar/btn4");
+                string list = app.Until("科普自然");
+                Assert.Contains("[0] ListItem3 component", list);
+                Assert.Contains("title text \"童话故事\"", list);
+                string category = Open(app, "Page_Classification/list/0", "秋叶飘飘");
+                Assert.Contains("\nPage_Category component", category);
+                Assert.Contains("text2 text \"童话，动物\"", category);
+                Assert.Contains("text2 text \"...\"", category);
+                Assert.Contains("text1 text \"9.6\"", category);
+                Assert.Contains("BookShelfSearchSeparator_NoMore", category);
+            }
         }
+        finally { server.Stop(); Directory.Delete(files, true); }
     }
 
     [Fact]
