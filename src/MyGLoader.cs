@@ -222,7 +222,8 @@ public static string ImgCachePath;
     private void AddToCacheList(string url, string file_name)
     {
         // Registers a cache file name in the index. A known name only gets a fresh .t stamp; a new
-        // name is added to the dictionary and appended to the index file as one JSON line.
+        // name is added to the dictionary, appended to the index file as one JSON line and stamped
+        // too, so the sweep finds its age and deletes the file rather than only its entry.
         FileCacheData _item = new FileCacheData();
         _item.save_name = file_name;
         _item.time = DateTime.Now.ToFileTime() + string.Empty;
@@ -243,6 +244,7 @@ public static string ImgCachePath;
         _w.WriteLine(_str);
         _w.Close();
         _w.Dispose();
+        UpdateCacheList(file_name);
     }//END
 
     protected override void LoadExternal()

@@ -218,6 +218,10 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
                 Pictures(app);
                 Assert.DoesNotContain("GET /img/", requests.ToString().Substring(before));
             }
+            // each picture that the cache keeps stays in its index, so that the sweep deletes it once unused for 3 days
+            string cache = Path.Combine(data, "img", "Cache"), index = File.ReadAllText(Path.Combine(cache, "cacheData"));
+            foreach (string f in Directory.GetFiles(cache))
+                if (!f.EndsWith(".t") && !f.EndsWith("cacheData")) Assert.Contains("\"" + Path.GetFileName(f) + "\"", index);
             string store = Path.Combine(files, "store.json");
             File.WriteAllText(store, File.ReadAllText(store).Replace("精选好物", "好物推荐"));
             using (var app = App.Store(server, data))
