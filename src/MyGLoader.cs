@@ -250,6 +250,9 @@ public static string ImgCachePath;
     protected override void LoadExternal()
     {
         string url = this.url;
+        // Whatever route the new URL takes, a download still queued for an earlier one is skipped.
+        if (curSelfQueenWork != null)
+            curSelfQueenWork.isDisable = true;
 
 
 
