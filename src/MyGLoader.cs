@@ -539,6 +539,7 @@ public static string ImgCachePath;
             else
             {
                 Texture2D tempTex1 = ResizeTexture(wwwTexture, this.width);
+                UnityEngine.Object.Destroy(wwwTexture);
                 this.onExternalLoadSuccess(new NTexture(tempTex1));
                 complete();
                 AddToMemoryCacheTextureList(tempUrl, tempTex1);
@@ -606,6 +607,8 @@ public static string ImgCachePath;
                     if (!File.Exists(Path.Combine(ImgCachePath, GetThumbFileName(url))))
                     {
                         tempTarge = ResizeTexture(source, this.width);
+                        // Only the shrunk copy is shown; the full-size original is released.
+                        UnityEngine.Object.Destroy(source);
                         string file_name = GetThumbFileName(url);
                         SaveBytesToFile(tempTarge.EncodeToJPG(), Path.Combine(ImgCachePath, file_name));//WWW下载好图片数据
                         AddToCacheList(url, file_name);
