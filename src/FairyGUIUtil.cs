@@ -1,7 +1,7 @@
 /*
  * Static helpers that show toasts, tip popups and confirm dialogs on the FairyGUI root. Each popup
- * is created from the MainUI package on first use and added to GRoot, and its child index is
- * stored in a static field; later calls fetch it again by that index, show it and refill it. Each
+ * is created from the MainUI package on first use and added to GRoot, and kept in a static field;
+ * later calls take it from there, show it and refill it. Each
  * timed popup keeps one UniRx subscription, disposed on the next call, that hides the popup when
  * the timeout elapses. The two dialog helpers share one DialogPage component and also install a
  * cancel function on the MainGUIScript above the calling page.
@@ -14,47 +14,45 @@ using UnityEngine;
 public class FairyGUIUtil
 {
     /// <summary>
-    /// Kept as a reference, unlike the other popups, which are found again by their GRoot child
-    /// index.
+    /// Kept as a reference, like the other popups.
     /// </summary>
     static GComponent toastCollect;
 
     private const int TOAST_HIDE_TIMEOUT = 2;
     private static IDisposable toastHideDisposalbe;
     /// <summary>
-    /// -1 means the toast has not been created yet; after creation this holds the toast's GRoot
-    /// child index.
+    /// null means the toast has not been created yet; after creation this holds the toast itself,
+    /// which stays right when other root children are removed, as a child index would not.
     /// </summary>
-    private static int GROOT_TOAST_INDEX = -1;
+    private static GComponent GROOT_TOAST;
 
-    private static int GROOT_TOAST_CENTER_INDEX = -1;
+    private static GComponent GROOT_TOAST_CENTER;
 
     private static IDisposable toastCenterHideDisposalbe;
     private static IDisposable toastCollectHideDisposalbe;
     private static IDisposable tipstHideDisposalbe;
-    private static int GROOT_NO_INTERNET_TIPS_INDEX = -1;
+    private static GComponent GROOT_NO_INTERNET_TIPS;
     private static IDisposable NoInternetTipsHideDisposalbe;
-    private static int GROOT_NO_VOLUME_TIPS_INDEX = -1;
+    private static GComponent GROOT_NO_VOLUME_TIPS;
     /// <summary>
     /// Shared by DialogPage and Dialog3Page, which both reuse the same DialogPage component.
     /// </summary>
-    private static int GROOT_DIALOG_INDEX = -1;
+    private static GComponent GROOT_DIALOG;
 
     public static void Toast(string text, int timeout = TOAST_HIDE_TIMEOUT)
     {
         GComponent toast = null;
-        // The cached index is used only when the root has children, and the component at that
-        // index is taken to be the toast.
-        if (GRoot.inst.numChildren > 0 && GROOT_TOAST_INDEX >= 0)
+        // The toast made by an earlier call is used again.
+        if (GROOT_TOAST != null)
         {
-            toast = GRoot.inst.GetChildAt(GROOT_TOAST_INDEX).asCom;
+            toast = GROOT_TOAST;
             toast.visible = true;
         }
         else
         {
             toast = UIPackage.CreateObject("MainUI", "Toast").asCom;
             GRoot.inst.AddChild(toast);
-            GROOT_TOAST_INDEX = GRoot.inst.GetChildIndex(toast);
+            GROOT_TOAST = toast;
         }
         GTextField gtext = toast.GetChild("text").asTextField;
         // The text is laid out on one line first, so textWidth gives its unwrapped width.
@@ -100,10 +98,10 @@ public class FairyGUIUtil
     public static void HideToast()
     {
         // Does nothing if the toast was never created.
-        if (GRoot.inst.numChildren > 0 && GROOT_TOAST_INDEX >= 0)
+        if (GROOT_TOAST != null)
         {
             GComponent toast = null;
-            toast = GRoot.inst.GetChildAt(GROOT_TOAST_INDEX).asCom;
+            toast = GROOT_TOAST;
             toast.visible = false;
         }
     }
@@ -115,16 +113,16 @@ public class FairyGUIUtil
     public static void ToastCenter(string text, int timeout = TOAST_HIDE_TIMEOUT)
     {
         GComponent toast = null;
-        if (GRoot.inst.numChildren > 0 && GROOT_TOAST_CENTER_INDEX >= 0)
+        if (GROOT_TOAST_CENTER != null)
         {
-            toast = GRoot.inst.GetChildAt(GROOT_TOAST_CENTER_INDEX).asCom;
+            toast = GROOT_TOAST_CENTER;
             toast.visible = true;
         }
         else
         {
             toast = UIPackage.CreateObject("MainUI", "Toast_Center").asCom;
             GRoot.inst.AddChild(toast);
-            GROOT_TOAST_CENTER_INDEX = GRoot.inst.GetChildIndex(toast);
+            GROOT_TOAST_CENTER = toast;
         }
         Debug.Log("!!!!" + toast);
         GTextField gtext = toast.GetChild("text").asTextField;
@@ -169,16 +167,16 @@ public class FairyGUIUtil
     public static void NoInternetTips(int timeout = TOAST_HIDE_TIMEOUT)
     {
         GComponent toast = null;
-        if (GRoot.inst.numChildren > 0 && GROOT_NO_INTERNET_TIPS_INDEX >= 0)
+        if (GROOT_NO_INTERNET_TIPS != null)
         {
-            toast = GRoot.inst.GetChildAt(GROOT_NO_INTERNET_TIPS_INDEX).asCom;
+            toast = GROOT_NO_INTERNET_TIPS;
             toast.visible = true;
         }
         else
         {
             toast = UIPackage.CreateObject("MainUI", "pop_no_internet").asCom;
             GRoot.inst.AddChild(toast);
-            GROOT_NO_INTERNET_TIPS_INDEX = GRoot.inst.GetChildIndex(toast);
+            GROOT_NO_INTERNET_TIPS = toast;
         }
         toast.SetXY(GRoot.inst.size.x / 2f, GRoot.inst.size.y / 2);
         if (NoInternetTipsHideDisposalbe != null)
@@ -198,16 +196,16 @@ public class FairyGUIUtil
     public static void VolumeTips(bool visible,string text = null)
     {
         GComponent toast = null;
-        if (GRoot.inst.numChildren > 0 && GROOT_NO_VOLUME_TIPS_INDEX >= 0)
+        if (GROOT_NO_VOLUME_TIPS != null)
         {
-            toast = GRoot.inst.GetChildAt(GROOT_NO_VOLUME_TIPS_INDEX).asCom;
+            toast = GROOT_NO_VOLUME_TIPS;
             toast.visible = visible;
         }
         else if(visible)//不可见的话，先不创建
         {
             toast = UIPackage.CreateObject("MainUI", "pop_no_volume").asCom;
             GRoot.inst.AddChild(toast);
-            GROOT_NO_VOLUME_TIPS_INDEX = GRoot.inst.GetChildIndex(toast);
+            GROOT_NO_VOLUME_TIPS = toast;
         }
 
         // Text and position are refreshed only while the tip is shown. toast stays null when a
@@ -233,16 +231,16 @@ public class FairyGUIUtil
     public static GComponent DialogPage(FairyGUIPage page, string title, string text, Action sureCallback, Action cancelCallback=null, string textSure = "确定", string textCancel = "取消")
     {
         GComponent dialogpage = null;
-        if (GRoot.inst.numChildren > 0 && GROOT_DIALOG_INDEX >= 0)
+        if (GROOT_DIALOG != null)
         {
-            dialogpage = GRoot.inst.GetChildAt(GROOT_DIALOG_INDEX).asCom;
+            dialogpage = GROOT_DIALOG;
             dialogpage.visible = true;
         }
         else
         {
             dialogpage = UIPackage.CreateObject("MainUI", "DialogPage").asCom;
             GRoot.inst.AddChild(dialogpage);
-            GROOT_DIALOG_INDEX = GRoot.inst.GetChildIndex(dialogpage);
+            GROOT_DIALOG = dialogpage;
         }
         // Sized to the whole root on every call, so the page still matches the root if the root's
         // size has changed.
@@ -309,16 +307,16 @@ public class FairyGUIUtil
     public static GComponent Dialog3Page(FairyGUIPage page, string title, string text, Action sureCallback, Action cancelCallback = null, Action closeCallBack=null, string textSure = "确定", string textCancel = "取消")
     {
         GComponent dialogpage = null;
-        if (GRoot.inst.numChildren > 0 && GROOT_DIALOG_INDEX >= 0)
+        if (GROOT_DIALOG != null)
         {
-            dialogpage = GRoot.inst.GetChildAt(GROOT_DIALOG_INDEX).asCom;
+            dialogpage = GROOT_DIALOG;
             dialogpage.visible = true;
         }
         else
         {
             dialogpage = UIPackage.CreateObject("MainUI", "DialogPage").asCom;
             GRoot.inst.AddChild(dialogpage);
-            GROOT_DIALOG_INDEX = GRoot.inst.GetChildIndex(dialogpage);
+            GROOT_DIALOG = dialogpage;
         }
         dialogpage.size = GRoot.inst.size;
         // Index 2 switches the shared page to its dialog3 layout; DialogPage switches it back to
