@@ -24,10 +24,11 @@ public class GradientBlackScreen : MonoBehaviour {
         this.onCompleted = onCompleted;
         if (USE_FairyGUI)
         {
-            // If already black, the new callback is not passed on and is never run.
+            // If already black, no transition runs, so the callback runs at once.
             if (_Page_Reading_black.gameObject.activeSelf)
             {
                 Debug.Log("已经暗屏了");
+                if (onCompleted != null) onCompleted();
             }
             else
             {
@@ -46,7 +47,8 @@ public class GradientBlackScreen : MonoBehaviour {
         this.onCompleted = onCompleted;
         if (USE_FairyGUI)
         {
-            // The callback is set even when already bright, where it will not run.
+            // The callback is set even when already bright, where no transition runs, so it runs
+            // at once.
             _Page_Reading_black.onCompleted = onCompleted;
             if (_Page_Reading_black.gameObject.activeSelf)
             {
@@ -55,6 +57,7 @@ public class GradientBlackScreen : MonoBehaviour {
             else
             {
                 Debug.Log("已经亮屏了");
+                if (onCompleted != null) onCompleted();
             }
         }
         else
