@@ -110,8 +110,9 @@ public static string ImgCachePath;
                 {
                     // Index lines are unique by save_name because AddToCacheList appends only
                     // unseen keys; Dictionary.Add would throw on a repeat. Null parse results are
-                    // skipped.
-                    FileCacheData data = JsonUtility.FromJson<FileCacheData>(s);
+                    // skipped, and so is a line that an interrupted write cut short.
+                    FileCacheData data = null;
+                    try { data = JsonUtility.FromJson<FileCacheData>(s); } catch (ArgumentException) { }
                     if (data != null)
                     {
                         MyCacheList.Add(data.save_name, data);
