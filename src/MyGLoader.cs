@@ -668,6 +668,7 @@ public static string ImgCachePath;
             }, e =>
             {
                 Debug.LogWarning(e);
+                this.onExternalLoadFailed();
             });
     }
     private IEnumerator LoadImageSource(ImageData imageData)
