@@ -110,8 +110,9 @@ public static string ImgCachePath;
                 {
                     // Index lines are unique by save_name because AddToCacheList appends only
                     // unseen keys; Dictionary.Add would throw on a repeat. Null parse results are
-                    // skipped.
-                    FileCacheData data = JsonUtility.FromJson<FileCacheData>(s);
+                    // skipped, and so is a line that an interrupted write cut short.
+                    FileCacheData data = null;
+                    try { data = JsonUtility.FromJson<FileCacheData>(s); } catch (ArgumentException) { }
                     if (data != null)
                     {
                         MyCacheList.Add(data.save_name, data);
@@ -222,7 +223,8 @@ public static string ImgCachePath;
     private void AddToCacheList(string url, string file_name)
     {
         // Registers a cache file name in the index. A known name only gets a fresh .t stamp; a new
-        // name is added to the dictionary and appended to the index file as one JSON line.
+        // name is added to the dictionary, appended to the index file as one JSON line and stamped
+        // too, so the sweep finds its age and deletes the file rather than only its entry.
         FileCacheData _item = new FileCacheData();
         _item.save_name = file_name;
         _item.time = DateTime.Now.ToFileTime() + string.Empty;
@@ -243,11 +245,15 @@ public static string ImgCachePath;
         _w.WriteLine(_str);
         _w.Close();
         _w.Dispose();
+        UpdateCacheList(file_name);
     }//END
 
     protected override void LoadExternal()
     {
         string url = this.url;
+        // Whatever route the new URL takes, a download still queued for an earlier one is skipped.
+        if (curSelfQueenWork != null)
+            curSelfQueenWork.isDisable = true;
 
 
 
@@ -463,11 +469,12 @@ public static string ImgCachePath;
     }
     private void LoadFromWWW(string url)
     {
-        // Cold observable: nothing is downloaded until the queue subscribes. ObserveOn(ThreadPool)
-        // delivers the result, and so the file writes, off the main thread.
+        // Cold observable: nothing is downloaded until the queue subscribes. ObserveOn(MainThread)
+        // delivers the result, and so the file writes and the shared index, on the main thread,
+        // where the loader and the cache sweep touch them too.
         IObservable<LoadFromWWW_TempData> tempObssrvable1 = Observable
         .FromCoroutine<LoadFromWWW_TempData>((observer, cancellationToken) => LoadFromWWW_Enumerator(url, observer, cancellationToken))
-        .ObserveOn(Scheduler.ThreadPool);
+        .ObserveOn(Scheduler.MainThread);
 
         // At most one pending job per loader: any earlier one is flagged before the new one is
         // enqueued.
@@ -499,7 +506,10 @@ public static string ImgCachePath;
         {
             observer.OnError(new Exception(www.error));
         }
-        if (www == null || www.texture == null || CurDisposable == null)
+        // Each read of www.texture decodes a new texture, so it is read once; after an error there
+        // is no picture to show, only the placeholder, so it is not read at all.
+        Texture2D wwwTexture = www.error == null ? www.texture : null;
+        if (www == null || wwwTexture == null || CurDisposable == null)
         {
             complete();
             onExternalLoadFailed();
@@ -520,16 +530,17 @@ public static string ImgCachePath;
             // Example with loader width 300: a 1200x800 image is shrunk to 300x200 and JPG-encoded
             // as the thumbnail, while a 250-wide image reuses its raw bytes. The texture is shown
             // before the bytes are emitted for saving.
-            if (this.width >= www.texture.width)
+            if (this.width >= wwwTexture.width)
             {
                 temp.thumb = www.bytes;
-                this.onExternalLoadSuccess(new NTexture(www.texture));
+                this.onExternalLoadSuccess(new NTexture(wwwTexture));
                 complete();
-                AddToMemoryCacheTextureList(tempUrl, www.texture);
+                AddToMemoryCacheTextureList(tempUrl, wwwTexture);
             }
             else
             {
-                Texture2D tempTex1 = ResizeTexture(www.texture, this.width);
+                Texture2D tempTex1 = ResizeTexture(wwwTexture, this.width);
+                UnityEngine.Object.Destroy(wwwTexture);
                 this.onExternalLoadSuccess(new NTexture(tempTex1));
                 complete();
                 AddToMemoryCacheTextureList(tempUrl, tempTex1);
@@ -597,6 +608,8 @@ public static string ImgCachePath;
                     if (!File.Exists(Path.Combine(ImgCachePath, GetThumbFileName(url))))
                     {
                         tempTarge = ResizeTexture(source, this.width);
+                        // Only the shrunk copy is shown; the full-size original is released.
+                        UnityEngine.Object.Destroy(source);
                         string file_name = GetThumbFileName(url);
                         SaveBytesToFile(tempTarge.EncodeToJPG(), Path.Combine(ImgCachePath, file_name));//WWW下载好图片数据
                         AddToCacheList(url, file_name);
@@ -655,6 +668,7 @@ public static string ImgCachePath;
             }, e =>
             {
                 Debug.LogWarning(e);
+                this.onExternalLoadFailed();
             });
     }
     private IEnumerator LoadImageSource(ImageData imageData)
