@@ -160,7 +160,7 @@ public class AndroidContentPlayer : MonoBehaviour, PlayerInterface
         convertBook.list = convertList;
         convertBook.author = bookItem.copyright;
         string cachepath = Path.Combine(Path.Combine(AppConfig.DATA_PATH, "img"), "Cache");
-        convertBook.cover = Path.Combine(cachepath, "" + bookItem.cover.GetHashCode());
+        convertBook.cover = Path.Combine(cachepath, MyGLoader.GetImageFileName(bookItem.cover));
         Debug.Log(convertBook.cover);
         _player.Call("setPlayList", JsonUtility.ToJson(convertBook));
     }

@@ -367,7 +367,7 @@ public static string ImgCachePath;
         // share "hash_200", while width 300 gets its own file.
         return GetImageFileName(url) + "_" + (int)this.width;
     }
-    private string GetImageFileName(string url)
+    public static string GetImageFileName(string url)
     {
         // The URL's MD5, so a later run finds the file under the same name.
         using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
@@ -443,7 +443,7 @@ public static string ImgCachePath;
                                         this.AddToCacheList(t.url, file_name);
                                     }
 
-                                    file_name = this.GetImageFileName(t.url);
+                                    file_name = GetImageFileName(t.url);
                                     if (t.wwwsrc != null)
                                     {
                                         this.SaveBytesToFile(t.wwwsrc, Path.Combine(ImgCachePath, file_name));//WWW下载好图片数据

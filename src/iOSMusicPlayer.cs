@@ -273,11 +273,11 @@ public class IOSContentPlayer : MonoBehaviour, PlayerInterface
         }
         if (_detailData.cover!=null)
         {
-            nativeAudioContent.cover_local = Path.Combine(cachepath, "" + _detailData.cover.GetHashCode());
+            nativeAudioContent.cover_local = Path.Combine(cachepath, MyGLoader.GetImageFileName(_detailData.cover));
         }
         if (_detailData.thumb != null)
         {
-            nativeAudioContent.thumb_local = Path.Combine(cachepath, "" + _detailData.thumb.GetHashCode());
+            nativeAudioContent.thumb_local = Path.Combine(cachepath, MyGLoader.GetImageFileName(_detailData.thumb));
         }
         _playList.ForEach(delegate (ResourceContent rc)
         {
