@@ -181,6 +181,14 @@ public class DownloadWorker
                 return DownloadWorker.WorkPaused;
             }
 
+            if (_state == STATE_BREAKPOINT && ((HttpWebResponse)req.GetResponse()).StatusCode != HttpStatusCode.PartialContent)
+            {
+                // The server ignored the Range header and sends the whole body, so it replaces the
+                // partial data instead of following it.
+                fs.SetLength(0);
+                start = 0;
+            }
+
             Stream stream = req.GetResponse().GetResponseStream();
             //记录读取的文件的长度
             long readLength = start;

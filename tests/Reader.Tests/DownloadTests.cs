@@ -274,6 +274,15 @@ public class DownloadTests : IClassFixture<ContentServerFixture>
             Assert.False(File.Exists(target + ".downloading"));
             Assert.Equal(Util.getFileHash(Path.Combine(App.ServerData, "packs", "1", "a1.mp3")), Util.getFileHash(target));
 
+            // a resumed file whose server answers the Range request with the whole body
+            string resumed = Path.Combine(dir, "a1-resumed.mp3");
+            byte[] whole = File.ReadAllBytes(target);
+            File.WriteAllBytes(resumed + ".downloading", whole.Take(1000).ToArray());
+            _server.IgnoreRange = true;
+            try { Assert.Equal(DownloadWorker.WorkFinished, new DownloadWorker(_server.BaseUrl + "/packs/1/a1.mp3", resumed, true, whole.Length).Work()); }
+            finally { _server.IgnoreRange = false; }
+            Assert.Equal(whole, File.ReadAllBytes(resumed));
+
             string missing = Path.Combine(dir, "none.mp3");
             Assert.Equal(DownloadWorker.WorkFailed, new DownloadWorker(_server.BaseUrl + "/packs/1/none.mp3", missing, true).Work());
             Assert.False(File.Exists(missing));
