@@ -106,6 +106,7 @@ public class DownloadWorker
         }
 
         FileStream fs = null;
+        Stream stream = null;
         // With total the partial data is in the temp file; otherwise the target file itself is
         // appended to.
         string path = _total ? _desFilePathTemp : _desFilePath;
@@ -189,7 +190,7 @@ public class DownloadWorker
                 start = 0;
             }
 
-            Stream stream = req.GetResponse().GetResponseStream();
+            stream = req.GetResponse().GetResponseStream();
             //记录读取的文件的长度
             long readLength = start;
 
@@ -237,6 +238,8 @@ public class DownloadWorker
             Debug.Log(_url);
             Debug.LogWarning("下载出错：" + e);
             fs.Close();
+            if (stream != null)
+                stream.Close();
             return DownloadWorker.WorkFailed;
         }
     }
