@@ -127,6 +127,7 @@ public class DownloadWorker
         if (_stopFlag)
         {
             UnityEngine.Debug.Log("中断下载");
+            fs.Close();
             return DownloadWorker.WorkPaused;
         }
         try
@@ -152,7 +153,7 @@ public class DownloadWorker
                 //需要重新获取请求
                 req = (HttpWebRequest)WebRequest.Create(_url);
                 req.Timeout = 2500;
-                req.AddRange((int)start);
+                req.AddRange(start);
                 this._state = STATE_BREAKPOINT;
             }
             else
@@ -169,8 +170,8 @@ public class DownloadWorker
             if (OnStateChanged != null)
             {
                 // Reports the starting fraction, bytes on disk over total length: 0 for a fresh
-                // download.
-                OnStateChanged(_state, totalLength, start * 1.0f / totalLength);
+                // download, and 0 throughout while the server gives no length.
+                OnStateChanged(_state, totalLength, totalLength > 0 ? start * 1.0f / totalLength : 0);
             }
 
             if (_stopFlag)
@@ -216,7 +217,7 @@ public class DownloadWorker
 
                 if (OnStateChanged != null)
                 {
-                    OnStateChanged(_state, totalLength, readLength * 1.0f / totalLength);
+                    OnStateChanged(_state, totalLength, totalLength > 0 ? readLength * 1.0f / totalLength : 0);
                 }
                 size = stream.Read(buffer, 0, READ_SIZE);
             }
