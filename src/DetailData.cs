@@ -851,7 +851,7 @@ public class DetailData{
 				else
 				{
 				// These counts are compared with _tasks.Count after finished tasks were removed.
-				// "All failed" and "all paused" both appear as Paused and end the polling. The last
+				// "All failed" and "paused or failed" both appear as Paused and end the polling. The last
 				// tasks finishing in this round gives Complete; any other idle mix, including an
 				// empty list, resets the state to None. Both also stop polling.
 				if (failedCount != 0 && failedCount == _tasks.Count)
@@ -868,7 +868,7 @@ public class DetailData{
 							// this tick; StartDownloadStateCheck must be called again to resume.
 							_downloadStateCheck.Dispose();
 						}
-					else if (pausedCount != 0 && pausedCount == _tasks.Count)
+					else if (pausedCount != 0 && pausedCount + failedCount == _tasks.Count)
                     {
                         _resStatus = AudioResStatus.DOWNLOADING;
                         Debug.Log("已暂停");

@@ -259,6 +259,27 @@ public class DownloadTests : IClassFixture<ContentServerFixture>
     }
 
     [Fact]
+    public void ASetWhoseOtherVolumesArePausedAfterOneFailedShowsPaused()
+    {
+        string serverData = App.CopyData();
+        File.Delete(Path.Combine(serverData, "packs", "4", "contents.json"));
+        var server = Serve(700, serverData);
+        try
+        {
+            using (var app = App.Store(server))
+            {
+                app.LogShows("任务：封面已完成");
+                Open(app, Set8);
+                Click(app, Btn);
+                app.LogShows("下载图书：5-0");
+                Click(app, Btn);
+                Shows(app, "5(paused)");
+            }
+        }
+        finally { server.Stop(); Directory.Delete(serverData, true); }
+    }
+
+    [Fact]
     public void WorkerWritesADownloadingFileRenamesItWhenWholeAndFailsOnAnHttpError()
     {
         string dir = App.NewDataPath();
