@@ -441,7 +441,17 @@ public class APIFunction
                 .Select(text =>
                 {
                     BookSetData books = JsonUtility.FromJson<APIFunctionModel<BookSetData>>(text).data;
-                    _bookSetDataCache.Add(bookSetID, books);
+                    File.WriteAllText(Path.Combine(BOOK_SET_PATH, bookSetID + ".json"), text);
+                    Debug.Log("book_set " + bookSetID + " use network");
+                    return books;
+                })
+                .ObserveOnMainThread()
+                .Do(books =>
+                {
+                    // The cache is changed on the main thread, where it is read and cleared; a
+                    // request that overlapped another for the same id replaces its entry.
+                    _bookSetDataCache[bookSetID] = books;
+                    _bookSetDataOrder.Remove(bookSetID);
                     _bookSetDataOrder.Insert(0, bookSetID);
                     // With 10 ids held, adding one more gives 11 entries. The id at index 10, the
                     // least recently used, is then dropped from both the dictionary and the order
@@ -452,11 +462,7 @@ public class APIFunction
                         _bookSetDataCache.Remove(key);
                         _bookSetDataOrder.Remove(key);
                     }
-                    File.WriteAllText(Path.Combine(BOOK_SET_PATH, bookSetID + ".json"), text);
-                    Debug.Log("book_set " + bookSetID + " use network");
-                    return books;
                 })
-                .ObserveOnMainThread()
             )
             ;
 
