@@ -141,6 +141,8 @@ public class FileUtil {
                         continue;
                     }
 
+                    // A file's folder is made too, as an archive need not hold folder entries.
+                    Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                     fileStream = File.Create(filePath);
                     // Copies the entry in 2048-byte chunks until Read returns 0, which marks the
                     // end of the current entry.
