@@ -49,13 +49,16 @@ public class FileUtil {
 
     /// <summary>
     /// The trailing slash lets callers append a relative name directly, e.g. "books/a.zip" becomes
-    /// streamingAssetsPath + "/books/a.zip".
+    /// streamingAssetsPath + "/books/a.zip". Off Android, whose path is already a URL, the file
+    /// scheme goes in front, as the web request needs it.
     /// </summary>
     public static string GetStreamingPathForWWW() {
         if (StreamingPathForWWW != null) {
             return StreamingPathForWWW;
         }
         string path = string.Empty;
+        if (Application.platform != RuntimePlatform.Android)
+            path = GetLocalFileScheme();
 
         StreamingPathForWWW = path + Application.streamingAssetsPath + "/";
         return StreamingPathForWWW;
