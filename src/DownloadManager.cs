@@ -573,7 +573,7 @@ public class DownloadManager : MonoBehaviour
             return;
         }
 
-        _checkUpdateDisposable = Observable.EveryUpdate().SampleFrame(Application.targetFrameRate, FrameCountType.Update).Where(_ => _downloadList.Count > 0).Subscribe(_ =>
+        _checkUpdateDisposable = Observable.EveryUpdate().SampleFrame(Application.targetFrameRate, FrameCountType.Update).Where(_ => _downloadList.Count > 0 || _downloading).Subscribe(_ =>
         {
             lock (this)
             {
