@@ -204,7 +204,7 @@ public class DownloadManager : MonoBehaviour
                             {
                                 BinaryFormatter formatter = new BinaryFormatter();
                                 string listPath = Path.Combine(AppConfig.DATA_PATH, "download_list.bin");
-                                Stream stream = new FileStream(listPath, FileMode.Open, FileAccess.Read, FileShare.Read);
+                                using Stream stream = new FileStream(listPath, FileMode.Open, FileAccess.Read, FileShare.Read);
                                 List<DownloadUnit> list = (List<DownloadUnit>) formatter.Deserialize(stream);
                                 stream.Close();
                                 o.OnNext(list);
@@ -780,9 +780,15 @@ public class DownloadManager : MonoBehaviour
                 {
                     fs = new FileStream(listPath, FileMode.OpenOrCreate);
                 }
-                fs.Write(bytes, 0, bytes.Length);
-                fs.Flush();
-                fs.Close();
+                try
+                {
+                    fs.Write(bytes, 0, bytes.Length);
+                    fs.Flush();
+                }
+                finally
+                {
+                    fs.Close();
+                }
                 o.OnNext(true);
                 o.OnCompleted();
             }
