@@ -117,7 +117,8 @@ public class CheckUpdate : MonoBehaviour {
     /// <summary>
     /// Compares the store version with Application.version after both pass through
     /// StringUtils.RemoveNotNumber, segment by segment, treating missing segments as zero. Three
-    /// segments are compared when the counts match; otherwise as many as the longer version has.
+    /// segments are compared when the counts match and are at most three; otherwise as many as the
+    /// longer version has.
     /// Example: local 1.2 against online 1.2.1 gives 1=1, 2=2, then 1&gt;0, so the result is true.
     /// Local 1.3 against online 1.2.9 stops at 2&lt;3 and returns false.
     /// </summary>
@@ -146,7 +147,7 @@ public class CheckUpdate : MonoBehaviour {
                 string[] localVersions = localVersion.Split('.');
                 string[] onlineVersions = versionString.Split('.');
                 int versionLevelCount = 3;
-                if (localVersions.Length != onlineVersions.Length) {
+                if (localVersions.Length != onlineVersions.Length || localVersions.Length > versionLevelCount) {
                     versionLevelCount = Math.Max(localVersions.Length, onlineVersions.Length);
                 }
                 for (int i = 0; i < versionLevelCount; i++) {
