@@ -156,10 +156,16 @@ public class APIFunction
                     {
                         // Until another call stores the manifest, this poll checks every 500 ms on
                         // a pool thread, so the main thread is never blocked. The result is then
-                        // delivered back on the main thread.
-                        while (ConfigDictionary[VERSION_JSON].APIFunctionModelObj == null)
+                        // delivered back on the main thread; if that call fails on every source,
+                        // the wait ends with an error.
+                        while (ConfigDictionary[VERSION_JSON].APIFunctionModelObj == null && versionLoading)
                         {
                             System.Threading.Thread.Sleep(500);
+                        }
+                        if (ConfigDictionary[VERSION_JSON].APIFunctionModelObj == null)
+                        {
+                            o.OnError(new Exception("version not loaded"));
+                            return Disposable.Empty;
                         }
                         o.OnNext(ConfigDictionary[VERSION_JSON].APIFunctionModelObj as Version);
                         o.OnCompleted();
@@ -377,7 +383,7 @@ public class APIFunction
                                    o.OnNext(books);
                                    o.OnCompleted();
                                }
-                               );
+                               , o.OnError);
                        }
                        else
                        {
@@ -403,10 +409,10 @@ public class APIFunction
                                o.OnNext(books);
                                o.OnCompleted();
                            }
-                               );
+                               , o.OnError);
                        }
 
-                   }); 
+                   }, o.OnError); 
                   // Disposing the returned subscription does not stop the inner requests. They run
                   // to completion either way.
                   return Disposable.Create(()=> { });
