@@ -33,7 +33,7 @@ public class FileUtil {
                         File.Delete(dataSavePath);
                     }
 
-                    var fileStream = File.Create(dataSavePath);
+                    using var fileStream = File.Create(dataSavePath);
 
                     fileStream.Write(bytes, 0, bytes.Length);
                     fileStream.Flush();
