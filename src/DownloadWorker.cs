@@ -106,6 +106,7 @@ public class DownloadWorker
         }
 
         FileStream fs = null;
+        Stream stream = null;
         // With total the partial data is in the temp file; otherwise the target file itself is
         // appended to.
         string path = _total ? _desFilePathTemp : _desFilePath;
@@ -126,6 +127,7 @@ public class DownloadWorker
         if (_stopFlag)
         {
             UnityEngine.Debug.Log("中断下载");
+            fs.Close();
             return DownloadWorker.WorkPaused;
         }
         try
@@ -151,7 +153,7 @@ public class DownloadWorker
                 //需要重新获取请求
                 req = (HttpWebRequest)WebRequest.Create(_url);
                 req.Timeout = 2500;
-                req.AddRange((int)start);
+                req.AddRange(start);
                 this._state = STATE_BREAKPOINT;
             }
             else
@@ -168,8 +170,8 @@ public class DownloadWorker
             if (OnStateChanged != null)
             {
                 // Reports the starting fraction, bytes on disk over total length: 0 for a fresh
-                // download.
-                OnStateChanged(_state, totalLength, start * 1.0f / totalLength);
+                // download, and 0 throughout while the server gives no length.
+                OnStateChanged(_state, totalLength, totalLength > 0 ? start * 1.0f / totalLength : 0);
             }
 
             if (_stopFlag)
@@ -181,7 +183,15 @@ public class DownloadWorker
                 return DownloadWorker.WorkPaused;
             }
 
-            Stream stream = req.GetResponse().GetResponseStream();
+            if (_state == STATE_BREAKPOINT && ((HttpWebResponse)req.GetResponse()).StatusCode != HttpStatusCode.PartialContent)
+            {
+                // The server ignored the Range header and sends the whole body, so it replaces the
+                // partial data instead of following it.
+                fs.SetLength(0);
+                start = 0;
+            }
+
+            stream = req.GetResponse().GetResponseStream();
             //记录读取的文件的长度
             long readLength = start;
 
@@ -207,7 +217,7 @@ public class DownloadWorker
 
                 if (OnStateChanged != null)
                 {
-                    OnStateChanged(_state, totalLength, readLength * 1.0f / totalLength);
+                    OnStateChanged(_state, totalLength, totalLength > 0 ? readLength * 1.0f / totalLength : 0);
                 }
                 size = stream.Read(buffer, 0, READ_SIZE);
             }
@@ -229,6 +239,8 @@ public class DownloadWorker
             Debug.Log(_url);
             Debug.LogWarning("下载出错：" + e);
             fs.Close();
+            if (stream != null)
+                stream.Close();
             return DownloadWorker.WorkFailed;
         }
     }

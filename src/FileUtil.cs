@@ -33,7 +33,7 @@ public class FileUtil {
                         File.Delete(dataSavePath);
                     }
 
-                    var fileStream = File.Create(dataSavePath);
+                    using var fileStream = File.Create(dataSavePath);
 
                     fileStream.Write(bytes, 0, bytes.Length);
                     fileStream.Flush();
@@ -49,13 +49,16 @@ public class FileUtil {
 
     /// <summary>
     /// The trailing slash lets callers append a relative name directly, e.g. "books/a.zip" becomes
-    /// streamingAssetsPath + "/books/a.zip".
+    /// streamingAssetsPath + "/books/a.zip". Off Android, whose path is already a URL, the file
+    /// scheme goes in front, as the web request needs it.
     /// </summary>
     public static string GetStreamingPathForWWW() {
         if (StreamingPathForWWW != null) {
             return StreamingPathForWWW;
         }
         string path = string.Empty;
+        if (Application.platform != RuntimePlatform.Android)
+            path = GetLocalFileScheme();
 
         StreamingPathForWWW = path + Application.streamingAssetsPath + "/";
         return StreamingPathForWWW;
@@ -141,6 +144,8 @@ public class FileUtil {
                         continue;
                     }
 
+                    // A file's folder is made too, as an archive need not hold folder entries.
+                    Directory.CreateDirectory(Path.GetDirectoryName(filePath));
                     fileStream = File.Create(filePath);
                     // Copies the entry in 2048-byte chunks until Read returns 0, which marks the
                     // end of the current entry.

@@ -259,6 +259,27 @@ public class DownloadTests : IClassFixture<ContentServerFixture>
     }
 
     [Fact]
+    public void ASetWhoseOtherVolumesArePausedAfterOneFailedShowsPaused()
+    {
+        string serverData = App.CopyData();
+        File.Delete(Path.Combine(serverData, "packs", "4", "contents.json"));
+        var server = Serve(700, serverData);
+        try
+        {
+            using (var app = App.Store(server))
+            {
+                app.LogShows("任务：封面已完成");
+                Open(app, Set8);
+                Click(app, Btn);
+                app.LogShows("下载图书：5-0");
+                Click(app, Btn);
+                Shows(app, "5(paused)");
+            }
+        }
+        finally { server.Stop(); Directory.Delete(serverData, true); }
+    }
+
+    [Fact]
     public void WorkerWritesADownloadingFileRenamesItWhenWholeAndFailsOnAnHttpError()
     {
         string dir = App.NewDataPath();
@@ -273,6 +294,15 @@ public class DownloadTests : IClassFixture<ContentServerFixture>
             Assert.True(partial > 1);
             Assert.False(File.Exists(target + ".downloading"));
             Assert.Equal(Util.getFileHash(Path.Combine(App.ServerData, "packs", "1", "a1.mp3")), Util.getFileHash(target));
+
+            // a resumed file whose server answers the Range request with the whole body
+            string resumed = Path.Combine(dir, "a1-resumed.mp3");
+            byte[] whole = File.ReadAllBytes(target);
+            File.WriteAllBytes(resumed + ".downloading", whole.Take(1000).ToArray());
+            _server.IgnoreRange = true;
+            try { Assert.Equal(DownloadWorker.WorkFinished, new DownloadWorker(_server.BaseUrl + "/packs/1/a1.mp3", resumed, true, whole.Length).Work()); }
+            finally { _server.IgnoreRange = false; }
+            Assert.Equal(whole, File.ReadAllBytes(resumed));
 
             string missing = Path.Combine(dir, "none.mp3");
             Assert.Equal(DownloadWorker.WorkFailed, new DownloadWorker(_server.BaseUrl + "/packs/1/none.mp3", missing, true).Work());
