@@ -102,8 +102,8 @@ public class DataSearch
     {
         foreach (LocalDBBook temp in booksOfShelf)
         {
-            // Assumes data.tags is not null, though fillDisplayItem checks it.
-            string[] tags = new string[temp.data.tags.Count];
+            // A book without a tags list has no tags to match, as fillDisplayItem leaves it.
+            string[] tags = new string[temp.data.tags == null ? 0 : temp.data.tags.Count];
             for (int i = 0; i < tags.Length; ++i)
             {
                 tags[i] = temp.data.tags[i].name;
@@ -126,7 +126,7 @@ public class DataSearch
     {
         foreach (APIFunctionModel.StoreSearchList.ListItem temp in books.list)
         {
-            string[] tags = new string[temp.tags.Count];
+            string[] tags = new string[temp.tags == null ? 0 : temp.tags.Count];
             string log = " ";
             for (int i = 0; i < tags.Length; ++i)
             {

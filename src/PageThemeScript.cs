@@ -95,8 +95,8 @@ public class PageThemeScript : FairyGUIPage {
 
                 foreach (var item1 in data.list) {
                     // Mixed-books entries are copied into the theme list item type so one renderer
-                    // handles both sources. An item with null tags or score throws inside this
-                    // handler.
+                    // handles both sources. An item without tags or score keeps none, as the
+                    // renderer allows.
                     APIFunctionModel.Category.ListItem item = new APIFunctionModel.Category.ListItem();
                     item.id = item1.id;
                     item.name = item1.name;
@@ -104,7 +104,7 @@ public class PageThemeScript : FairyGUIPage {
 
                     item.type = item1.type;
                     item.tags = new List<APIFunctionModel.Category.Tag>();
-                    for (int i = 0; i < item1.tags.Count; i++) {
+                    for (int i = 0; item1.tags != null && i < item1.tags.Count; i++) {
                         APIFunctionModel.Category.Tag tag = new APIFunctionModel.Category.Tag();
 
                         tag.id = item1.tags[i].id;
@@ -112,9 +112,11 @@ public class PageThemeScript : FairyGUIPage {
 
                         item.tags.Add(tag);
                     }
-                    item.score = new APIFunctionModel.Category.Score();
-                    item.score.name = item1.score.name;
-                    item.score.value = item1.score.value;
+                    if (item1.score != null) {
+                        item.score = new APIFunctionModel.Category.Score();
+                        item.score.name = item1.score.name;
+                        item.score.value = item1.score.value;
+                    }
                     item.copyright = item1.copyright;
                     dataList.Add(item);
 

@@ -85,7 +85,8 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
             Assert.Contains("title text \"睡前晚安故事\"", theme);
             Assert.DoesNotContain("春天的种子", theme);
             Back(app, "Page_Theme");
-            string news = Open(app, "Page_Store/list/2/btn_more", "秋叶飘飘");
+            // 秋叶飘飘 has neither tags nor a score in the new-books list
+            string news = Open(app, "Page_Store/list/2/btn_more", "text1 text \"秋叶飘飘\"");
             Assert.Contains("title text \"新书上架\"", news);
             Assert.Contains("text1 text \"季节绘本（全3册）\"", news);
             Open(app, "Page_Theme/list/0", "tag_list");

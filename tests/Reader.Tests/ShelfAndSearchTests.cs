@@ -238,7 +238,10 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
         var store = MyDataStore.Instance;
         foreach (var b in store.GetBookShelf()) store.RemoveBookShelf(b.bookID, b.type);
         store.AddBookShelf("1", 0);
+        store.AddBookShelf("5", 0);
         Assert.True(Search("自然", "春天").IsEmpty());
         Assert.True(Search("童话", "小熊").IsEmpty());
+        // 秋叶飘飘 comes without tags, on the shelf and in the store's list
+        Assert.True(Search("秋叶", "童话").IsEmpty());
     }
 }
