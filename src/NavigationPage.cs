@@ -25,7 +25,7 @@ public class NavigationPage : FairyGUIPage
         }
 
         // Enters the landscape reading scene only when the shelf has books. The loading overlay is
-        // hidden only on success, because this subscription has no error handler.
+        // hidden once the shelf is read, or when reading it fails.
         APIFunction.Instance.GetBooksOfShelf().Subscribe(
         books =>
         {
@@ -38,6 +38,10 @@ public class NavigationPage : FairyGUIPage
             {
                 FairyGUIUtil.Toast("请先添加书进书架", 2);
             }
+            page.ShowLoading(false);
+        }, e =>
+        {
+            Debug.LogWarning(e);
             page.ShowLoading(false);
         });
     }

@@ -179,7 +179,8 @@ public class PageIndexScript : NavigationPage
     void UpdateList(GList list)
     {
         // BookShelfChangeTime acts as a version stamp: the list is rebuilt only when the shelf
-        // changed after the last build, so reopening an unchanged page does no work.
+        // changed after the last build, so reopening an unchanged page does no work. A failed
+        // load resets the stamp so that the next open builds the list.
         if (MyDataStore.Instance.BookShelfChangeTime <= pageDataTime)
         {
             Debug.Log("无改动");
@@ -278,6 +279,8 @@ public class PageIndexScript : NavigationPage
         }, e =>
         {
             Debug.LogWarning(e);
+            pageDataTime = -1;
+            ShowLoading(false);
             dropRefresh.RefreshComplete();
             PageCheckIsNoNetWork();
         }, () =>
@@ -309,6 +312,7 @@ public class PageIndexScript : NavigationPage
             item.Dispose();
         }
         CurAllItems.Clear();
+        LocalDBBookList = new List<LocalDBBook>();
         var task = APIFunction.Instance.GetBooksOfShelf().Subscribe(books =>
         {
             LocalDBBookList = books;
@@ -354,6 +358,7 @@ public class PageIndexScript : NavigationPage
         }, e =>
         {
             Debug.LogWarning(e);
+            ShowLoading(false);
             Resources.UnloadUnusedAssets();
             dropRefresh.RefreshComplete();
             PageCheckIsNoNetWork();

@@ -90,14 +90,22 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
         }
     }
 
-    [Fact]
-    public void TheShelfShowsItsBooksNewestFirstAndPullingDownRefreshes()
+    /// <summary>Runs the app on a server of its own, over a copy of the data that the test may change.</summary>
+    static void OnCopiedData(Action<App, string> test)
     {
         string files = App.CopyData();
         var server = ContentServer.Server.Start(0, files);
         try
         {
-            using (var app = Home(server))
+            using (var app = Home(server)) test(app, files);
+        }
+        finally { server.Stop(); Directory.Delete(files, true); }
+    }
+
+    [Fact]
+    public void TheShelfShowsItsBooksNewestFirstAndPullingDownRefreshes()
+    {
+        OnCopiedData((app, files) =>
             {
                 Assert.Contains("[0] ListItem7", app.Until("[1] ListItem6", 10));
                 app.Do("click Page_Index/list/0");
@@ -111,9 +119,7 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
                 File.WriteAllText(mix, File.ReadAllText(mix).Replace("月亮船", "月亮小船"));
                 app.Do("pull Page_Index/list");
                 InOrder(app.Until("title text \"月亮小船\"", 10), "[4] BookItem", "月亮小船", "[6] ListItem6");
-            }
-        }
-        finally { server.Stop(); Directory.Delete(files, true); }
+            });
     }
 
     [Fact]
@@ -146,6 +152,30 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
             Assert.DoesNotContain("月亮船", after.Substring(0, after.IndexOf("ListItem6")));
             Assert.Equal(new[] { "1 0" }, Rows(app));
         }
+    }
+
+    [Fact]
+    public void WhenTheShelfCannotBeReadTheLoadingEndsAndTheNextOpenShowsTheShelf()
+    {
+        OnCopiedData((app, files) =>
+            {
+                Add(app, "1/list/0", "小熊过河");
+                string mix = Path.Combine(files, "mix_books.json"), good = File.ReadAllText(mix);
+                // the server answers the list with an error: the play button, an update and a pull each end their loading
+                File.WriteAllText(mix, "{\"code\":1,\"msg\":\"busy\"}");
+                app.Do("wait 0.3", "click Page_Index/nav_bar/btn2", "wait 1", "pull Page_Store/list", "wait 1", "click Page_Store/nav_bar/btn_play");
+                Assert.DoesNotContain("  loading component", app.After(1.5));
+                app.Do("wait 0.3", "click Page_Store/list/2/list/1");
+                app.Until("text1 text \"月亮船\"", 10);
+                app.Do("click Page_Detail/btn_add", "wait 0.3", "click Page_Detail/topBar/btn_back", "wait 0.5", "click Page_Store/nav_bar/btn1");
+                Assert.DoesNotContain("  loading component", app.After(1.5));
+                app.Do("pull Page_Index/list");
+                Assert.DoesNotContain("  loading component", app.After(1.5));
+                // the list back, the shelf shows the book added meanwhile
+                File.WriteAllText(mix, good);
+                app.Do("wait 0.3", "click Page_Index/nav_bar/btn2", "wait 1", "pull Page_Store/list", "wait 1", "click Page_Store/nav_bar/btn1");
+                InOrder(app.Until("[4] BookItem", 10), "[3] BookItem", "月亮船", "[4] BookItem", "小熊过河");
+            });
     }
 
     [Fact]
