@@ -180,7 +180,7 @@ public class PageIndexScript : NavigationPage
     {
         // BookShelfChangeTime acts as a version stamp: the list is rebuilt only when the shelf
         // changed after the last build, so reopening an unchanged page does no work. A failed
-        // load resets the stamp so that the next open builds the list.
+        // load, or closing the page, resets the stamp so that the next open builds the list.
         if (MyDataStore.Instance.BookShelfChangeTime <= pageDataTime)
         {
             Debug.Log("无改动");
@@ -255,7 +255,8 @@ public class PageIndexScript : NavigationPage
                 {
                     itemLongClickDisposable.Remove(delKVP[i].Key);
                 }
-                // Whatever is left in CurAllItems belongs to books that left the shelf.
+                // Whatever is left in CurAllItems belongs to books that left the shelf, or to every
+                // book when the page was closed.
                 foreach (var item in CurAllItems)
                 {
                     Debug.Log("清理kvp");
@@ -676,5 +677,8 @@ public class PageIndexScript : NavigationPage
             kvp.Value.Dispose();
         }
         itemLongClickDisposable.Clear();
+        // The shown books lost their gestures and pictures, so the next open renders them anew.
+        LocalDBBookList = new List<LocalDBBook>();
+        pageDataTime = -1;
     }
 }

@@ -1,6 +1,7 @@
 /*
  * The shelf and search: adding books and sets from their detail pages, the home page's shelf with
- * its picks, pull to refresh and edit mode, keyword search and its result pages; and the rules
+ * its picks, pull to refresh and edit mode, the shelf closed and opened again or not readable,
+ * keyword search and its result pages; and the rules
  * they rest on, in this process: MyDataStore on a real database and DataSearch's every-word rule. This
  * process reads its data folder once, so those two share one folder (set below) for the class.
  */
@@ -24,9 +25,9 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
         Environment.SetEnvironmentVariable("UNITY_DATA_PATH", App.NewDataPath());
     }
 
-    static App Home(ContentServer.Server server)
+    static App Home(ContentServer.Server server, params (string, string)[] settings)
     {
-        var app = new App(server);
+        var app = new App(server, null, settings);
         app.Do("click Splash/btn_jump");
         app.Until("video Page_Video: end intro", 15);
         app.Do("wait 1");
@@ -151,6 +152,21 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
             InOrder(after, "[3] BookItem", "小熊过河", "ListItem6");
             Assert.DoesNotContain("月亮船", after.Substring(0, after.IndexOf("ListItem6")));
             Assert.Equal(new[] { "1 0" }, Rows(app));
+        }
+    }
+
+    [Fact]
+    public void TheShelfClosedAndOpenedAgainShowsItsCoversAndEntersSelectModeByLongPress()
+    {
+        using (var app = Home(_server, ("UNITY_PLATFORM", "Android")))
+        {
+            app.Until("Page_Update component", 10);
+            app.Do("click Page_Update/btn_cancel");
+            Add(app, "1/list/0", "小熊过河");
+            // a page opened over the store as an inspector button does, and closed by the back key
+            app.Do("wait 0.3", "click Page_Index/nav_bar/btn2", "wait 1", "open Page_Index", "wait 1", "back", "wait 1", "click Page_Store/nav_bar/btn1", "wait 1");
+            app.Do("hold Page_Index/list/3");
+            Assert.Contains("thumb_1.jpg", app.Until("已选1本", 5));
         }
     }
 
