@@ -198,6 +198,7 @@ public class PageIndexScript : NavigationPage
             LocalDBBookList = books;
             if (LocalDBBookList.Count == 0)
             {
+                list.RemoveChildren();
                 AddToList_ShowAddCom(list);
                 ShowEditBtn(false);
             }

@@ -145,13 +145,20 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
             app.Do("wait 0.3", "click Page_Index/btn_complete");
             Assert.DoesNotContain("select=1", app.Until("action_bar", 3));
 
-            app.Do("wait 0.3", "click Page_Index/action_bar/btn_edit", "wait 0.3", "click Page_Index/list/3", "wait 0.3", "click Page_Index/btn_del");
-            app.Until("确定删除吗？", 3);
-            app.Do("click DialogPage/dialog/btn_sure");
+            void DeleteFirst()
+            {
+                app.Do("wait 0.3", "click Page_Index/action_bar/btn_edit", "wait 0.3", "click Page_Index/list/3", "wait 0.3", "click Page_Index/btn_del");
+                app.Until("确定删除吗？", 3);
+                app.Do("click DialogPage/dialog/btn_sure");
+            }
+            DeleteFirst();
             string after = app.Until("已从书架删除", 5);
             InOrder(after, "[3] BookItem", "小熊过河", "ListItem6");
             Assert.DoesNotContain("月亮船", after.Substring(0, after.IndexOf("ListItem6")));
             Assert.Equal(new[] { "1 0" }, Rows(app));
+            // the last book gone, the shelf is the add card again, with no placeholders before it
+            DeleteFirst();
+            Assert.Contains("[0] ListItem7 component", app.After(1.5));
         }
     }
 
