@@ -295,6 +295,11 @@ public class PageSearchScript : FairyGUIPage
         // This is cleared before the new query so that a render during loading sees no stale
         // result.
         _searchResult = null;
+        // An earlier search still loading is dropped, so its late result cannot replace this one.
+        if (IDisposable != null)
+        {
+            IDisposable.Dispose();
+        }
         IDisposable = _DataSearch.Search(tempSearchKey, _searchType, new SearchResult())
             .Subscribe(searchResult =>
             {
