@@ -602,6 +602,7 @@ public class PageIndexScript : NavigationPage
         _mainView.GetChild("action_bar").visible = !show;
         _mainView.GetChild("nav_bar").visible = !show;
         _mainView.GetChild("select_part").visible = show;
+        SelectAllBtnSwitch(true);
         if (RecomCom != null)
         {
             RecomCom.visible = !show;
