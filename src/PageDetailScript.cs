@@ -313,11 +313,11 @@ public class PageDetailScript : FairyGUIPage
 			else if (ClickFilter.Instance.check())
 			{
 				GoToBrowserShop(_curItem.purchase);
-				// Opening the shop also adds the book to the shelf. The check just after runs when
-				// the add has already happened, so the collect toast shows only if the add did not
-				// take effect.
+				// Opening the shop also adds the book to the shelf. The check runs before the add,
+				// so the collect toast shows only for a book that was not on the shelf yet.
+				bool onShelf = MyDataStore.Instance.CheckAlreadyExistBookShelf(string.Empty + _curItem.id, _curItem.type);
 				MyDataStore.Instance.AddBookShelf(string.Empty + _curItem.id, _curItem.type, true);
-				if (!MyDataStore.Instance.CheckAlreadyExistBookShelf(string.Empty + _curItem.id, _curItem.type))
+				if (!onShelf)
 				{
 					ShowCollectTips(true);
 				}
@@ -480,6 +480,7 @@ public class PageDetailScript : FairyGUIPage
 				}, delegate(Exception ex)
 				{
 					ShowLoading(false);
+					UpdateBtn();
 				});
 		}, null, "确定", "取消");
 	}
