@@ -143,7 +143,7 @@ public class PageStoreScript : NavigationPage {
                     if (i == 0) {
                         pointList.AddItemFromPool("ui://MainUI/banner_point").asCom.GetControllerAt(0).selectedIndex = 1;
                     } else {
-                        pointList.AddItemFromPool("ui://MainUI/banner_point");
+                        pointList.AddItemFromPool("ui://MainUI/banner_point").asCom.GetControllerAt(0).selectedIndex = 0;
                     }
                 }
                 if (oldNum != pointList.numChildren) {
@@ -200,6 +200,7 @@ public class PageStoreScript : NavigationPage {
                         if (i < storeData.categories.Count) {
                             var item = storeClassList.GetChildAt(i).asCom;
                             item.GetChild("text").visible = true;
+                            item.GetChild("img").visible = true;
                             // Captured per loop pass, so each slot's click handler opens its own
                             // category.
                             APIFunctionModel.Store.Category category = storeData.categories[i];
