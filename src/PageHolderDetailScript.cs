@@ -12,6 +12,8 @@ public class PageHolderDetailScript : FairyGUIPage
 
 	public APIFunctionModel.GoodsData CurItem { get; set; }
 
+	private IDisposable _loadDisposable;
+
 	protected override void Start()
 	{
 		base.Start();
@@ -90,9 +92,9 @@ public class PageHolderDetailScript : FairyGUIPage
 	{
 		base.Load();
 		ShowLoading(true);
-		// The request is not kept or disposed, so a result arriving after the page closed still
-		// calls LoadData.
-		APIFunction.Instance.GetGoodsData(id + string.Empty).Subscribe(delegate(APIFunctionModel.GoodsData data)
+		// The request is kept so that closing the page drops it, and a late result does not call
+		// LoadData on the closed page.
+		_loadDisposable = APIFunction.Instance.GetGoodsData(id + string.Empty).Subscribe(delegate(APIFunctionModel.GoodsData data)
 		{
 			// Only the fields this page displays and links to are copied into a new object.
 			CurItem = new APIFunctionModel.GoodsData();
@@ -152,6 +154,10 @@ public class PageHolderDetailScript : FairyGUIPage
 	{
 		base.OnClose();
 		CancelLoad();
+		if (_loadDisposable != null)
+		{
+			_loadDisposable.Dispose();
+		}
 	}
 
 	private void CancelLoad()
