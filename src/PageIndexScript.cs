@@ -179,7 +179,8 @@ public class PageIndexScript : NavigationPage
     void UpdateList(GList list)
     {
         // BookShelfChangeTime acts as a version stamp: the list is rebuilt only when the shelf
-        // changed after the last build, so reopening an unchanged page does no work.
+        // changed after the last build, so reopening an unchanged page does no work. A failed
+        // load, or closing the page, resets the stamp so that the next open builds the list.
         if (MyDataStore.Instance.BookShelfChangeTime <= pageDataTime)
         {
             Debug.Log("无改动");
@@ -197,6 +198,7 @@ public class PageIndexScript : NavigationPage
             LocalDBBookList = books;
             if (LocalDBBookList.Count == 0)
             {
+                list.RemoveChildren();
                 AddToList_ShowAddCom(list);
                 ShowEditBtn(false);
             }
@@ -254,7 +256,8 @@ public class PageIndexScript : NavigationPage
                 {
                     itemLongClickDisposable.Remove(delKVP[i].Key);
                 }
-                // Whatever is left in CurAllItems belongs to books that left the shelf.
+                // Whatever is left in CurAllItems belongs to books that left the shelf, or to every
+                // book when the page was closed.
                 foreach (var item in CurAllItems)
                 {
                     Debug.Log("清理kvp");
@@ -278,6 +281,8 @@ public class PageIndexScript : NavigationPage
         }, e =>
         {
             Debug.LogWarning(e);
+            pageDataTime = -1;
+            ShowLoading(false);
             dropRefresh.RefreshComplete();
             PageCheckIsNoNetWork();
         }, () =>
@@ -309,6 +314,7 @@ public class PageIndexScript : NavigationPage
             item.Dispose();
         }
         CurAllItems.Clear();
+        LocalDBBookList = new List<LocalDBBook>();
         var task = APIFunction.Instance.GetBooksOfShelf().Subscribe(books =>
         {
             LocalDBBookList = books;
@@ -354,6 +360,7 @@ public class PageIndexScript : NavigationPage
         }, e =>
         {
             Debug.LogWarning(e);
+            ShowLoading(false);
             Resources.UnloadUnusedAssets();
             dropRefresh.RefreshComplete();
             PageCheckIsNoNetWork();
@@ -595,6 +602,7 @@ public class PageIndexScript : NavigationPage
         _mainView.GetChild("action_bar").visible = !show;
         _mainView.GetChild("nav_bar").visible = !show;
         _mainView.GetChild("select_part").visible = show;
+        SelectAllBtnSwitch(true);
         if (RecomCom != null)
         {
             RecomCom.visible = !show;
@@ -671,5 +679,8 @@ public class PageIndexScript : NavigationPage
             kvp.Value.Dispose();
         }
         itemLongClickDisposable.Clear();
+        // The shown books lost their gestures and pictures, so the next open renders them anew.
+        LocalDBBookList = new List<LocalDBBook>();
+        pageDataTime = -1;
     }
 }

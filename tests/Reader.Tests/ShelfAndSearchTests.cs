@@ -1,6 +1,7 @@
 /*
  * The shelf and search: adding books and sets from their detail pages, the home page's shelf with
- * its picks, pull to refresh and edit mode, keyword search and its result pages; and the rules
+ * its picks, pull to refresh and edit mode, the shelf closed and opened again or not readable,
+ * keyword search and its result pages; and the rules
  * they rest on, in this process: MyDataStore on a real database and DataSearch's every-word rule. This
  * process reads its data folder once, so those two share one folder (set below) for the class.
  */
@@ -24,9 +25,9 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
         Environment.SetEnvironmentVariable("UNITY_DATA_PATH", App.NewDataPath());
     }
 
-    static App Home(ContentServer.Server server)
+    static App Home(ContentServer.Server server, params (string, string)[] settings)
     {
-        var app = new App(server);
+        var app = new App(server, null, settings);
         app.Do("click Splash/btn_jump");
         app.Until("video Page_Video: end intro", 15);
         app.Do("wait 1");
@@ -90,14 +91,22 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
         }
     }
 
-    [Fact]
-    public void TheShelfShowsItsBooksNewestFirstAndPullingDownRefreshes()
+    /// <summary>Runs the app on a server of its own, over a copy of the data that the test may change.</summary>
+    static void OnCopiedData(Action<App, string> test)
     {
         string files = App.CopyData();
         var server = ContentServer.Server.Start(0, files);
         try
         {
-            using (var app = Home(server))
+            using (var app = Home(server)) test(app, files);
+        }
+        finally { server.Stop(); Directory.Delete(files, true); }
+    }
+
+    [Fact]
+    public void TheShelfShowsItsBooksNewestFirstAndPullingDownRefreshes()
+    {
+        OnCopiedData((app, files) =>
             {
                 Assert.Contains("[0] ListItem7", app.Until("[1] ListItem6", 10));
                 app.Do("click Page_Index/list/0");
@@ -111,9 +120,7 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
                 File.WriteAllText(mix, File.ReadAllText(mix).Replace("月亮船", "月亮小船"));
                 app.Do("pull Page_Index/list");
                 InOrder(app.Until("title text \"月亮小船\"", 10), "[4] BookItem", "月亮小船", "[6] ListItem6");
-            }
-        }
-        finally { server.Stop(); Directory.Delete(files, true); }
+            });
     }
 
     [Fact]
@@ -138,14 +145,60 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
             app.Do("wait 0.3", "click Page_Index/btn_complete");
             Assert.DoesNotContain("select=1", app.Until("action_bar", 3));
 
-            app.Do("wait 0.3", "click Page_Index/action_bar/btn_edit", "wait 0.3", "click Page_Index/list/3", "wait 0.3", "click Page_Index/btn_del");
-            app.Until("确定删除吗？", 3);
-            app.Do("click DialogPage/dialog/btn_sure");
+            void DeleteFirst()
+            {
+                app.Do("wait 0.3", "click Page_Index/action_bar/btn_edit", "wait 0.3", "click Page_Index/list/3", "wait 0.3", "click Page_Index/btn_del");
+                app.Until("确定删除吗？", 3);
+                app.Do("click DialogPage/dialog/btn_sure");
+            }
+            DeleteFirst();
             string after = app.Until("已从书架删除", 5);
             InOrder(after, "[3] BookItem", "小熊过河", "ListItem6");
             Assert.DoesNotContain("月亮船", after.Substring(0, after.IndexOf("ListItem6")));
             Assert.Equal(new[] { "1 0" }, Rows(app));
+            // the last book gone, the shelf is the add card again, with no placeholders before it
+            DeleteFirst();
+            Assert.Contains("[0] ListItem7 component", app.After(1.5));
         }
+    }
+
+    [Fact]
+    public void TheShelfClosedAndOpenedAgainShowsItsCoversAndEntersSelectModeByLongPress()
+    {
+        using (var app = Home(_server, ("UNITY_PLATFORM", "Android")))
+        {
+            app.Until("Page_Update component", 10);
+            app.Do("click Page_Update/btn_cancel");
+            Add(app, "1/list/0", "小熊过河");
+            // a page opened over the store as an inspector button does, and closed by the back key
+            app.Do("wait 0.3", "click Page_Index/nav_bar/btn2", "wait 1", "open Page_Index", "wait 1", "back", "wait 1", "click Page_Store/nav_bar/btn1", "wait 1");
+            app.Do("hold Page_Index/list/3");
+            Assert.Contains("thumb_1.jpg", app.Until("已选1本", 5));
+        }
+    }
+
+    [Fact]
+    public void WhenTheShelfCannotBeReadTheLoadingEndsAndTheNextOpenShowsTheShelf()
+    {
+        OnCopiedData((app, files) =>
+            {
+                Add(app, "1/list/0", "小熊过河");
+                string mix = Path.Combine(files, "mix_books.json"), good = File.ReadAllText(mix);
+                // the server answers the list with an error: the play button, an update and a pull each end their loading
+                File.WriteAllText(mix, "{\"code\":1,\"msg\":\"busy\"}");
+                app.Do("wait 0.3", "click Page_Index/nav_bar/btn2", "wait 1", "pull Page_Store/list", "wait 1", "click Page_Store/nav_bar/btn_play");
+                Assert.DoesNotContain("  loading component", app.After(1.5));
+                app.Do("wait 0.3", "click Page_Store/list/2/list/1");
+                app.Until("text1 text \"月亮船\"", 10);
+                app.Do("click Page_Detail/btn_add", "wait 0.3", "click Page_Detail/topBar/btn_back", "wait 0.5", "click Page_Store/nav_bar/btn1");
+                Assert.DoesNotContain("  loading component", app.After(1.5));
+                app.Do("pull Page_Index/list");
+                Assert.DoesNotContain("  loading component", app.After(1.5));
+                // the list back, the shelf shows the book added meanwhile
+                File.WriteAllText(mix, good);
+                app.Do("wait 0.3", "click Page_Index/nav_bar/btn2", "wait 1", "pull Page_Store/list", "wait 1", "click Page_Store/nav_bar/btn1");
+                InOrder(app.Until("[4] BookItem", 10), "[3] BookItem", "月亮船", "[4] BookItem", "小熊过河");
+            });
     }
 
     [Fact]
@@ -238,7 +291,10 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
         var store = MyDataStore.Instance;
         foreach (var b in store.GetBookShelf()) store.RemoveBookShelf(b.bookID, b.type);
         store.AddBookShelf("1", 0);
+        store.AddBookShelf("5", 0);
         Assert.True(Search("自然", "春天").IsEmpty());
         Assert.True(Search("童话", "小熊").IsEmpty());
+        // 秋叶飘飘 comes without tags, on the shelf and in the store's list
+        Assert.True(Search("秋叶", "童话").IsEmpty());
     }
 }
