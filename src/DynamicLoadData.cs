@@ -169,14 +169,18 @@ public class DynamicLoadData : MonoBehaviour
             string temp = _readQueue[0];
             _readQueue.Remove(temp);
 
-            BookController b = bookControllerDict[temp];
-            bookControllerDict.Remove(temp);
+            // A book whose resource fetch failed or found no entry was queued without a controller.
+            BookController b;
+            if (bookControllerDict.TryGetValue(temp, out b))
+            {
+                bookControllerDict.Remove(temp);
 
-            GameObject g = bookObjectDict[temp];
-            bookObjectDict.Remove(temp);
+                GameObject g = bookObjectDict[temp];
+                bookObjectDict.Remove(temp);
 
-            b.Unload();
-            Destroy(g);
+                b.Unload();
+                Destroy(g);
+            }
         }
 
         FindObjectOfType<AudioPlayerControllerCreator>().GetComponent<AudioPlayerController>().StopPlay();

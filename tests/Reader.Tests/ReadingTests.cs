@@ -76,6 +76,26 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
             Assert.True(clock.Elapsed.TotalSeconds < seconds, "no " + pattern + " on the screen");
     }
 
+    /// <summary>Opens reading against the server given (book 1 on the shelf), then stops the server and removes the data and the server's data folder given.</summary>
+    static void Read(ContentServer.Server server, Action<App> read, string serverData = null)
+    {
+        string data = Data(server);
+        try
+        {
+            using (var app = new App(server, data))
+            {
+                OpenReading(app);
+                read(app);
+            }
+        }
+        finally
+        {
+            server.Stop();
+            Directory.Delete(data, true);
+            if (serverData != null) Directory.Delete(serverData, true);
+        }
+    }
+
     [Fact]
     public void PlayOpensReadingInLandscapeOnlyWithBooksOnTheShelf()
     {
@@ -144,44 +164,50 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
     {
         var server = ContentServer.Server.Start(0);
         server.FileDelay = 1500;
-        string data = Data(server);
-        try
+        Read(server, app =>
         {
-            using (var app = new App(server, data))
-            {
-                OpenReading(app);
-                Found(app, "春天的种子");
-                app.Until("play book_downloading_hint.mp3");
-                app.Do("click Page_Reading/topBar/btn_download");
-                string list = app.Until("秋叶飘飘");
-                Assert.Contains("\"夏夜萤火虫\"", list);
-                string item = "Page_Reading/download_popup/list/" + Regex.Match(list, "\\[(\\d+)\\] DownloadItem component\\s+title text \"秋叶飘飘\"").Groups[1].Value;
-                app.Do("click " + item + "/btn_controller");
-                app.Until("state text \"已暂停\"");
-                app.Do("click " + item + "/btn_controller");
-                // A page found before its sound is in: the sound is fetched, then played.
-                Found(app, "3/page1");
-                app.Until("play tips_audio_downloading.mp3");
-                app.Until("play a1.mp3", 30);
-                app.Do("send 3/page1 RaiseLost");
-                foreach (string book in new[] { "春天的种子", "夏夜萤火虫", "秋叶飘飘" })
-                    UntilMatch(app, "\"" + book + "\"\\s+state text \"下载完成\"", 60);
+            Found(app, "春天的种子");
+            app.Until("play book_downloading_hint.mp3");
+            app.Do("click Page_Reading/topBar/btn_download");
+            string list = app.Until("秋叶飘飘");
+            Assert.Contains("\"夏夜萤火虫\"", list);
+            string item = "Page_Reading/download_popup/list/" + Regex.Match(list, "\\[(\\d+)\\] DownloadItem component\\s+title text \"秋叶飘飘\"").Groups[1].Value;
+            app.Do("click " + item + "/btn_controller");
+            app.Until("state text \"已暂停\"");
+            app.Do("click " + item + "/btn_controller");
+            // A page found before its sound is in: the sound is fetched, then played.
+            Found(app, "3/page1");
+            app.Until("play tips_audio_downloading.mp3");
+            app.Until("play a1.mp3", 30);
+            app.Do("send 3/page1 RaiseLost");
+            foreach (string book in new[] { "春天的种子", "夏夜萤火虫", "秋叶飘飘" })
+                UntilMatch(app, "\"" + book + "\"\\s+state text \"下载完成\"", 60);
 
-                // Books 3, 4, 5 in turn: the oldest is unloaded, the one read before stays.
-                Found(app, "夏夜萤火虫");
-                app.After(1);
-                Found(app, "秋叶飘飘");
-                string scene = Scene(app);
-                Assert.DoesNotMatch(@"\n3 \[ImageTrackerBehaviour\]", scene);
-                Assert.Matches(@"\n4 \[ImageTrackerBehaviour\]\r?\n  cover1", scene);
-                Assert.Matches(@"\n5 \[ImageTrackerBehaviour\]", scene);
-            }
-        }
-        finally
+            // Books 3, 4, 5 in turn: the oldest is unloaded, the one read before stays.
+            Found(app, "夏夜萤火虫");
+            app.After(1);
+            Found(app, "秋叶飘飘");
+            string scene = Scene(app);
+            Assert.DoesNotMatch(@"\n3 \[ImageTrackerBehaviour\]", scene);
+            Assert.Matches(@"\n4 \[ImageTrackerBehaviour\]\r?\n  cover1", scene);
+            Assert.Matches(@"\n5 \[ImageTrackerBehaviour\]", scene);
+        });
+    }
+
+    [Fact]
+    public void ABookWithoutAPackRecordTakesNoPlaceFromTheBooksFoundAfterIt()
+    {
+        string dir = App.CopyData(), list = Path.Combine(dir, "resources.json");
+        File.WriteAllText(list, Regex.Replace(File.ReadAllText(list), "\\{\"id\":2,.*\n", ""));
+        Read(ContentServer.Server.Start(0, dir), app =>
         {
-            server.Stop();
-            Directory.Delete(data, true);
-        }
+            Found(app, "月亮船");
+            Found(app, "小熊过河");
+            app.Until("play book_downloading_hint.mp3");
+            // Book 2 leaves the read queue first, with nothing loaded.
+            Found(app, "春天的种子");
+            Assert.Matches(@"\n3 \[ImageTrackerBehaviour\]", Scene(app));
+        }, dir);
     }
 
     [Fact]
@@ -263,33 +289,21 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
             + "{\"name\":\"page2\",\"image\":\"page2.jpg\",\"meta\":\"audio_all_network:{base}/packs/2/song.mp3>0-1\",\"id\":2,\"set_id\":-1}";
         for (int i = 3; i <= 22; i++) targets += ",{\"name\":\"page" + i + "\",\"image\":\"page1.jpg\",\"meta\":\"\",\"id\":2,\"set_id\":-1}";
         File.WriteAllText(Path.Combine(dir, "packs", "2", "targets.json"), targets + "]}");
-        var server = ContentServer.Server.Start(0, dir);
-        string data = Data(server);
-        try
+        Read(ContentServer.Server.Start(0, dir), app =>
         {
-            using (var app = new App(server, data))
-            {
-                OpenReading(app);
-                Found(app, "月亮船");
-                app.LogShows("reach:23-23", 40);
-                string log = app.Log;
-                int track = log.IndexOf("start track"), ten = log.IndexOf("reach:10-10"), twenty = log.IndexOf("reach:20-20");
-                Assert.True(ten >= 0 && twenty > ten && log.IndexOf("reach:23-23") > twenty, "batches of 10, 10, 3");
-                Assert.True(track >= 0 && track < twenty, "tracking starts with the first full batch");
+            Found(app, "月亮船");
+            app.LogShows("reach:23-23", 40);
+            string log = app.Log;
+            int track = log.IndexOf("start track"), ten = log.IndexOf("reach:10-10"), twenty = log.IndexOf("reach:20-20");
+            Assert.True(ten >= 0 && twenty > ten && log.IndexOf("reach:23-23") > twenty, "batches of 10, 10, 3");
+            Assert.True(track >= 0 && track < twenty, "tracking starts with the first full batch");
 
-                Found(app, "2/page1");
-                app.Until("play a1.mp3 at 1.0s");
-                app.Until("play a2.mp3 at 0.5s", 10);
-                Found(app, "2/page2");
-                app.Until("play song.mp3 at 0.0s", 10);
-            }
-        }
-        finally
-        {
-            server.Stop();
-            Directory.Delete(data, true);
-            Directory.Delete(dir, true);
-        }
+            Found(app, "2/page1");
+            app.Until("play a1.mp3 at 1.0s");
+            app.Until("play a2.mp3 at 0.5s", 10);
+            Found(app, "2/page2");
+            app.Until("play song.mp3 at 0.0s", 10);
+        }, dir);
     }
 
     [Fact]
