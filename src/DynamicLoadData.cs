@@ -169,7 +169,8 @@ public class DynamicLoadData : MonoBehaviour
             string temp = _readQueue[0];
             _readQueue.Remove(temp);
 
-            // A book whose resource fetch failed or found no entry was queued without a controller.
+            // A book whose resource fetch failed, found no entry or was left before it ended was
+            // queued without a controller.
             BookController b;
             if (bookControllerDict.TryGetValue(temp, out b))
             {
@@ -284,6 +285,11 @@ public class DynamicLoadData : MonoBehaviour
                         .ObserveOn(Scheduler.MainThread)
                         .Do((rr) =>
                         {
+                            // A cover found since the fetch began is the one being read now.
+                            if (_readQueue[_readQueue.Count - 1] != bookID)
+                            {
+                                return;
+                            }
                             bool ret = rr.IsImageReady(true);
                             Debug.Log("图片资源可用？" + ret);
 

@@ -195,18 +195,22 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
     }
 
     [Fact]
-    public void ABookWithoutAPackRecordTakesNoPlaceFromTheBooksFoundAfterIt()
+    public void ABookWithoutAPackRecordOrLeftBeforeItCameTakesNoPlaceFromTheBooksFoundAfter()
     {
         string dir = App.CopyData(), list = Path.Combine(dir, "resources.json");
         File.WriteAllText(list, Regex.Replace(File.ReadAllText(list), "\\{\"id\":2,.*\n", ""));
         Read(ContentServer.Server.Start(0, dir), app =>
         {
-            Found(app, "月亮船");
+            // Book 3 is left for book 2 (no pack record) before the records come: neither loads.
+            app.LogShows("封面识别图");
+            app.Do("wait 0.5", "send 春天的种子 RaiseFound", "send 月亮船 RaiseFound");
+            app.After(3);
+            Assert.DoesNotMatch("can't be seen|book_downloading_hint", app.Output);
+            // They leave the read queue first, with nothing loaded.
             Found(app, "小熊过河");
             app.Until("play book_downloading_hint.mp3");
-            // Book 2 leaves the read queue first, with nothing loaded.
-            Found(app, "春天的种子");
-            Assert.Matches(@"\n3 \[ImageTrackerBehaviour\]", Scene(app));
+            Found(app, "夏夜萤火虫");
+            Assert.Matches(@"\n4 \[ImageTrackerBehaviour\]", Scene(app));
         }, dir);
     }
 
