@@ -396,10 +396,12 @@ public class ResController
                 _playAudioWhenDownloaded = Observable.Interval(TimeSpan.FromMilliseconds(500))
                     .Subscribe(_ =>
                     {
-                        // Stops waiting once the page leaves view or another page is found.
-                        if (_trackingTarget != tar)
+                        // Stops waiting once the page leaves view or another page is found; the
+                        // cover, read as its book loads, waits until a page is found.
+                        if (_trackingTarget != tar && (_trackingTarget != null || tar != _coverTarget))
                         {
                             _playAudioWhenDownloaded.Dispose();
+                            return;
                         }
                         // Re-checks with tips off so polling neither repeats the hint nor starts
                         // another wait.

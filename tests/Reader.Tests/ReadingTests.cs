@@ -76,9 +76,11 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
             Assert.True(clock.Elapsed.TotalSeconds < seconds, "no " + pattern + " on the screen");
     }
 
-    /// <summary>Opens reading against the server given (book 1 on the shelf), then stops the server and removes the data and the server's data folder given.</summary>
-    static void Read(ContentServer.Server server, Action<App> read, string serverData = null)
+    /// <summary>Opens reading (book 1 on the shelf) against a server of its own, whose pack files wait the milliseconds given; removes the server's data folder given after.</summary>
+    static void Read(Action<App> read, int fileDelay = 0, string serverData = null)
     {
+        var server = ContentServer.Server.Start(0, serverData ?? App.ServerData);
+        server.FileDelay = fileDelay;
         string data = Data(server);
         try
         {
@@ -162,9 +164,7 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
     [Fact]
     public void SetVolumesQueueWithTheirCoverTheListStopsAndResumesAndOneOtherBookStaysLoaded()
     {
-        var server = ContentServer.Server.Start(0);
-        server.FileDelay = 1500;
-        Read(server, app =>
+        Read(app =>
         {
             Found(app, "春天的种子");
             app.Until("play book_downloading_hint.mp3");
@@ -191,7 +191,22 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
             Assert.DoesNotMatch(@"\n3 \[ImageTrackerBehaviour\]", scene);
             Assert.Matches(@"\n4 \[ImageTrackerBehaviour\]\r?\n  cover1", scene);
             Assert.Matches(@"\n5 \[ImageTrackerBehaviour\]", scene);
-        });
+        }, 1500);
+    }
+
+    [Fact]
+    public void TheCoverIsReadWhenItsSoundComesButAPageLostBeforeItsSoundCameIsNot()
+    {
+        Read(app =>
+        {
+            Found(app, "小熊过河");
+            app.Until("play a0.mp3", 40);
+            Found(app, "1/page9");
+            app.Do("send 1/page9 RaiseLost");
+            app.LogShows("任务：小熊过河已完成", 40);
+            app.After(1.5);
+            Assert.DoesNotContain("a9.mp3", app.Output);
+        }, 800);
     }
 
     [Fact]
@@ -199,7 +214,7 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
     {
         string dir = App.CopyData(), list = Path.Combine(dir, "resources.json");
         File.WriteAllText(list, Regex.Replace(File.ReadAllText(list), "\\{\"id\":2,.*\n", ""));
-        Read(ContentServer.Server.Start(0, dir), app =>
+        Read(app =>
         {
             // Book 3 is left for book 2 (no pack record) before the records come: neither loads.
             app.LogShows("封面识别图");
@@ -211,7 +226,7 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
             app.Until("play book_downloading_hint.mp3");
             Found(app, "夏夜萤火虫");
             Assert.Matches(@"\n4 \[ImageTrackerBehaviour\]", Scene(app));
-        }, dir);
+        }, serverData: dir);
     }
 
     [Fact]
@@ -293,7 +308,7 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
             + "{\"name\":\"page2\",\"image\":\"page2.jpg\",\"meta\":\"audio_all_network:{base}/packs/2/song.mp3>0-1\",\"id\":2,\"set_id\":-1}";
         for (int i = 3; i <= 22; i++) targets += ",{\"name\":\"page" + i + "\",\"image\":\"page1.jpg\",\"meta\":\"\",\"id\":2,\"set_id\":-1}";
         File.WriteAllText(Path.Combine(dir, "packs", "2", "targets.json"), targets + "]}");
-        Read(ContentServer.Server.Start(0, dir), app =>
+        Read(app =>
         {
             Found(app, "月亮船");
             app.LogShows("reach:23-23", 40);
@@ -307,7 +322,7 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
             app.Until("play a2.mp3 at 0.5s", 10);
             Found(app, "2/page2");
             app.Until("play song.mp3 at 0.0s", 10);
-        }, dir);
+        }, serverData: dir);
     }
 
     [Fact]
