@@ -106,8 +106,8 @@ public class RecognitionResources
 
     private string _path;
     /// <summary>
-    /// Computed once and cached; the first access also creates the folder, so any path or exists
-    /// check can create an empty directory as a side effect.
+    /// Computed once and cached until ClearResources; the first access also creates the folder,
+    /// so any path or exists check can create an empty directory as a side effect.
     /// </summary>
     public string Path
     {
@@ -451,13 +451,14 @@ public class RecognitionResources
 
     /// <summary>
     /// Removes the whole pack folder, including res.version and res.info; reading Path first
-    /// recreates it if it was missing.
+    /// recreates it if it was missing, and the next use of Path after creates it again.
     /// </summary>
     public void ClearResources()
     {
         if (Directory.Exists(Path))
         {
             Directory.Delete(Path, true);
+            _path = null;
         }
     }
 
