@@ -378,10 +378,10 @@ public class RecognitionResources
         var net = ObservableWWW.Get(ContentInfoLink).Select(text =>
         {
             Debug.Log(Identity + " 网络下载");
-            // Saved before parsing, so a response that fails to parse still replaces the local
-            // file.
-            File.WriteAllText(ContentInfoPath, text);
             var ret2 = JsonUtility.FromJson<APIFunctionModel.ContentInfo>(text);
+            // Saved after parsing, so a response that fails to parse leaves the local file as it
+            // was.
+            File.WriteAllText(ContentInfoPath, text);
             return ret2;
         });
         // Deferred: the file is read on subscription, not when GetContents is called.

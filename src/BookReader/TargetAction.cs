@@ -92,14 +92,14 @@ namespace BookReader
                     var range = contextArray[1].Split('-');
                     try
                     {
-                        _start = float.Parse(range[0]);
+                        _start = float.Parse(range[0], System.Globalization.CultureInfo.InvariantCulture);
                     }
                     catch
                     {
                         _start = 0f;
                     }
                     try{
-                        _end = float.Parse(range[1]);
+                        _end = float.Parse(range[1], System.Globalization.CultureInfo.InvariantCulture);
                     }catch{
                         _end = -1f;
                     } 
