@@ -169,14 +169,19 @@ public class DynamicLoadData : MonoBehaviour
             string temp = _readQueue[0];
             _readQueue.Remove(temp);
 
-            BookController b = bookControllerDict[temp];
-            bookControllerDict.Remove(temp);
+            // A book whose resource fetch failed, found no entry or was left before it ended was
+            // queued without a controller.
+            BookController b;
+            if (bookControllerDict.TryGetValue(temp, out b))
+            {
+                bookControllerDict.Remove(temp);
 
-            GameObject g = bookObjectDict[temp];
-            bookObjectDict.Remove(temp);
+                GameObject g = bookObjectDict[temp];
+                bookObjectDict.Remove(temp);
 
-            b.Unload();
-            Destroy(g);
+                b.Unload();
+                Destroy(g);
+            }
         }
 
         FindObjectOfType<AudioPlayerControllerCreator>().GetComponent<AudioPlayerController>().StopPlay();
@@ -280,6 +285,11 @@ public class DynamicLoadData : MonoBehaviour
                         .ObserveOn(Scheduler.MainThread)
                         .Do((rr) =>
                         {
+                            // A cover found since the fetch began is the one being read now.
+                            if (_readQueue[_readQueue.Count - 1] != bookID)
+                            {
+                                return;
+                            }
                             bool ret = rr.IsImageReady(true);
                             Debug.Log("图片资源可用？" + ret);
 

@@ -106,8 +106,8 @@ public class RecognitionResources
 
     private string _path;
     /// <summary>
-    /// Computed once and cached; the first access also creates the folder, so any path or exists
-    /// check can create an empty directory as a side effect.
+    /// Computed once and cached until ClearResources; the first access also creates the folder,
+    /// so any path or exists check can create an empty directory as a side effect.
     /// </summary>
     public string Path
     {
@@ -378,10 +378,10 @@ public class RecognitionResources
         var net = ObservableWWW.Get(ContentInfoLink).Select(text =>
         {
             Debug.Log(Identity + " 网络下载");
-            // Saved before parsing, so a response that fails to parse still replaces the local
-            // file.
-            File.WriteAllText(ContentInfoPath, text);
             var ret2 = JsonUtility.FromJson<APIFunctionModel.ContentInfo>(text);
+            // Saved after parsing, so a response that fails to parse leaves the local file as it
+            // was.
+            File.WriteAllText(ContentInfoPath, text);
             return ret2;
         });
         // Deferred: the file is read on subscription, not when GetContents is called.
@@ -451,13 +451,14 @@ public class RecognitionResources
 
     /// <summary>
     /// Removes the whole pack folder, including res.version and res.info; reading Path first
-    /// recreates it if it was missing.
+    /// recreates it if it was missing, and the next use of Path after creates it again.
     /// </summary>
     public void ClearResources()
     {
         if (Directory.Exists(Path))
         {
             Directory.Delete(Path, true);
+            _path = null;
         }
     }
 
