@@ -216,8 +216,10 @@ public class AudioPlayerTests : IClassFixture<ContentServerFixture>
             Then(app, "java call cn.talnonex.audio.AudioPlayer.play(0)", "wait 0.5", "click Page_Detail/btn_sound");
             Assert.Contains("java call cn.talnonex.audio.AudioPlayer.startService()", app.Output);
             Assert.Contains("\"name\":\"小熊过河·儿歌\",\"duration\":1.8,\"audios\":[{\"url\":\"" + _server.BaseUrl + "/packs/1/song.mp3\"", app.Output);
-            // the native player's cover is the picture the detail page cached
-            Assert.True(File.Exists(Regex.Match(app.Output, "\"cover\":\"([^\"]+)\"").Groups[1].Value), "no cached cover");
+            // the native player's cover is the picture the detail page caches
+            string cover = Regex.Match(app.Output, "\"cover\":\"([^\"]+)\"").Groups[1].Value;
+            for (var end = DateTime.Now.AddSeconds(10); !File.Exists(cover); Thread.Sleep(100))
+                Assert.True(DateTime.Now < end, "no cached cover " + cover);
             // the native player's UnitySendMessage: story 1 is playing
             app.Do("send Services OnPlayingIndexChanged 1");
             Assert.Contains("c1=1(playing)", Item(app.Until("btn_play button c1=1(pause)"), 1));
