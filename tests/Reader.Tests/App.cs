@@ -78,6 +78,15 @@ public sealed class App : IDisposable
         return to;
     }
 
+    /// <summary>Runs the test against a server stand-in of its own, over a copy of the server's data that the test may change.</summary>
+    public static void OnCopiedData(Action<ContentServer.Server, string> test)
+    {
+        string files = CopyData();
+        var server = ContentServer.Server.Start(0, files);
+        try { test(server, files); }
+        finally { server.Stop(); Directory.Delete(files, true); }
+    }
+
     /// <summary>Starts the app (a first launch waits out the intro video) and opens the store.</summary>
     public static App Store(ContentServer.Server server, string data = null, params (string, string)[] settings)
     {

@@ -60,26 +60,22 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
     [Fact]
     public void APictureMissingOnTheServerLeavesNoLoadingMark()
     {
-        string files = App.CopyData();
-        File.Delete(Path.Combine(files, "img", "thumb_9.jpg"));
-        var server = ContentServer.Server.Start(0, files);
-        try
+        App.OnCopiedData((server, files) =>
         {
+            File.Delete(Path.Combine(files, "img", "thumb_9.jpg"));
             using (var app = App.Store(server))
                 Assert.DoesNotContain("passage", Pictures(app));
-        }
-        finally { server.Stop(); Directory.Delete(files, true); }
+        });
     }
 
     [Fact]
     public void ClassificationOpensACategoryWithItsBooksTagsAndScores()
     {
         // the second book's first tag fills its line by itself
-        string files = App.CopyData(), books = Path.Combine(files, "category", "1.json");
-        File.WriteAllText(books, File.ReadAllText(books).Replace("睡前故事", "适合三到六岁孩子在睡前和爸爸妈妈一起读的童话故事"));
-        var server = ContentServer.Server.Start(0, files);
-        try
+        App.OnCopiedData((server, files) =>
         {
+            string books = Path.Combine(files, "category", "1.json");
+            File.WriteAllText(books, File.ReadAllText(books).Replace("睡前故事", "适合三到六岁孩子在睡前和爸爸妈妈一起读的童话故事"));
             using (var app = new App(server))
             {
                 app.Until("video Page_Video: end intro", 20);
@@ -94,8 +90,7 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
                 Assert.Contains("text1 text \"9.6\"", category);
                 Assert.Contains("BookShelfSearchSeparator_NoMore", category);
             }
-        }
-        finally { server.Stop(); Directory.Delete(files, true); }
+        });
     }
 
     [Fact]

@@ -94,13 +94,7 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
     /// <summary>Runs the app on a server of its own, over a copy of the data that the test may change.</summary>
     static void OnCopiedData(Action<App, string> test)
     {
-        string files = App.CopyData();
-        var server = ContentServer.Server.Start(0, files);
-        try
-        {
-            using (var app = Home(server)) test(app, files);
-        }
-        finally { server.Stop(); Directory.Delete(files, true); }
+        App.OnCopiedData((server, files) => { using (var app = Home(server)) test(app, files); });
     }
 
     [Fact]
