@@ -123,10 +123,9 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
     [Fact]
     public void FoundCoverLoadsItsBookAndFoundPagesPlayTheirNarration()
     {
-        string data = Data(_server);
-        using (var app = new App(_server, data))
+        // pack files that take a while, so the download's tips are still up when the hint plays
+        Read(app =>
         {
-            OpenReading(app);
             Found(app, "小熊过河");
             string s = app.Until("play book_downloading_hint.mp3");
             Assert.Contains("downloading_tips", s);
@@ -157,8 +156,7 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
             Found(app, "1/page3", 5);
             Assert.DoesNotContain("book_downloading_hint", app.Output.Substring(from));
             app.Until("play a3.mp3");
-        }
-        Directory.Delete(data, true);
+        }, 300);
     }
 
     [Fact]
