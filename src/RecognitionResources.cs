@@ -87,8 +87,8 @@ public class RecognitionResources
     }
 
     /// <summary>
-    /// Read from disk on every access, so each check sees the latest written state. A missing file
-    /// yields a fresh ResVersion, so no check compares equal to a real version.
+    /// Read from disk on every access, so each check sees the latest written state. A missing or
+    /// empty file yields a fresh ResVersion, so no check compares equal to a real version.
     /// </summary>
     public ResVersion CurrentResVersion
     {
@@ -98,7 +98,7 @@ public class RecognitionResources
             {
                 string data = File.ReadAllText(CurrentResVersionPath);
                 ResVersion version = JsonUtility.FromJson<ResVersion>(data);
-                return version;
+                return version ?? new ResVersion();
             }
             return new ResVersion();
         }

@@ -174,7 +174,7 @@ public sealed class App : IDisposable
             Assert.True(DateTime.Now < end, "'" + text + "' is not in the log:\n" + Tail(Log));
     }
 
-    static string Tail(string s) { return s.Length > 6000 ? s.Substring(s.Length - 6000) : s; }
+    public static string Tail(string s) { return s.Length > 6000 ? s.Substring(s.Length - 6000) : s; }
 
     /// <summary>True once the app's process has ended, waiting up to the seconds given.</summary>
     public bool Exited(double seconds) { return _process.WaitForExit((int)(seconds * 1000)); }

@@ -58,7 +58,7 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
             app.After(0.5);
             string said = app.Output.Substring(from);
             if (!said.Contains("send: no object") && !said.Contains("can't be seen")) return;
-            Assert.True(clock.Elapsed.TotalSeconds < seconds, target + " was never seen:\n" + said);
+            Assert.True(clock.Elapsed.TotalSeconds < seconds, target + " was never seen:\n" + said + "\nLOG:\n" + App.Tail(app.Log));
         }
     }
 
@@ -261,6 +261,22 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
             Assert.StartsWith("--- screen (Reading", app.After(0.5));
             app.Do("back");
             app.Until("--- screen (Main, Portrait)", 20);
+        }
+        Directory.Delete(data, true);
+    }
+
+    [Fact]
+    public void AnEmptyCoverVersionRecordIsReadAsNoneSoTheCoversDownloadAgainAndAreSeen()
+    {
+        // as a quit in the middle of its writing leaves it
+        string data = Data(_server);
+        string covers = Path.Combine(data, "Recogition", "Covers", "0");
+        Directory.CreateDirectory(covers);
+        File.WriteAllText(Path.Combine(covers, "res.version"), "");
+        using (var app = new App(_server, data))
+        {
+            OpenReading(app);
+            Found(app, "小熊过河");
         }
         Directory.Delete(data, true);
     }
