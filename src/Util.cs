@@ -103,8 +103,8 @@ public static class Util
 		var source = _source;
 		Resources.UnloadUnusedAssets ();
 		// The request is asynchronous, so this returns before anything plays; a newer request on
-		// the same source cancels one still loading, so the last clip asked for is the one heard.
-		// Failures are only logged.
+		// the same source cancels one still loading, so the last clip asked for is the one heard;
+		// a source's entry goes once its clip has loaded or failed. Failures are only logged.
 		IDisposable loading;
 		if (_loading.TryGetValue (source, out loading)) {
 			loading.Dispose ();
@@ -113,6 +113,7 @@ public static class Util
 			.GetWWW (Path.Combine(FileUtil.GetStreamingPathForWWW(),  path))
 			.Subscribe (
 				www => {
+					_loading.Remove(source);
 					source.Stop();
 					source.volume = volume;
 					source.clip = www.GetAudioClip();
@@ -123,6 +124,7 @@ public static class Util
 					source.playOnAwake = false;
 				}
 			, (e) => {
+				_loading.Remove(source);
 				Debug.LogWarning(e);
 			});
 	}
