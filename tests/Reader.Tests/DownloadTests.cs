@@ -261,11 +261,10 @@ public class DownloadTests : IClassFixture<ContentServerFixture>
     [Fact]
     public void ASetWhoseOtherVolumesArePausedAfterOneFailedShowsPaused()
     {
-        string serverData = App.CopyData();
-        File.Delete(Path.Combine(serverData, "packs", "4", "contents.json"));
-        var server = Serve(700, serverData);
-        try
+        App.OnCopiedData((server, files) =>
         {
+            File.Delete(Path.Combine(files, "packs", "4", "contents.json"));
+            server.FileDelay = 700;
             using (var app = App.Store(server))
             {
                 app.LogShows("任务：封面已完成");
@@ -275,8 +274,7 @@ public class DownloadTests : IClassFixture<ContentServerFixture>
                 Click(app, Btn);
                 Shows(app, "5(paused)");
             }
-        }
-        finally { server.Stop(); Directory.Delete(serverData, true); }
+        });
     }
 
     [Fact]
