@@ -89,6 +89,8 @@ public class LoginAndTestSceneTests : IClassFixture<ContentServerFixture>
                 Assert.Contains("title text \"小熊过河\"", list);
                 app.Do("click BookList/list/1");
                 string detail = app.Until("BookDetail component", 5);
+                // The detail's cover loads after the detail shows; the list above it already shows the same line.
+                for (int i = 0; i < 20 && !detail.Substring(detail.IndexOf("BookDetail")).Contains("cover_2.jpg [240x320]"); i++) detail = app.After(0.25);
                 detail = detail.Substring(detail.IndexOf("BookDetail"));
                 Assert.Contains("title text \"月亮船\"", detail);
                 Assert.Contains("cover_2.jpg [240x320]", detail);
