@@ -85,6 +85,7 @@ public class LoginAndTestSceneTests : IClassFixture<ContentServerFixture>
             using (var app = new App(server, null, ("UNITY_SCENE", "Test")))
             {
                 string list = app.Until("cover_3.jpg [240x320]");
+                for (int i = 0; i < 20 && !list.Contains("cover_1.jpg [240x320]"); i++) list = app.After(0.25); // the covers load side by side
                 Assert.Contains("url=http://127.0.0.1:8090/img/cover_1.jpg [240x320]", list);
                 Assert.Contains("title text \"小熊过河\"", list);
                 app.Do("click BookList/list/1");
