@@ -75,7 +75,7 @@ public class AudioPlayerTests : IClassFixture<ContentServerFixture>
             Assert.Contains("title_list text \"故事（2）\"", page);
             Assert.Contains("c1=1(playing)", Item(page, 0));
             Assert.Contains("text1 text \"小熊过河·儿歌\"", Item(page, 1));
-            Assert.Contains("音频URL:" + _server.BaseUrl + "/packs/1/a0.mp3", app.Log);
+            app.LogShows("音频URL:" + _server.BaseUrl + "/packs/1/a0.mp3");
 
             // a volume's own button: the set's stories, the volume's first one playing
             app.Do("wait 0.5", "click Page_AudioPlayer/topBar/btn_back", "wait 0.5", "click Page_Detail/topBar/btn_back",
@@ -102,7 +102,7 @@ public class AudioPlayerTests : IClassFixture<ContentServerFixture>
                 app.Until("c1=2(done)", 60);
                 server.Stop();
                 Then(app, "play a0.mp3", "wait 0.5", "click Page_Detail/btn_sound");
-                Assert.Contains("获取网络的contents错误，试用本地", app.Log);
+                app.LogShows("获取网络的contents错误，试用本地");
                 Assert.Matches("音频URL:file:/+" + Regex.Escape(Path.Combine(app.DataPath, "Recogition", "1", "0", "a0.mp3").TrimStart('/')), app.Log);
                 Assert.Contains("title_list text \"故事（2）\"", app.Screen());
             }

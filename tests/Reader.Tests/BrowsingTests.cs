@@ -209,7 +209,7 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
             using (var app = App.Store(server, data))
             {
                 app.LogShows("store.json use local");
-                Assert.Contains("store.json old version", app.Log);
+                app.LogShows("store.json old version");
                 // the pictures come from the image cache
                 Pictures(app);
                 Assert.DoesNotContain("GET /img/", requests.ToString().Substring(before));
@@ -223,7 +223,7 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
             using (var app = App.Store(server, data))
             {
                 Assert.Contains("title text \"好物推荐\"", app.Until("好物推荐"));
-                Assert.Contains("store.json new version", app.Log);
+                app.LogShows("store.json new version");
             }
         }
         finally { server.Stop(); Directory.Delete(files, true); Directory.Delete(data, true); }
@@ -248,13 +248,13 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
         {
             app.LogShows("store.json use local");
             Assert.Contains("banner_1.jpg [480x200]", Pictures(app));
-            Assert.Contains("version use local", app.Log);
+            app.LogShows("version use local");
         }
         using (var app = App.Store(null, fresh, ("READER_CONFIG_URL", url)))
         {
             Assert.Contains("title text \"精选好物\"", app.Screen());
             app.LogShows("store.json use default");
-            Assert.Contains("version use default", app.Log);
+            app.LogShows("version use default");
         }
         Directory.Delete(data, true);
         Directory.Delete(fresh, true);
@@ -276,8 +276,8 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
         using (var app = App.Store(_server, data))
         {
             app.LogShows("store.json use network");
-            Assert.Contains("store.json new version", app.Log);
-            Assert.Contains("version from network", app.Log);
+            app.LogShows("store.json new version");
+            app.LogShows("version from network");
         }
         Assert.Contains(_server.BaseUrl, File.ReadAllText(Path.Combine(data, "DB", "store.json")));
         Assert.Contains("\"app_version\":\"1.2.0\"", File.ReadAllText(prefs));

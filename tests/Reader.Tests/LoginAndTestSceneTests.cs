@@ -114,7 +114,7 @@ public class LoginAndTestSceneTests : IClassFixture<ContentServerFixture>
         {
             app.Do("send BookUI a", "send BookUI b");
             app.Until("NetworkImage: Image sprite 96x96");
-            Assert.Contains("volume 0.4", app.Log);
+            app.LogShows("volume 0.4");
         }
     }
 

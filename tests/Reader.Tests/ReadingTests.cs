@@ -116,7 +116,7 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
             Assert.DoesNotContain("please_recognition_book_cover", app.Output);
             app.Until("play please_recognition_book_cover.mp3", 10);
             Assert.True(clock.Elapsed.TotalSeconds > 3, "the cover hint waits 5 s");
-            Assert.Contains("EasyAR: invalid licence key", app.Log);
+            app.LogShows("EasyAR: invalid licence key");
         }
     }
 
@@ -152,7 +152,7 @@ public class ReadingTests : IClassFixture<ContentServerFixture>
             int from = app.Output.Length;
             Found(app, "小熊过河");
             // The pack downloaded, its book loads at once.
-            Assert.Contains("资源可直接用于识别", app.Log);
+            app.LogShows("资源可直接用于识别");
             Found(app, "1/page3", 5);
             Assert.DoesNotContain("book_downloading_hint", app.Output.Substring(from));
             app.Until("play a3.mp3");

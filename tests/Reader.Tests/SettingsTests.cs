@@ -110,10 +110,12 @@ public class SettingsTests : IClassFixture<ContentServerFixture>
         using (App a = Main(upToDate, "LinuxPlayer"))
         using (App b = Main(offline, "LinuxPlayer"))
         {
-            foreach (App app in new[] { a, b })
+            // One after the other: a toast shown while the other app is awaited would be gone.
+            foreach (var (app, toast) in new[] { (a, "已是最新版本"), (b, "网络状态不太好，请稍候再试") })
+            {
                 app.Do("wait 1", "click Page_Index/action_bar/btn_mine", "wait 1", "click Page_Setting/content/item_update");
-            Assert.Contains("Toast_Center component\n  text text \"已是最新版本\"", a.Until("已是最新版本").Replace("\r", ""));
-            Assert.Contains("Toast_Center component\n  text text \"网络状态不太好，请稍候再试\"", b.Until("网络状态不太好").Replace("\r", ""));
+                Assert.Contains("Toast_Center component\n  text text \"" + toast + "\"", app.Until(toast).Replace("\r", ""));
+            }
         }
         Directory.Delete(upToDate, true);
         Directory.Delete(offline, true);

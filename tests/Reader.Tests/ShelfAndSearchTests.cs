@@ -223,7 +223,7 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
             app.Do("type Page_Search/inputView/input", "enter");
             app.After(1);
             app.LogShows("搜索出错", 5);
-            Assert.Contains("[Log] 搜索出错：System.Exception: 未准备好 keys null", app.Log);
+            app.LogShows("[Log] 搜索出错：System.Exception: 未准备好 keys null");
             Assert.DoesNotContain("[Exception]", app.Log);
             app.Do("wait 0.3", "click Page_Search/inputView/btn_del");
             app.Do("wait 0.3", "click Page_Search/inputView/btn_del");
