@@ -366,7 +366,7 @@ public class ContentPlayer : MonoBehaviour, PlayerInterface
                     _audioSource.Play();
                     _audioSource.Pause();
                 }
-                while (_audioSource.time < end - 0.1f)//出现误差，无法等到精确点再暂停与下一个切换
+                while (_audioSource.time < end - 0.1f && (_audioSource.isPlaying || !_isPlaying))//出现误差，无法等到精确点再暂停与下一个切换；一帧来迟、音频已自行放完时也切换
                 {
                     yield return new WaitForSeconds(0.05f);
                 }

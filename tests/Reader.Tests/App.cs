@@ -179,6 +179,14 @@ public sealed class App : IDisposable
     /// <summary>True once the app's process has ended, waiting up to the seconds given.</summary>
     public bool Exited(double seconds) { return _process.WaitForExit((int)(seconds * 1000)); }
 
+    /// <summary>Holds the app still for the seconds given, as a busy phone does: no frame runs meanwhile.</summary>
+    public void Freeze(double seconds)
+    {
+        Process.Start("kill", new[] { "-STOP", _process.Id.ToString() }).WaitForExit();
+        Thread.Sleep(TimeSpan.FromSeconds(seconds));
+        Process.Start("kill", new[] { "-CONT", _process.Id.ToString() }).WaitForExit();
+    }
+
     /// <summary>Quits through the player's command and waits for the process to end.</summary>
     public void Quit()
     {

@@ -2,7 +2,8 @@
  * The audio-book player (the design's job 8): the sound buttons open it and it streams or plays
  * the downloaded files; play and pause, next and previous, the slider; the play modes; the
  * floating controller; the question over mobile data; the Android player. And ContentPlayer's
- * rules: at a story's end only downloaded stories follow, and a seek while paused stays paused.
+ * rules: at a story's end only downloaded stories follow, a seek while paused stays paused, and a part
+ * whose end passed while no frame ran still ends.
  */
 using System;
 using System.IO;
@@ -168,6 +169,18 @@ public class AudioPlayerTests : IClassFixture<ContentServerFixture>
             Assert.Contains("c1=2(idle)", Item(end, 1));
             Assert.DoesNotContain("Services: play a0", Since(app, () => app.After(2.5)));
             Assert.Contains("\"PageAudioPlayerScript.playMode\":0", File.ReadAllText(prefs));
+        }
+    }
+
+    [Fact]
+    public void AStoryWhoseEndPassesWhileNoFrameRunsStillEnds()
+    {
+        using (var app = Detail(_server))
+        {
+            Then(app, "play a0.mp3", "click Page_Detail/btn_sound");
+            Then(app, "play song.mp3 at 0.0s", "wait 0.5", "click " + P + "list/1/btn_sound");
+            app.Freeze(2.5); // the song's 1.8 s pass while the app is held
+            Assert.Contains("btn_playmode button c1=0(order)", app.Until("btn_play button c1=0(play)", 15));
         }
     }
 
