@@ -10,6 +10,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
 
@@ -178,6 +179,18 @@ public sealed class App : IDisposable
 
     /// <summary>True once the app's process has ended, waiting up to the seconds given.</summary>
     public bool Exited(double seconds) { return _process.WaitForExit((int)(seconds * 1000)); }
+
+    /// <summary>Waits until every web picture on the screen is loaded (shows its size), and returns that screen.</summary>
+    public string Pictures()
+    {
+        for (int i = 0; ; i++)
+        {
+            string s = After(0.5);
+            int shown = Regex.Matches(s, @"loader url=http\S+ \[\d+x\d+\]").Count;
+            if (shown > 0 && shown == Regex.Matches(s, "loader url=http").Count) return s;
+            Assert.True(i < 40, "the pictures did not load:\n" + s);
+        }
+    }
 
     /// <summary>Holds the app still for the seconds given, as a busy phone does: no frame runs meanwhile.</summary>
     public void Freeze(double seconds)

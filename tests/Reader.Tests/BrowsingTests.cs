@@ -6,7 +6,6 @@
  */
 using System;
 using System.IO;
-using System.Text.RegularExpressions;
 using Xunit;
 
 public class BrowsingTests : IClassFixture<ContentServerFixture>
@@ -21,18 +20,6 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
     }
 
     static void Back(App app, string page) { app.Do("wait 0.5", "click " + page + "/topBar/btn_back", "wait 0.5"); }
-
-    /// <summary>Waits until every web picture on the screen is loaded (shows its size), and returns that screen.</summary>
-    static string Pictures(App app)
-    {
-        for (int i = 0; ; i++)
-        {
-            string s = app.After(0.5);
-            int shown = Regex.Matches(s, @"loader url=http\S+ \[\d+x\d+\]").Count;
-            if (shown > 0 && shown == Regex.Matches(s, "loader url=http").Count) return s;
-            Assert.True(i < 40, "the pictures did not load:\n" + s);
-        }
-    }
 
     [Fact]
     public void StoreHomeTurnsItsBannersAndOpensWhatEachEntryNames()
@@ -64,7 +51,7 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
         {
             File.Delete(Path.Combine(files, "img", "thumb_9.jpg"));
             using (var app = App.Store(server))
-                Assert.DoesNotContain("passage", Pictures(app));
+                Assert.DoesNotContain("passage", app.Pictures());
         });
     }
 
@@ -203,7 +190,7 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
             using (var app = App.Store(server, data))
             {
                 app.LogShows("store.json use network");
-                Pictures(app);
+                app.Pictures();
             }
             int before = requests.ToString().Length;
             using (var app = App.Store(server, data))
@@ -211,7 +198,7 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
                 app.LogShows("store.json use local");
                 app.LogShows("store.json old version");
                 // the pictures come from the image cache
-                Pictures(app);
+                app.Pictures();
                 Assert.DoesNotContain("GET /img/", requests.ToString().Substring(before));
             }
             // each picture that the cache keeps stays in its index, so that the sweep deletes it once unused for 3 days
@@ -240,14 +227,14 @@ public class BrowsingTests : IClassFixture<ContentServerFixture>
             using (var app = App.Store(server, data))
             {
                 app.LogShows("store.json use network");
-                Pictures(app);
+                app.Pictures();
             }
         }
         finally { server.Stop(); }
         using (var app = App.Store(null, data, ("READER_CONFIG_URL", url)))
         {
             app.LogShows("store.json use local");
-            Assert.Contains("banner_1.jpg [480x200]", Pictures(app));
+            Assert.Contains("banner_1.jpg [480x200]", app.Pictures());
             app.LogShows("version use local");
         }
         using (var app = App.Store(null, fresh, ("READER_CONFIG_URL", url)))

@@ -84,14 +84,13 @@ public class LoginAndTestSceneTests : IClassFixture<ContentServerFixture>
         {
             using (var app = new App(server, null, ("UNITY_SCENE", "Test")))
             {
-                string list = app.Until("cover_3.jpg [240x320]");
-                for (int i = 0; i < 20 && !list.Contains("cover_1.jpg [240x320]"); i++) list = app.After(0.25); // the covers load side by side
+                app.Until("cover_3.jpg [240x320]");
+                string list = app.Pictures(); // the covers load side by side
                 Assert.Contains("url=http://127.0.0.1:8090/img/cover_1.jpg [240x320]", list);
                 Assert.Contains("title text \"小熊过河\"", list);
                 app.Do("click BookList/list/1");
-                string detail = app.Until("BookDetail component", 5);
-                // The detail's cover loads after the detail shows; the list above it already shows the same line.
-                for (int i = 0; i < 20 && !detail.Substring(detail.IndexOf("BookDetail")).Contains("cover_2.jpg [240x320]"); i++) detail = app.After(0.25);
+                app.Until("BookDetail component", 5);
+                string detail = app.Pictures(); // the detail's cover loads after the detail shows
                 detail = detail.Substring(detail.IndexOf("BookDetail"));
                 Assert.Contains("title text \"月亮船\"", detail);
                 Assert.Contains("cover_2.jpg [240x320]", detail);

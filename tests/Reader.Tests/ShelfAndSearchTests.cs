@@ -222,8 +222,7 @@ public class ShelfAndSearchTests : IClassFixture<ContentServerFixture>
             app.Until("尚未收录此书，敬请期待", 10);
             app.Do("type Page_Search/inputView/input", "enter");
             app.After(1);
-            app.LogShows("搜索出错", 5);
-            app.LogShows("[Log] 搜索出错：System.Exception: 未准备好 keys null");
+            app.LogShows("[Log] 搜索出错：System.Exception: 未准备好 keys null", 5);
             Assert.DoesNotContain("[Exception]", app.Log);
             app.Do("wait 0.3", "click Page_Search/inputView/btn_del");
             app.Do("wait 0.3", "click Page_Search/inputView/btn_del");
