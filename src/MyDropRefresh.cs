@@ -1,20 +1,7 @@
 using FairyGUI;
-using APIFunctionModel;
 using System;
 using UniRx;
 using UnityEngine;
-
-public class LocalDataBean
-{
-    public MixBooks.ListItem data;
-}
-
-public class LocalDBBook : LocalDataBean
-{
-    public int id;
-    public string bookID;
-    public int type;
-}
 
 /// <summary>
 /// Drives pull-to-refresh on the "list" child. Register must run before that package is created, so
