@@ -79,20 +79,20 @@ public class MainGUIScript : MonoBehaviour
         // the new page has opened.
         _IsSwitching = true;
         selfpage.GetComponent<UIPanel>().ui.touchable = false;
-        Transform indexTrans = transform.Find(page);
-        FairyGUIPage indexPage = indexTrans.GetComponent<FairyGUIPage>();
-        indexPage.Open(() =>
+        Transform pageTrans = transform.Find(page);
+        FairyGUIPage newPage = pageTrans.GetComponent<FairyGUIPage>();
+        newPage.Open(() =>
         {
             selfpage.Hide();
             _IsSwitching = false;
             selfpage.GetComponent<UIPanel>().ui.touchable = true;
         });
-        indexPage.Load();
+        newPage.Load();
         // Clearing the stack leaves the new page as the only entry, so the back key then takes the
         // exit path.
         _pageStack.Clear();
-        _pageStack.Push(indexPage);
-        return indexPage;
+        _pageStack.Push(newPage);
+        return newPage;
     }
 
     /// <summary>
@@ -114,19 +114,19 @@ public class MainGUIScript : MonoBehaviour
     {
         _IsSwitching = true;
         selfpage.GetComponent<UIPanel>().ui.touchable = false;
-        Transform indexTrans = transform.Find(page);
-        FairyGUIPage indexPage = indexTrans.GetComponent<FairyGUIPage>();
+        Transform pageTrans = transform.Find(page);
+        FairyGUIPage newPage = pageTrans.GetComponent<FairyGUIPage>();
 
         // The new page is drawn one sorting order above the page that opened it.
-        indexPage.Order = selfpage.Order+1;
+        newPage.Order = selfpage.Order+1;
 
         // Reopening a page already on the stack pops everything above it and the page itself, so
         // it is pushed back once with no duplicate.
-        if (_pageStack.Contains(indexPage))
+        if (_pageStack.Contains(newPage))
         {
             while (true) {
                 FairyGUIPage p = _pageStack.Pop();
-                if (p == indexPage)
+                if (p == newPage)
                 {
                     break;
                 }
@@ -138,7 +138,7 @@ public class MainGUIScript : MonoBehaviour
             selfpage.overlapToDark();
         }
 
-        indexPage.Open(() =>
+        newPage.Open(() =>
         {
             if (hideSelf)
             {
@@ -147,26 +147,26 @@ public class MainGUIScript : MonoBehaviour
             _IsSwitching = false;
             // A page with a show transition is loaded two frames after the transition ends; a page
             // without one is loaded two frames after the open starts.
-            if (indexPage.HasShowAnimation())
+            if (newPage.HasShowAnimation())
             {
                 Observable.Return(1).DelayFrame(2).Subscribe((x) =>
                 {
-                    indexPage.Load();
+                    newPage.Load();
                 });
             }
             selfpage.GetComponent<UIPanel>().ui.touchable = true;
         });
 
-        if (!indexPage.HasShowAnimation())
+        if (!newPage.HasShowAnimation())
         {
             Observable.Return(1).DelayFrame(2).Subscribe((x) =>
             {
-                indexPage.Load();
+                newPage.Load();
             });
         }
 
-        _pageStack.Push(indexPage);
-        return indexPage;
+        _pageStack.Push(newPage);
+        return newPage;
     }
 
     /// <summary>
