@@ -96,10 +96,10 @@ public class NavigationPage : FairyGUIPage
         btn.touchable = false;
         btn.GetController("button").selectedIndex = 1;
 
-        GObject btn4 = _mainView.GetChild("action_bar").asCom.GetChild("btn_mine");
-        if (btn4 != null)
+        GObject btnMine = _mainView.GetChild("action_bar").asCom.GetChild("btn_mine");
+        if (btnMine != null)
         {
-            btn4.onClick.Set(e =>
+            btnMine.onClick.Set(e =>
             {
                 if (ClickFilter.Instance.check())
                 {
@@ -108,9 +108,9 @@ public class NavigationPage : FairyGUIPage
             });
         }
 
-        GButton btn5 = _mainView.GetChild("action_bar").asCom.GetChild("btn_scan").asButton;
-        btn5.visible = true;
-        btn5.onClick.Set(e =>
+        GButton btnScan = _mainView.GetChild("action_bar").asCom.GetChild("btn_scan").asButton;
+        btnScan.visible = true;
+        btnScan.onClick.Set(e =>
         {
             if (ClickFilter.Instance.check())
             {
