@@ -66,16 +66,16 @@ public class PageDetailScript : FairyGUIPage
 		});
 		gComponent.onClick.Set(delegate
 		{
-			GComponent gComponent2 = _mainView.GetChild("detail_part").asCom;
-			gComponent2.scrollPane.posY = 0f;
+			GComponent detailPart = _mainView.GetChild("detail_part").asCom;
+			detailPart.scrollPane.posY = 0f;
 		});
 	}
 
 	private void toAudioPage()
 	{
 		Controller controller = _mainView.GetController("c1");
-		PageAudioPlayerScript component = base.transform.parent.Find("Page_AudioPlayer").GetComponent<PageAudioPlayerScript>();
-		component.CurItem = _curItem;
+		PageAudioPlayerScript audioPlayerPage = base.transform.parent.Find("Page_AudioPlayer").GetComponent<PageAudioPlayerScript>();
+		audioPlayerPage.CurItem = _curItem;
 		controller.selectedIndex = 0;
 		GetComponentInParent<MainGUIScript>().OpenNewPage(this, "Page_AudioPlayer", true);
 		MyDataStore.Instance.AddBookShelf(string.Empty + _curItem.id, _curItem.type, true);
@@ -460,10 +460,10 @@ public class PageDetailScript : FairyGUIPage
 				{
 					// Any content player still holding this book is cleared, so it does not keep
 					// playing resources that were just deleted.
-					ContentPlayer obj = UnityEngine.Object.FindObjectOfType<ContentPlayer>();
-					if (obj != null && _curItem.Equals(obj.BookItem))
+					ContentPlayer contentPlayer = UnityEngine.Object.FindObjectOfType<ContentPlayer>();
+					if (contentPlayer != null && _curItem.Equals(contentPlayer.BookItem))
 					{
-						obj.Clear();
+						contentPlayer.Clear();
 					}
 					IOSContentPlayer iOSContentPlayer = UnityEngine.Object.FindObjectOfType<IOSContentPlayer>();
 					if (iOSContentPlayer != null && _curItem.Equals(iOSContentPlayer.BookItem))
@@ -588,14 +588,14 @@ public class PageDetailScript : FairyGUIPage
 		// later downloads.
 		if (PlayerPrefs.GetInt("PageDetailScript.tips") == 0)
 		{
-			GObject child = _mainView.GetChild("detail_part").asCom.GetChild("tips");
-			child.visible = true;
-			GObject child2 = _mainView.GetChild("tips_cancel");
-			child2.visible = true;
-			child2.onClick.Set(delegate
+			GObject tips = _mainView.GetChild("detail_part").asCom.GetChild("tips");
+			tips.visible = true;
+			GObject tipsCancel = _mainView.GetChild("tips_cancel");
+			tipsCancel.visible = true;
+			tipsCancel.onClick.Set(delegate
 			{
 				_mainView.GetChild("detail_part").asCom.GetChild("tips").visible = false;
-				child2.visible = false;
+				tipsCancel.visible = false;
 				PlayerPrefs.SetInt("PageDetailScript.tips", 1);
 			});
 		}
@@ -721,18 +721,18 @@ public class PageDetailScript : FairyGUIPage
 	{
         // Only MyGLoader instances can cancel their image request. Other loaders are left as they
         // are.
-        object obj = ((GComponent)((GComponent)_mainView.GetChild("detail_part")).GetChild("img")).GetChild("icon");
-        if (obj is MyGLoader)
+        object icon = ((GComponent)((GComponent)_mainView.GetChild("detail_part")).GetChild("img")).GetChild("icon");
+        if (icon is MyGLoader)
         {
-            ((MyGLoader)obj).Cancel();
+            ((MyGLoader)icon).Cancel();
         }
-        GList GetChild = _mainView.GetChild("detail_part").asCom.GetChild("list").asList;
-        foreach (GObject child in GetChild.GetChildren())
+        GList unitList = _mainView.GetChild("detail_part").asCom.GetChild("list").asList;
+        foreach (GObject child in unitList.GetChildren())
         {
-            obj = child.asCom.GetChild("img").asCom.GetChild("icon");
-            if (obj is MyGLoader)
+            icon = child.asCom.GetChild("img").asCom.GetChild("icon");
+            if (icon is MyGLoader)
             {
-                ((MyGLoader)obj).Cancel();
+                ((MyGLoader)icon).Cancel();
             }
         }
     }
@@ -749,13 +749,13 @@ public class PageDetailScript : FairyGUIPage
 		gComponent.GetChild("text1").asTextField.text = " ";
 		gComponent.GetChild("text2").asTextField.text = " ";
 		gComponent.GetChild("text3").text = " ";
-		GList asList = _mainView.GetChild("detail_part").asCom.GetChild("list").asList;
-		asList.RemoveChildrenToPool();
-		asList.itemPool.Clear();
+		GList unitList = _mainView.GetChild("detail_part").asCom.GetChild("list").asList;
+		unitList.RemoveChildrenToPool();
+		unitList.itemPool.Clear();
 		gComponent.GetChild("title_list").visible = false;
 		gComponent.GetChild("list").visible = false;
-		GComponent gComponent2 = _mainView.GetChild("detail_part").asCom.GetChild("btn_download").asCom;
-		gComponent2.GetChild("process").asProgress.value = 0.0;
+		GComponent downloadBtn = _mainView.GetChild("detail_part").asCom.GetChild("btn_download").asCom;
+		downloadBtn.GetChild("process").asProgress.value = 0.0;
 		Resources.UnloadUnusedAssets();
 	}
 
