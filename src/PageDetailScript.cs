@@ -159,12 +159,12 @@ public class PageDetailScript : FairyGUIPage
 			_showLoadingCheck = null;
 		}
 		// Polls every 10 frames. The spinner is hidden only when the data has been applied and
-		// ResStatus is no longer 0, so it waits for both the request and the resource-status
+		// ResStatus is no longer CHECKING, so it waits for both the request and the resource-status
 		// check.
 		_showLoadingCheck = Observable.IntervalFrame(10).Subscribe(delegate
 		{
 			Debug.Log("check" + (_curItem == null));
-			if (_curItem != null && _curItem.ResStatus != 0 && _isLoadDataFinish)
+			if (_curItem != null && _curItem.ResStatus != DetailData.AudioResStatus.CHECKING && _isLoadDataFinish)
 			{
 				ShowLoading(false);
 				if (_showLoadingCheck != null)
