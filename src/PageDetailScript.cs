@@ -745,7 +745,7 @@ public class PageDetailScript : FairyGUIPage
 		GComponent gComponent = _mainView.GetChild("detail_part").asCom;
 		gComponent.scrollPane.SetPosY(0f, false);
 		gComponent.scrollPane.onScroll.Clear();
-		gComponent.GetChild("img").asCom.asCom.GetChild("icon").asLoader.url = null;
+		gComponent.GetChild("img").asCom.GetChild("icon").asLoader.url = null;
 		gComponent.GetChild("text1").asTextField.text = " ";
 		gComponent.GetChild("text2").asTextField.text = " ";
 		gComponent.GetChild("text3").text = " ";

@@ -389,7 +389,7 @@ public class PageSearchScript : FairyGUIPage
         // Keys are limited to 32 characters on a single line; Search splits them on spaces.
         _input.maxLength = 32;
         _input.singleLine = true;
-        _input.asTextInput.onChanged.Add(t =>
+        _input.onChanged.Add(t =>
         {
             _searchText = _input.text;
         });
@@ -404,18 +404,18 @@ public class PageSearchScript : FairyGUIPage
         {
             Controller cc2 = inputView.GetController("c1");
             cc2.selectedIndex = 1;
-            _input.asTextInput.RequestFocus();
+            _input.RequestFocus();
         });
         inputView.GetChild("btn_del").onClick.Set(e =>
         {
-            if (_input.asTextInput.text.Length == 0)
+            if (_input.text.Length == 0)
             {
                 Controller cc1 = inputView.GetController("c1");
                 cc1.selectedIndex = 0;
             }
             else
             {
-                _input.asTextInput.text = string.Empty;
+                _input.text = string.Empty;
                 ClearItems(_gList);
             }
         });
@@ -424,7 +424,7 @@ public class PageSearchScript : FairyGUIPage
         {
             Controller cc1 = inputView.GetController("c1");
             cc1.selectedIndex = 0;
-            _input.asTextInput.text = string.Empty;
+            _input.text = string.Empty;
             // 如果把数据清空，可以避免不同性质搜索之间，结果出现残留
             ClearItems(_gList);
             GetComponentInParent<MainGUIScript>().BackPage(this);
