@@ -66,9 +66,9 @@ public class PageHolderDetailScript : FairyGUIPage
 			{
 				// Closing the shop empties the shop list and clears its pool, so the next opening
 				// builds fresh items.
-				GList asList = ui.GetChild("list_buy").asCom.GetChild("list_shop").asList;
-				asList.RemoveChildrenToPool();
-				asList.itemPool.Clear();
+				GList shopList = ui.GetChild("list_buy").asCom.GetChild("list_shop").asList;
+				shopList.RemoveChildrenToPool();
+				shopList.itemPool.Clear();
 				Controller controller = ui.GetController("c1");
 				controller.selectedIndex = 0;
 			}
@@ -116,15 +116,15 @@ public class PageHolderDetailScript : FairyGUIPage
 	private void LoadData()
 	{
 		GComponent ui = GetComponent<UIPanel>().ui;
-		GComponent asCom = ui.GetChild("detail_part").asCom;
-		asCom.GetChild("img").asCom.GetChild("icon").asLoader.url = CurItem.cover;
-		asCom.GetChild("text1").asTextField.text = CurItem.name;
-		asCom.GetChild("text2").asTextField.text = CurItem.text1;
-		asCom.GetChild("text3").asTextField.text = CurItem.text2;
+		GComponent detailPart = ui.GetChild("detail_part").asCom;
+		detailPart.GetChild("img").asCom.GetChild("icon").asLoader.url = CurItem.cover;
+		detailPart.GetChild("text1").asTextField.text = CurItem.name;
+		detailPart.GetChild("text2").asTextField.text = CurItem.text1;
+		detailPart.GetChild("text3").asTextField.text = CurItem.text2;
 		// Clearing before Set makes sure only the video handler is bound, even after repeated
 		// loads.
-		asCom.GetChild("btn_play").onClick.Clear();
-		asCom.GetChild("btn_play").onClick.Set(delegate
+		detailPart.GetChild("btn_play").onClick.Clear();
+		detailPart.GetChild("btn_play").onClick.Set(delegate
 		{
 			if (ClickFilter.Instance.check())
 			{
