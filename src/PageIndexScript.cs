@@ -378,7 +378,7 @@ public class PageIndexScript : NavigationPage
                 foreach (var item in data.list)
                 {
                     GComponent listItem = gList.AddItemFromPool("ui://MainUI/BookItem").asCom;
-                    RenderItem2(item, listItem);
+                    RenderRecommendItem(item, listItem);
                 }
                 RecomCom.GetChild("btn_more").onClick.Set((e) =>
                 {
@@ -471,8 +471,8 @@ public class PageIndexScript : NavigationPage
             int i = 0;
             for (i = 0; i < 3 - (count % 3); i++)
             {
-                var no = gList.AddChild(BottomThreeItems[i]);
-                no.asCom.visible = false;
+                var filler = gList.AddChild(BottomThreeItems[i]);
+                filler.asCom.visible = false;
             }
         }
     }
@@ -539,7 +539,7 @@ public class PageIndexScript : NavigationPage
         itemCom.GetChild("img").asCom.GetChild("icon").asLoader.url = bookItem.thumb;
     }
 
-    void RenderItem2(APIFunctionModel.Recomend.ListItem bookItem, GComponent item)
+    void RenderRecommendItem(APIFunctionModel.Recomend.ListItem bookItem, GComponent item)
     {
 
         item.onClick.Set(e =>
