@@ -51,9 +51,9 @@ public class PageSearchScript : FairyGUIPage
 
             if (obj is DisplayItem<BookSetOrBookItem>)
             {
-                var config = (obj as DisplayItem<BookSetOrBookItem>).data;
-                bid = config.id;
-                btype = config.type;
+                var other = (obj as DisplayItem<BookSetOrBookItem>).data;
+                bid = other.id;
+                btype = other.type;
             }
             // Neither side is a DisplayItem<BookSetOrBookItem>, so reference equality from object
             // applies.
@@ -537,16 +537,16 @@ public class PageSearchScript : FairyGUIPage
 
         if (index == 0)
         {
-            GComponent cocomp = obj.asCom;
+            GComponent head = obj.asCom;
 
-            cocomp.GetChild("btn_1").asCom.GetChild("text").text = string.Empty + _searchResult.GetPartOfSetCount();
-            cocomp.GetChild("btn_1").asButton.onClick.Set(e =>
+            head.GetChild("btn_1").asCom.GetChild("text").text = string.Empty + _searchResult.GetPartOfSetCount();
+            head.GetChild("btn_1").asButton.onClick.Set(e =>
             {
                 transform.parent.Find("Page_Search_Result").GetComponent<PageSearchResultScript>().setData(PageSearchResultScript.SearchType.PART_OF_SET, _searchResult, _searchText);
                 GetComponentInParent<MainGUIScript>().OpenNewPage(this, "Page_Search_Result", true);
             });
-            cocomp.GetChild("btn_2").asCom.GetChild("text").text = string.Empty + _searchResult.GetTagCount();
-            cocomp.GetChild("btn_2").asButton.onClick.Set(e =>
+            head.GetChild("btn_2").asCom.GetChild("text").text = string.Empty + _searchResult.GetTagCount();
+            head.GetChild("btn_2").asButton.onClick.Set(e =>
             {
                 transform.parent.Find("Page_Search_Result").GetComponent<PageSearchResultScript>().setData(PageSearchResultScript.SearchType.TAG, _searchResult, _searchText);
                 GetComponentInParent<MainGUIScript>().OpenNewPage(this, "Page_Search_Result", true);
