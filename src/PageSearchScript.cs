@@ -161,10 +161,9 @@ public class PageSearchScript : FairyGUIPage
 
         public bool IsEmpty()
         {
-            var ret = normalResultContent.SearchDataFromLocal.Count == 0 && normalResultContent.SearchDataFromShop.Count == 0
+            return normalResultContent.SearchDataFromLocal.Count == 0 && normalResultContent.SearchDataFromShop.Count == 0
                 && tagResultContent.SearchDataFromLocal.Count == 0 && tagResultContent.SearchDataFromShop.Count == 0
                 && partOfSetResultContent.SearchDataFromLocal.Count == 0 && partOfSetResultContent.SearchDataFromShop.Count == 0;
-            return ret;
         }
 
         /// <summary>

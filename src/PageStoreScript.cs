@@ -208,8 +208,7 @@ public class PageStoreScript : NavigationPage {
                             item.GetChild("img").asCom.GetChild("icon").asLoader.url = category.cover;
 
                             item.onClick.Set(e => {
-                                int type = category.type;
-                                switch (type) {
+                                switch (category.type) {
                                     case 4:
                                         PageCategoryScript pageCategory = transform.parent.Find("Page_Category").GetComponent<PageCategoryScript>();
                                         pageCategory.CategoryId = category.id;
