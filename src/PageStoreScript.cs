@@ -342,11 +342,11 @@ public class PageStoreScript : NavigationPage {
         var gList = _mainView.GetChild("list").asList;
 
         foreach (GObject gObject in gList.GetChildren()) {
-            GObject g1 = gObject.asCom.GetChild("img");
-            if (g1 != null) {
-                GObject g2 = g1.asCom.GetChild("icon");
-                if (g2 != null) {
-                    ((MyGLoader)g2.asLoader).Cancel();
+            GObject img = gObject.asCom.GetChild("img");
+            if (img != null) {
+                GObject icon = img.asCom.GetChild("icon");
+                if (icon != null) {
+                    ((MyGLoader)icon.asLoader).Cancel();
                 }
             }
         }

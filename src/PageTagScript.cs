@@ -129,9 +129,9 @@ public class PageTagScript : FairyGUIPage {
         base.OnClose();
         var gList = _mainView.GetChild("list").asList;
         foreach (var gObject in gList.GetChildren()) {
-            GObject g1 = gObject.asCom.GetChild("img");
-            if (g1 != null) {
-                ((MyGLoader)g1.asCom.GetChild("icon").asLoader).Cancel();
+            GObject img = gObject.asCom.GetChild("img");
+            if (img != null) {
+                ((MyGLoader)img.asCom.GetChild("icon").asLoader).Cancel();
             }
         }
         // The data and rows are reset and the pool cleared, so a reopened page starts empty.

@@ -194,9 +194,9 @@ public class PageThemeScript : FairyGUIPage {
     public override void OnClose() {
         base.OnClose();
         foreach (var gObject in _gList.GetChildren()) {
-            GObject g1 = gObject.asCom.GetChild("img");
-            if (g1 != null) {
-                ((MyGLoader)g1.asCom.GetChild("icon").asLoader).Cancel();
+            GObject img = gObject.asCom.GetChild("img");
+            if (img != null) {
+                ((MyGLoader)img.asCom.GetChild("icon").asLoader).Cancel();
             }
         }
         dataList = new List<APIFunctionModel.Category.ListItem>();
