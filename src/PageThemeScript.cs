@@ -93,31 +93,31 @@ public class PageThemeScript : FairyGUIPage {
                 // replaces it.
                 dataList.Clear();
 
-                foreach (var item1 in data.list) {
+                foreach (var mixBook in data.list) {
                     // Mixed-books entries are copied into the theme list item type so one renderer
                     // handles both sources. An item without tags or score keeps none, as the
                     // renderer allows.
                     APIFunctionModel.Category.ListItem item = new APIFunctionModel.Category.ListItem();
-                    item.id = item1.id;
-                    item.name = item1.name;
-                    item.thumb = item1.thumb;
+                    item.id = mixBook.id;
+                    item.name = mixBook.name;
+                    item.thumb = mixBook.thumb;
 
-                    item.type = item1.type;
+                    item.type = mixBook.type;
                     item.tags = new List<APIFunctionModel.Category.Tag>();
-                    for (int i = 0; item1.tags != null && i < item1.tags.Count; i++) {
+                    for (int i = 0; mixBook.tags != null && i < mixBook.tags.Count; i++) {
                         APIFunctionModel.Category.Tag tag = new APIFunctionModel.Category.Tag();
 
-                        tag.id = item1.tags[i].id;
-                        tag.name = item1.tags[i].name;
+                        tag.id = mixBook.tags[i].id;
+                        tag.name = mixBook.tags[i].name;
 
                         item.tags.Add(tag);
                     }
-                    if (item1.score != null) {
+                    if (mixBook.score != null) {
                         item.score = new APIFunctionModel.Category.Score();
-                        item.score.name = item1.score.name;
-                        item.score.value = item1.score.value;
+                        item.score.name = mixBook.score.name;
+                        item.score.value = mixBook.score.value;
                     }
-                    item.copyright = item1.copyright;
+                    item.copyright = mixBook.copyright;
                     dataList.Add(item);
 
                 }
