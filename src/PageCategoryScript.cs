@@ -89,9 +89,9 @@ public class PageCategoryScript : FairyGUIPage {
             if (!ClickFilter.Instance.check()) {
                 return;
             }
-            PageDetailScript PageDetailScriptPageDetailScript =
+            PageDetailScript pageDetail =
                 transform.parent.Find("Page_Detail").GetComponent("PageDetailScript") as PageDetailScript;
-            PageDetailScriptPageDetailScript.SetData2(bookItem.type, bookItem.id);
+            pageDetail.SetData2(bookItem.type, bookItem.id);
             GetComponentInParent<MainGUIScript>().OpenNewPage(this, "Page_Detail");
         });
         item.GetChild("text1").asTextField.text = dataList[index].name;
