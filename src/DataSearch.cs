@@ -87,9 +87,9 @@ public class DataSearch
                 return searchResult;
             });
     }
-    private void dealPartOfBookList(APIFunctionModel.PartOfSetList booksOfShelf, string[] keys, PageSearchScript.SearchResult searchResult)
+    private void dealPartOfBookList(APIFunctionModel.PartOfSetList partOfSetList, string[] keys, PageSearchScript.SearchResult searchResult)
     {
-        foreach (APIFunctionModel.PartOfSetList.ListItem temp in booksOfShelf.list)
+        foreach (APIFunctionModel.PartOfSetList.ListItem temp in partOfSetList.list)
         {
             // Parts of sets are matched by name only, never by tag.
             if (StringUtils.SearchCheckContainsAnd(temp.name, keys))
