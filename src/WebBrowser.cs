@@ -20,11 +20,11 @@ public class WebBrowser
 		
 		// The Java helper's static OpenInAppBrowser method receives the activity, the URL and the
 		// converted options.
-		AndroidJavaClass ChatSDKUtils = new AndroidJavaClass("cn.talnonex.inappbrowserhack.ExtendedInAppBrowserDialogFragment");
+		AndroidJavaClass browserDialog = new AndroidJavaClass("cn.talnonex.inappbrowserhack.ExtendedInAppBrowserDialogFragment");
 		AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 		// The current Unity activity hosts the browser dialog.
 		AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity");
-		ChatSDKUtils.CallStatic ("OpenInAppBrowser", jo, url, CreateJavaDisplayOptions (displayOptions));
+		browserDialog.CallStatic ("OpenInAppBrowser", jo, url, CreateJavaDisplayOptions (displayOptions));
 	}
 
 	static AndroidJavaObject CreateJavaDisplayOptions (InAppBrowser.DisplayOptions displayOptions)
