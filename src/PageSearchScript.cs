@@ -51,9 +51,9 @@ public class PageSearchScript : FairyGUIPage
 
             if (obj is DisplayItem<BookSetOrBookItem>)
             {
-                var config = (obj as DisplayItem<BookSetOrBookItem>).data;
-                bid = config.id;
-                btype = config.type;
+                var other = (obj as DisplayItem<BookSetOrBookItem>).data;
+                bid = other.id;
+                btype = other.type;
             }
             // Neither side is a DisplayItem<BookSetOrBookItem>, so reference equality from object
             // applies.
@@ -161,10 +161,9 @@ public class PageSearchScript : FairyGUIPage
 
         public bool IsEmpty()
         {
-            var ret = normalResultContent.SearchDataFromLocal.Count == 0 && normalResultContent.SearchDataFromShop.Count == 0
+            return normalResultContent.SearchDataFromLocal.Count == 0 && normalResultContent.SearchDataFromShop.Count == 0
                 && tagResultContent.SearchDataFromLocal.Count == 0 && tagResultContent.SearchDataFromShop.Count == 0
                 && partOfSetResultContent.SearchDataFromLocal.Count == 0 && partOfSetResultContent.SearchDataFromShop.Count == 0;
-            return ret;
         }
 
         /// <summary>
@@ -389,7 +388,7 @@ public class PageSearchScript : FairyGUIPage
         // Keys are limited to 32 characters on a single line; Search splits them on spaces.
         _input.maxLength = 32;
         _input.singleLine = true;
-        _input.asTextInput.onChanged.Add(t =>
+        _input.onChanged.Add(t =>
         {
             _searchText = _input.text;
         });
@@ -404,18 +403,18 @@ public class PageSearchScript : FairyGUIPage
         {
             Controller cc2 = inputView.GetController("c1");
             cc2.selectedIndex = 1;
-            _input.asTextInput.RequestFocus();
+            _input.RequestFocus();
         });
         inputView.GetChild("btn_del").onClick.Set(e =>
         {
-            if (_input.asTextInput.text.Length == 0)
+            if (_input.text.Length == 0)
             {
                 Controller cc1 = inputView.GetController("c1");
                 cc1.selectedIndex = 0;
             }
             else
             {
-                _input.asTextInput.text = string.Empty;
+                _input.text = string.Empty;
                 ClearItems(_gList);
             }
         });
@@ -424,7 +423,7 @@ public class PageSearchScript : FairyGUIPage
         {
             Controller cc1 = inputView.GetController("c1");
             cc1.selectedIndex = 0;
-            _input.asTextInput.text = string.Empty;
+            _input.text = string.Empty;
             // 如果把数据清空，可以避免不同性质搜索之间，结果出现残留
             ClearItems(_gList);
             GetComponentInParent<MainGUIScript>().BackPage(this);
@@ -537,16 +536,16 @@ public class PageSearchScript : FairyGUIPage
 
         if (index == 0)
         {
-            GComponent cocomp = obj.asCom;
+            GComponent head = obj.asCom;
 
-            cocomp.GetChild("btn_1").asCom.GetChild("text").text = string.Empty + _searchResult.GetPartOfSetCount();
-            cocomp.GetChild("btn_1").asButton.onClick.Set(e =>
+            head.GetChild("btn_1").asCom.GetChild("text").text = string.Empty + _searchResult.GetPartOfSetCount();
+            head.GetChild("btn_1").asButton.onClick.Set(e =>
             {
                 transform.parent.Find("Page_Search_Result").GetComponent<PageSearchResultScript>().setData(PageSearchResultScript.SearchType.PART_OF_SET, _searchResult, _searchText);
                 GetComponentInParent<MainGUIScript>().OpenNewPage(this, "Page_Search_Result", true);
             });
-            cocomp.GetChild("btn_2").asCom.GetChild("text").text = string.Empty + _searchResult.GetTagCount();
-            cocomp.GetChild("btn_2").asButton.onClick.Set(e =>
+            head.GetChild("btn_2").asCom.GetChild("text").text = string.Empty + _searchResult.GetTagCount();
+            head.GetChild("btn_2").asButton.onClick.Set(e =>
             {
                 transform.parent.Find("Page_Search_Result").GetComponent<PageSearchResultScript>().setData(PageSearchResultScript.SearchType.TAG, _searchResult, _searchText);
                 GetComponentInParent<MainGUIScript>().OpenNewPage(this, "Page_Search_Result", true);

@@ -208,8 +208,7 @@ public class PageStoreScript : NavigationPage {
                             item.GetChild("img").asCom.GetChild("icon").asLoader.url = category.cover;
 
                             item.onClick.Set(e => {
-                                int type = category.type;
-                                switch (type) {
+                                switch (category.type) {
                                     case 4:
                                         PageCategoryScript pageCategory = transform.parent.Find("Page_Category").GetComponent<PageCategoryScript>();
                                         pageCategory.CategoryId = category.id;
@@ -343,11 +342,11 @@ public class PageStoreScript : NavigationPage {
         var gList = _mainView.GetChild("list").asList;
 
         foreach (GObject gObject in gList.GetChildren()) {
-            GObject g1 = gObject.asCom.GetChild("img");
-            if (g1 != null) {
-                GObject g2 = g1.asCom.GetChild("icon");
-                if (g2 != null) {
-                    ((MyGLoader)g2.asLoader).Cancel();
+            GObject img = gObject.asCom.GetChild("img");
+            if (img != null) {
+                GObject icon = img.asCom.GetChild("icon");
+                if (icon != null) {
+                    ((MyGLoader)icon.asLoader).Cancel();
                 }
             }
         }
