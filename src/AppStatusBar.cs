@@ -28,13 +28,13 @@ public class AppStatusBar : MonoBehaviour
             AndroidStatusBar.statusBarState = states;
             if (states != AndroidStatusBar.States.Hidden && (!hasSetStatusBarTranslucent))
             {
-                setStatusBarhasSetStatusBarTranslucent();
+                SetStatusBarTranslucent();
                 hasSetStatusBarTranslucent = true;
             }
         }
     }
 
-    static void setStatusBarhasSetStatusBarTranslucent()
+    static void SetStatusBarTranslucent()
     {
         AndroidJavaObject Activity = null;
         AndroidJavaClass UnityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
