@@ -636,7 +636,7 @@ public class DownloadManager : MonoBehaviour
                                // State 1 is success, -1 means a stop was requested, and 0 is a
                                // failure. The no-network tip is shown at most once every
                                // NO_NETWORK_TIPS_INTERVAL seconds.
-                               if (state == 1)
+                               if (state == DownloadWorker.Finished)
                                {
                                    //重置优先级
                                    item.priority = 1;
@@ -647,7 +647,7 @@ public class DownloadManager : MonoBehaviour
                                        dc.CompleteDingIfShould(item);
                                    }
                                }
-                               else if (state == -1)
+                               else if (state == DownloadWorker.Paused)
                                {
                                    if (_stopCompleteActions.ContainsKey(item))
                                    {
@@ -656,7 +656,7 @@ public class DownloadManager : MonoBehaviour
                                        action.Invoke();
                                    }
                                }
-                               else if (state == 0 && Application.internetReachability == NetworkReachability.NotReachable && Time.realtimeSinceStartup - _lastNoNetworkTipsTime > NO_NETWORK_TIPS_INTERVAL)
+                               else if (state == DownloadWorker.Failed && Application.internetReachability == NetworkReachability.NotReachable && Time.realtimeSinceStartup - _lastNoNetworkTipsTime > NO_NETWORK_TIPS_INTERVAL)
                                {
                                    _lastNoNetworkTipsTime = Time.realtimeSinceStartup;
                                    if (SceneManager.GetActiveScene().name == "Splash")

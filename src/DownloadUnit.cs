@@ -365,14 +365,14 @@ public class BookCheckResDownloadUnit : DownloadUnit
                 if (imageFirst)
                 {
                     int r = DownloadImage(tuple.Item1);
-                    if (r != 1)
+                    if (r != DownloadWorker.Finished)
                         return r;
                     return DownloadAudio(tuple.Item2);
                 }
                 else
                 {
                     int r = DownloadAudio(tuple.Item2);
-                    if (r != 1)
+                    if (r != DownloadWorker.Finished)
                         return r;
                     return DownloadImage(tuple.Item1);
                 }
@@ -382,7 +382,7 @@ public class BookCheckResDownloadUnit : DownloadUnit
                 // Only a fully finished run clears unused resources. The first two dash-separated
                 // parts of the task ID select the local resource record, and a task ID without a
                 // dash skips the cleanup.
-                if (state == 1)
+                if (state == DownloadWorker.Finished)
                 {
                     string[] strs = TaskID.Split('-');  // taskid由resinfoIdentity与deviceGUID拼接
                     if (strs.Length >= 2)
