@@ -4,6 +4,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using UniRx;
+using APIFunctionModel;
  
  
  
@@ -70,7 +71,7 @@ public class DetailData{
 
     public static IObservable<DetailData> Get(int _loadType , int _loadID)
     {
-        if (_loadType == 0)
+        if (_loadType == Common.TYPE_BOOK)
         {
             return APIFunction.Instance.GetBook(_loadID +"")
                 .Select(data =>
@@ -113,7 +114,7 @@ public class DetailData{
                         return dataModel;
                     });
         }
-        else if (_loadType == 1)
+        else if (_loadType == Common.TYPE_SET)
         {
 
             return APIFunction.Instance.GetBookSetData(_loadID + "")
@@ -252,7 +253,7 @@ public class DetailData{
         _rrDict = new Dictionary<int, RecognitionResources>();
         _bookNameDict = new Dictionary<int, string>();
 
-        if (type == 1)//set_list
+        if (type == Common.TYPE_SET)//set_list
         {
             foreach (var bi in list)
             {
@@ -262,7 +263,7 @@ public class DetailData{
                 _bookNameDict.Add(bi.id, bi.name);
             }
         }
-        else if (type == 0)
+        else if (type == Common.TYPE_BOOK)
         {
 			RecognitionResources rr = RecognitionResources.Get(ResourcesHelper.GetLocalResInfo(id+"","0"));
             _idList.Add(id);
@@ -577,7 +578,7 @@ public class DetailData{
     {
 		List<LocalDBBook> books = MyDataStore.Instance.GetBookShelf();
 		List<RecognitionResources> rrList = new List<RecognitionResources> ();
-        if (type == 1)//set_list
+        if (type == Common.TYPE_SET)//set_list
         {
             foreach (var bi in list)
             {
@@ -587,7 +588,7 @@ public class DetailData{
 				}
             }
         }
-        else if (type == 0)
+        else if (type == Common.TYPE_BOOK)
         {
 			RecognitionResources rr = RecognitionResources.Get(ResourcesHelper.GetLocalResInfo(id+"","0"));
 			if(rr!=null){
@@ -626,14 +627,14 @@ public class DetailData{
 				}else{
 					///当前要删除的资源到合辑类型的话，那么如果本地包含当前传进来的数据ID，那么不能删除
 					///如果当前需要删除的资源是单本类型的话，那么这本书如果被某一个合辑类型的书包含了，那么不能删除
-					if(type == 1){
+					if(type == Common.TYPE_SET){
 						foreach(var book in books){
-							if(book.type == 0){
+							if(book.type == Common.TYPE_BOOK){
 								if(book.bookID == rr.BookId){
 									Debug.Log(rr.BookName+"--- 删除合辑，单本被收藏，不删除该资源");
 									return false;
 								}
-							}else if(book.type == 1){
+							}else if(book.type == Common.TYPE_SET){
 								if(book.bookID != id+""){
 									if(tuple.Item2.Contains(int.Parse(book.bookID))){
 										Debug.Log(rr.BookName+"--- 删除合辑，被其他合辑收藏，不删除该资源"+" ---"+book.bookID);
@@ -642,11 +643,11 @@ public class DetailData{
 								}
 							}
 						}
-					}else if(type == 0){
+					}else if(type == Common.TYPE_BOOK){
 						// Deleting a single book keeps it if any shelved collection appears in its
 						// set_included list.
 						foreach(var book in books){
-							if(book.type == 1){
+							if(book.type == Common.TYPE_SET){
 								if(tuple.Item2.Contains(int.Parse(book.bookID))){
 									Debug.Log(rr.BookName+"--- 删除单本，被合辑收藏，不删除该资源"+" ---"+book.bookID);
 									return false;
@@ -940,9 +941,9 @@ public class DetailData{
 
         switch (type)
         {
-            case 0: return _tasks[0].Progress;
+            case Common.TYPE_BOOK: return _tasks[0].Progress;
 
-            case 1:
+            case Common.TYPE_SET:
                 // Every finished book counts for a full share and each remaining task for its own
                 // fraction. For example, 4 books and 2 tasks at 0.5 give 2*0.25 + 2*0.5*0.25 =
                 // 0.75. An empty list divides by zero.
@@ -966,7 +967,7 @@ public class DetailData{
     /// <returns>List[Tuple(内容列表，默认选择项)]</returns>
     public IObservable<Tuple<List<ResourceContent>,ResourceContent>> GetContentList()
     {
-        if (type == 1)
+        if (type == Common.TYPE_SET)
         {
             IObservable<List<ResourceContent>>[] obArray = new IObservable<List<ResourceContent>>[list.Count];
             int index = 0;
@@ -1016,7 +1017,7 @@ public class DetailData{
                 return new Tuple<List<ResourceContent>,ResourceContent>(contentList, defaultCt);
             });
         }
-        else if (type == 0)
+        else if (type == Common.TYPE_BOOK)
         {
             var rr = RecognitionResources.Get(ResourcesHelper.GetLocalResInfo(id+"","0"));
 
