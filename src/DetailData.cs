@@ -373,15 +373,13 @@ public class DetailData{
                     unDownloadCount++;
                     unDownloadedCount++;
 
-                    DownloadUnit dUnit = new BookCheckResDownloadUnit(rr.BookName, rr, false);
-                    undownloadUnitList.Add(dUnit);
+                    undownloadUnitList.Add(new BookCheckResDownloadUnit(rr.BookName, rr, false));
                 }
                 else if (rr.ResourcesExists()) //非最新资源，又存在资源包
                 {
                     Debug.Log(rr.BookName + " " + "有完整旧资源");
                     unDownloadCount++;
-                    DownloadUnit dUnit = new BookCheckResDownloadUnit(rr.BookName, rr, false);
-                    undownloadUnitList.Add(dUnit);
+                    undownloadUnitList.Add(new BookCheckResDownloadUnit(rr.BookName, rr, false));
                 }
                 else
                 {
@@ -389,8 +387,7 @@ public class DetailData{
                     unDownloadCount++;
                     unDownloadedCount++;
 
-                    DownloadUnit dUnit = new BookCheckResDownloadUnit(rr.BookName, rr, false);
-                    undownloadUnitList.Add(dUnit);
+                    undownloadUnitList.Add(new BookCheckResDownloadUnit(rr.BookName, rr, false));
                 }
             }
 
@@ -516,15 +513,13 @@ public class DetailData{
                         unDownloadCount++;
                         unDownloadedCount++;
                         
-                        DownloadUnit dUnit = new BookCheckResDownloadUnit(rr.BookName, rr, false);
-                        undownloadUnitList.Add(dUnit);
+                        undownloadUnitList.Add(new BookCheckResDownloadUnit(rr.BookName, rr, false));
                     }
                     else if (rr.ResourcesExists()) //非最新资源，又存在资源包
                     {
                         Debug.Log(rr.BookName + " " + "有完整旧资源");
                         unDownloadCount++;
-                        DownloadUnit dUnit = new BookCheckResDownloadUnit(rr.BookName, rr, false);
-                        undownloadUnitList.Add(dUnit);
+                        undownloadUnitList.Add(new BookCheckResDownloadUnit(rr.BookName, rr, false));
                     }
                     else
                     {
@@ -532,8 +527,7 @@ public class DetailData{
                         unDownloadCount++;
                         unDownloadedCount++;
 
-                        DownloadUnit dUnit = new BookCheckResDownloadUnit(rr.BookName, rr, false);
-                        undownloadUnitList.Add(dUnit);
+                        undownloadUnitList.Add(new BookCheckResDownloadUnit(rr.BookName, rr, false));
                     }
                 }
 
