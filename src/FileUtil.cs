@@ -21,7 +21,6 @@ public class FileUtil {
     /// </summary>
     public static System.IObservable<bool> CopyAssetsFileToPersistentData(string srcFilePath,string desFilePath){
         string assetPath = GetStreamingPathForWWW() + srcFilePath;
-        string dataSavePath = desFilePath;
 
         return ObservableWWW.GetAndGetBytes(assetPath)
             .Select(
@@ -29,11 +28,11 @@ public class FileUtil {
 
                     // Any earlier file at the destination is removed first, so afterwards it holds
                     // only the bytes just read.
-                    if(File.Exists(dataSavePath)){
-                        File.Delete(dataSavePath);
+                    if(File.Exists(desFilePath)){
+                        File.Delete(desFilePath);
                     }
 
-                    using var fileStream = File.Create(dataSavePath);
+                    using var fileStream = File.Create(desFilePath);
 
                     fileStream.Write(bytes, 0, bytes.Length);
                     fileStream.Flush();

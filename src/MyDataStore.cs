@@ -77,8 +77,7 @@ public class MyDataStore
 
     public SQLiteHelper GetSQL()
     {
-        SQLiteHelper sql = new SQLiteHelper(SqlPath);
-        return sql;
+        return new SQLiteHelper(SqlPath);
     }
 
     /// <summary>

@@ -27,8 +27,7 @@ public class ResourcesHelper
         try
         {
             string json = File.ReadAllText(infoPath);
-            ResInfo resInfo = JsonUtility.FromJson<ResInfo>(json);
-            return resInfo;
+            return JsonUtility.FromJson<ResInfo>(json);
         }
         catch (System.Exception e)
         {

@@ -15,7 +15,7 @@ public class Splash : MonoBehaviour
         UIPackage.AddPackage("FairyGUI/MainUI");
         MyDropRefresh.Register();
 
-        string p = FileUtil.GetStreamingPathForWWW();
+        FileUtil.GetStreamingPathForWWW();
         Debug.unityLogger.logEnabled = Debug.isDebugBuild;
     }
 
