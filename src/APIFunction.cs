@@ -336,36 +336,36 @@ public class APIFunction
                                .Select(
                                text =>
                                {
-                                   T books = JsonUtility.FromJson<APIFunctionModel<T>>(text).data;
+                                   T data = JsonUtility.FromJson<APIFunctionModel<T>>(text).data;
                                    // The raw response text is saved, so the local copy has the
                                    // same envelope that the local reader parses.
                                    File.WriteAllText(memoryConfigData.LocalJsonPath, text);
                                    Debug.Log(fileName + " use network");
-                                   return books;
+                                   return data;
                                }
                                )
                                 .ObserveOnMainThread()
-                                .Select(a =>
+                                .Select(data =>
                                 {
                                     // The version key is written only after the file write has
                                     // succeeded, and on the main thread, where PlayerPrefs is
                                     // used. If the download or write fails, the key keeps its old
                                     // value and the next call downloads again.
                                     PlayerPrefs.SetString(memoryConfigData.PlayerPrefsManagerKey, versionItem.version);
-                                    return a;
+                                    return data;
                                 })
-                                .Do(books =>
+                                .Do(data =>
                                 {
-                                    memoryConfigData.APIFunctionModelObj = books;
+                                    memoryConfigData.APIFunctionModelObj = data;
                                 });
                            
                            network.Catch(
                                (Exception e) => 
                                {
                                    Debug.LogWarning(e);
-                                   return fromLocal.Do(books =>
+                                   return fromLocal.Do(data =>
                                    {
-                                       memoryConfigData.APIFunctionModelObj = books;
+                                       memoryConfigData.APIFunctionModelObj = data;
                                    }).Catch(
                                        (Exception e1) =>
                                        {
@@ -378,9 +378,9 @@ public class APIFunction
                                        );
                                }
                                )
-                               .Subscribe(books =>
+                               .Subscribe(data =>
                                {
-                                   o.OnNext(books);
+                                   o.OnNext(data);
                                    o.OnCompleted();
                                }
                                , o.OnError);
@@ -393,9 +393,9 @@ public class APIFunction
                                
                                // When the version matches, the saved file is used. If it cannot be
                                // read, the bundled copy is used instead.
-                               fromLocal.Do(books =>
+                               fromLocal.Do(data =>
                                {
-                                   memoryConfigData.APIFunctionModelObj = books;
+                                   memoryConfigData.APIFunctionModelObj = data;
                                }).Catch(
                                    (Exception e1) =>
                                    {
@@ -404,9 +404,9 @@ public class APIFunction
                                    }
                                    )
                            
-                               .Subscribe(books =>
+                               .Subscribe(data =>
                            {
-                               o.OnNext(books);
+                               o.OnNext(data);
                                o.OnCompleted();
                            }
                                , o.OnError);
