@@ -27,13 +27,13 @@ public class ChannelAnalysis : MonoBehaviour {
         }
 
         // This event is sent on every start, with no stored guard.
-        var result2 = Analytics.CustomEvent("ShowMainScene", new Dictionary<string, object>
+        var showMainSceneResult = Analytics.CustomEvent("ShowMainScene", new Dictionary<string, object>
                 {
                     { "version", Application.version},
                     { "channel", CHANNEL_TEXT},
                     { "platform", Application.platform}
                 });
-        if (result2 == AnalyticsResult.Ok) {
+        if (showMainSceneResult == AnalyticsResult.Ok) {
             Debug.Log("成功发送统计" + Application.version + "," + CHANNEL_TEXT);
         }
     }

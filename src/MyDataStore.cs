@@ -134,9 +134,9 @@ public class MyDataStore
     {
         SQLiteHelper sql = GetSQL();
 
-        SqliteDataReader _sreader = sql.CreateTable("BookShelf", new string[] { "id", "bookID", "type", "time" },
+        SqliteDataReader reader = sql.CreateTable("BookShelf", new string[] { "id", "bookID", "type", "time" },
             new string[] { "integer PRIMARY KEY autoincrement", "varchar(32)", "INTEGER", "varchar(32)" });
-        _sreader.Close();
+        reader.Close();
         
         sql.CloseConnection();
     }

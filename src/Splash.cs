@@ -31,7 +31,7 @@ public class Splash : MonoBehaviour
             ui.GetController("c1").SetSelectedIndex(0);
         }
         var transition = ui.GetTransition("t0");
-        var d = Observable.Return("a").Delay(TimeSpan.FromSeconds(DURATION_TOTAL - DURATION_HIDE)).Subscribe(_ =>
+        var hideTimer = Observable.Return("a").Delay(TimeSpan.FromSeconds(DURATION_TOTAL - DURATION_HIDE)).Subscribe(_ =>
         {
             transition.SetDuration("image_alpha", DURATION_HIDE);
             transition.Play(() =>
@@ -43,7 +43,7 @@ public class Splash : MonoBehaviour
 
         ui.GetChild("btn_jump").onClick.Set((EventContext _) =>
         {
-            d.Dispose();
+            hideTimer.Dispose();
             if (transition.playing)
             {
                 transition.Stop();
