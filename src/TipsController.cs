@@ -77,19 +77,19 @@ public class TipsController : MonoBehaviour
             {
                 // The head tip is started if it still applies, dropped if not, and removed once
                 // finished.
-                ReadingTips lastTips = _tipsQueue.Peek();
-                if (!lastTips.Started)
+                ReadingTips headTips = _tipsQueue.Peek();
+                if (!headTips.Started)
                 {
-                    if (lastTips.CheckValid())
+                    if (headTips.CheckValid())
                     {
-                        lastTips.Act(_audioSource);
+                        headTips.Act(_audioSource);
                     }
                     else
                     {
                         _tipsQueue.Dequeue();
                     }
                 }
-                else if (lastTips.IsFinish())
+                else if (headTips.IsFinish())
                 {
                     _tipsQueue.Dequeue();
                 }
