@@ -72,8 +72,8 @@ public class ResController
         if (_targetPOJO == null)
         {
             Debug.Log("Load Target文件");
-            string url = File.ReadAllText(_resInfo.RelateInfoPath);
-            _targetPOJO = JsonUtility.FromJson<TargetPOJO>(url);
+            string json = File.ReadAllText(_resInfo.RelateInfoPath);
+            _targetPOJO = JsonUtility.FromJson<TargetPOJO>(json);
         }
         LoadTargetProgressive(_targetPOJO.images, _tracker);
         // A cover bound during an earlier load is read straight away, since its TargetFound may
