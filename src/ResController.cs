@@ -22,7 +22,7 @@ public class ResController
     private bool SHOW_GREEN = true;
     private bool SHOW_TARGET_LOAD_UNLOAD_LOG = false;
     static int TARGET_COUNT_EACH_LOAD = 10;
-    RecognitionResources _resInfo;
+    RecognitionResources _resources;
     ImageTrackerBaseBehaviour _tracker;
     IDisposable progressiveLoadDisposable = null;
     bool _tracking = false;
@@ -33,10 +33,10 @@ public class ResController
     TargetAbstractBehaviour _trackingTarget;
     TargetAbstractBehaviour _coverTarget;
     string _coverMeta;
-    public ResController(RecognitionResources resInfo, ImageTrackerBaseBehaviour tracker)
+    public ResController(RecognitionResources resources, ImageTrackerBaseBehaviour tracker)
     {
         SHOW_IMAGE = DebugSetting.Test_Mode;
-        _resInfo = resInfo;
+        _resources = resources;
         _tracker = tracker;
     }
 
@@ -72,7 +72,7 @@ public class ResController
         if (_targetPOJO == null)
         {
             Debug.Log("Load Target文件");
-            string json = File.ReadAllText(_resInfo.RelateInfoPath);
+            string json = File.ReadAllText(_resources.RelateInfoPath);
             _targetPOJO = JsonUtility.FromJson<TargetPOJO>(json);
         }
         LoadTargetProgressive(_targetPOJO.images, _tracker);
@@ -81,7 +81,7 @@ public class ResController
         if (_coverTarget != null)
         {
             Debug.Log("识别到封面，已经加载，直接读封面");
-            ActPageAction(_coverTarget, _resInfo.Path, _coverMeta);
+            ActPageAction(_coverTarget, _resources.Path, _coverMeta);
         }
     }
 
@@ -91,7 +91,7 @@ public class ResController
     /// </summary>
     void LoadTargetProgressive(List<TargetPOJO.TargetInfo> infos, ImageTrackerBaseBehaviour contentTracker)
     {
-        Debug.Log("progressive load:" + _resInfo.Identity);
+        Debug.Log("progressive load:" + _resources.Identity);
         _total = infos.Count;
         // A second call replaces the previous loader instead of running two in parallel.
         if (progressiveLoadDisposable != null)
@@ -111,7 +111,7 @@ public class ResController
                     Debug.Log("start track");
                     StartTrack();
                 }
-                Debug.Log(_resInfo.Identity + "=> last target reach:" + _loadedCount + "-" + _turnTarget);
+                Debug.Log(_resources.Identity + "=> last target reach:" + _loadedCount + "-" + _turnTarget);
                 if (LoadFinished)
                 {
                     progressiveLoadDisposable.Dispose();
@@ -130,7 +130,7 @@ public class ResController
 
     public void StopLoad()
     {
-        Debug.Log("stop load " + _resInfo.Identity);
+        Debug.Log("stop load " + _resources.Identity);
         if (progressiveLoadDisposable != null)
         {
             progressiveLoadDisposable.Dispose();
@@ -143,7 +143,7 @@ public class ResController
         {
             return;
         }
-        Debug.Log("track " + _resInfo.Identity);
+        Debug.Log("track " + _resources.Identity);
         _tracker.StartTrack();
         _tracking = true;
     }
@@ -153,7 +153,7 @@ public class ResController
     /// </summary>
     public void StopTrack()
     {
-        Debug.Log("stop track " + _resInfo.Identity);
+        Debug.Log("stop track " + _resources.Identity);
         _tracker.StopTrack();
         _tracking = false;
         if (_playAudioWhenDownloaded != null)
@@ -164,7 +164,7 @@ public class ResController
 
     public void Unload()
     {
-        Debug.Log("unload " + _resInfo.Identity);
+        Debug.Log("unload " + _resources.Identity);
         List<ImageTargetBaseBehaviour> list = _tracker.LoadedTargetBehaviours;
         // Walks backwards because unloading may remove entries from the list being iterated.
         for (int i = list.Count - 1; i >= 0; i--)
@@ -177,7 +177,7 @@ public class ResController
     /// </summary>
     void InitContentTarget(TargetPOJO.TargetInfo info, ImageTrackerBaseBehaviour contentTracker)
     {
-        string imagesDirectory = _resInfo.Path;
+        string imagesDirectory = _resources.Path;
         GameObject o = new GameObject(info.name);
         o.transform.localPosition = Vector3.zero;
         o.transform.SetParent(contentTracker.transform);
@@ -386,7 +386,7 @@ public class ResController
             if (!System.IO.File.Exists(p))
             {
                 Debug.Log("音频未下载");
-                DownloadUnit du = new BookCheckResDownloadUnit(_resInfo.BookName + " " + _resInfo.Name, _resInfo, true);
+                DownloadUnit du = new BookCheckResDownloadUnit(_resources.BookName + " " + _resources.Name, _resources, true);
                 DownloadManager.Instance.AddToDownloadList(du, playAudioTips);
                 // Only one wait runs at a time; a newly recognised page replaces the previous one.
                 if (_playAudioWhenDownloaded != null)
