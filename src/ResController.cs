@@ -283,7 +283,7 @@ public class ResController
                     GameObject imageObject = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("RawImage"));
                     imageObject.name = "Debug-RecogitionImage";
                     imageObject.transform.SetParent(UnityEngine.Object.FindObjectOfType<Canvas>().transform);
-                    RectTransform imageTransform = (RectTransform)imageObject.GetComponent<RectTransform>();
+                    RectTransform imageTransform = imageObject.GetComponent<RectTransform>();
                     imageTransform.anchoredPosition = new Vector3(-200, -200);
                     imageTransform.localScale = new Vector3(1, 1, 1f);
                     _image = imageTransform.GetComponent<RawImage>();
