@@ -58,8 +58,7 @@ public class ResController
         {
             // _turnTarget counts targets bound, _loadedCount counts TargetLoad callbacks, so the
             // second can lag behind the first.
-            bool finished = _total >= 0 && (_total == _loadedCount || _total == _turnTarget);
-            return finished;
+            return _total >= 0 && (_total == _loadedCount || _total == _turnTarget);
         }
     }
 
@@ -291,9 +290,7 @@ public class ResController
             }
 
             _image.enabled = true;
-            string pictureFilePath = null;
-            pictureFilePath = imgtb.Path;
-            ObservableWWW.GetWWW(FileUtil.GetLocalFileScheme() + pictureFilePath)
+            ObservableWWW.GetWWW(FileUtil.GetLocalFileScheme() + imgtb.Path)
                 .Subscribe(ww =>
                 {
                     _image.texture = ww.texture;
