@@ -284,7 +284,7 @@ public class ResController
                     imageObject.transform.SetParent(UnityEngine.Object.FindObjectOfType<Canvas>().transform);
                     RectTransform imageTransform = imageObject.GetComponent<RectTransform>();
                     imageTransform.anchoredPosition = new Vector3(-200, -200);
-                    imageTransform.localScale = new Vector3(1, 1, 1f);
+                    imageTransform.localScale = Vector3.one;
                     _image = imageTransform.GetComponent<RawImage>();
                 }
             }
@@ -319,7 +319,7 @@ public class ResController
                 GameObject greenMask = GameObject.Instantiate(GameObject.Find("Quad"));
                 greenMask.GetComponent<Renderer>().enabled = true;
                 greenMask.transform.SetParent(o.transform);
-                greenMask.transform.localPosition = new Vector3(0, 0, 0);
+                greenMask.transform.localPosition = Vector3.zero;
                 greenMask.transform.localEulerAngles = new Vector3(90, 0, 0);
                 // Scaled to the target's aspect ratio, e.g. size 20x10 gives x scale 2.
                 greenMask.transform.localScale = new Vector3((imgtb.Size.x / imgtb.Size.y), 1, 1);
