@@ -155,11 +155,10 @@ public class RecognitionResources
 
     public bool ResourcesExists()
     {
-        var result = File.Exists(RelateInfoPath)
+        return File.Exists(RelateInfoPath)
             && File.Exists(ImageInfoPath)
             && File.Exists(AudioInfoPath)
             && File.Exists(ContentInfoPath);
-        return result;
     }
 
     /// <summary>
@@ -168,8 +167,7 @@ public class RecognitionResources
     /// </summary>
     public bool IsIntegrity()
     {
-        var isIntegrity = IsRelateReady() && IsContentReady() && IsImageIntegrity() && IsAudioIntegrity();
-        return isIntegrity;
+        return IsRelateReady() && IsContentReady() && IsImageIntegrity() && IsAudioIntegrity();
     }
 
     public string RelateInfoPath
@@ -183,9 +181,8 @@ public class RecognitionResources
     public bool IsRelateReady()
     {
         ResVersion current = CurrentResVersion;
-        var result = current.targetVersion == ResInfoVersion
+        return current.targetVersion == ResInfoVersion
             && File.Exists(RelateInfoPath);
-        return result;
     }
 
     public string ImageInfoPath
@@ -204,8 +201,7 @@ public class RecognitionResources
     {
         ResVersion current = CurrentResVersion;
         var isEqualTarget = current.imageVersion == current.targetVersion && current.imageVersion != "none";
-        var result = isEqualTarget && (checkLatest ? current.imageVersion == ResInfoVersion : true);
-        return result;
+        return isEqualTarget && (checkLatest ? current.imageVersion == ResInfoVersion : true);
     }
 
     //验证图片资源是否完整
@@ -214,8 +210,7 @@ public class RecognitionResources
         ResVersion current = CurrentResVersion;
         // CheckImageInfo returns 1 for complete, 0 for missing or mismatched, -1 on a read or
         // parse error; only 1 counts.
-        var result = current.imageVersion == ResInfoVersion && CheckImageInfo() == 1;
-        return result;
+        return current.imageVersion == ResInfoVersion && CheckImageInfo() == 1;
     }
 
     public string AudioInfoPath
@@ -230,8 +225,7 @@ public class RecognitionResources
     public bool IsAudioIntegrity()
     {
         ResVersion current = CurrentResVersion;
-        var result = current.audioVersion == ResInfoVersion && CheckAudioInfo() == 1;
-        return result;
+        return current.audioVersion == ResInfoVersion && CheckAudioInfo() == 1;
     }
 
     public string ContentInfoPath
@@ -245,9 +239,8 @@ public class RecognitionResources
     public bool IsContentReady()
     {
         ResVersion current = CurrentResVersion;
-        var result = current.contentVersion == ResInfoVersion
+        return current.contentVersion == ResInfoVersion
             && File.Exists(ContentInfoPath);
-        return result;
     }
 
     /// <summary>
@@ -259,8 +252,7 @@ public class RecognitionResources
         {
             return null;
         }
-        var ret = new RecognitionResources(resInfo);
-        return ret;
+        return new RecognitionResources(resInfo);
     }
 
     public void WriteResInfo()
