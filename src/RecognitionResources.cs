@@ -370,11 +370,11 @@ public class RecognitionResources
         var net = ObservableWWW.Get(ContentInfoLink).Select(text =>
         {
             Debug.Log(Identity + " 网络下载");
-            var ret2 = JsonUtility.FromJson<APIFunctionModel.ContentInfo>(text);
+            var contentInfo = JsonUtility.FromJson<APIFunctionModel.ContentInfo>(text);
             // Saved after parsing, so a response that fails to parse leaves the local file as it
             // was.
             File.WriteAllText(ContentInfoPath, text);
-            return ret2;
+            return contentInfo;
         });
         // Deferred: the file is read on subscription, not when GetContents is called.
         var local = UniRx.Observable.Create<APIFunctionModel.ContentInfo>(o =>
@@ -415,7 +415,7 @@ public class RecognitionResources
         }
         return ret.Select(x =>
         {
-            var ret2 = new List<ResourceContent>();
+            var contents = new List<ResourceContent>();
             var i = 0;
             foreach (var item in x.contents)
             {
@@ -434,10 +434,10 @@ public class RecognitionResources
                     list.Add(new ResourceContent.AudioPart(item2.url, audioPath, item2.version, item2.start, item2.end, item2.total));
                 }
                 content.audios = list;
-                ret2.Add(content);
+                contents.Add(content);
                 i++;
             }
-            return ret2;
+            return contents;
         });
     }
 
