@@ -282,7 +282,7 @@ public class RecognitionResources
         {
             // Ticks are 100 ns, so dividing by 10000 gives milliseconds (25,000,000 ticks -> 2500
             // ms).
-            Debug.Log("检查结束：无图片list info 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+            Debug.Log("检查结束：无图片list info 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
             return 0; // 不存在 info 文件
         }
         try
@@ -296,22 +296,22 @@ public class RecognitionResources
                 {
                     if (item.version != Util.getFileHash(file))
                     {
-                        Debug.Log("检查结束：存在版本不一致的 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+                        Debug.Log("检查结束：存在版本不一致的 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
                         return 0;
                     }
                 }
                 else
                 {
-                    Debug.Log("检查结束：缺少文件 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+                    Debug.Log("检查结束：缺少文件 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
                     return 0;
                 }
             }
-            Debug.Log("检查结束：图片资源完整 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+            Debug.Log("检查结束：图片资源完整 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
             return 1;
         }
         catch (System.Exception e)
         {
-            Debug.Log("检查结束：检查出错 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+            Debug.Log("检查结束：检查出错 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
             Debug.Log(e);
             return -1;
         }
@@ -324,7 +324,7 @@ public class RecognitionResources
         var time = System.DateTime.Now.Ticks;
         if (!File.Exists(AudioInfoPath))
         {
-            Debug.Log("检查结束：无音频list info 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+            Debug.Log("检查结束：无音频list info 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
             return 0; // 不存在 info 文件
         }
         try
@@ -338,22 +338,22 @@ public class RecognitionResources
                 {
                     if (item.version != Util.getFileHash(file))
                     {
-                        Debug.Log("检查结束：存在版本不一致的 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+                        Debug.Log("检查结束：存在版本不一致的 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
                         return 0;
                     }
                 }
                 else
                 {
-                    Debug.Log("检查结束：缺少文件 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+                    Debug.Log("检查结束：缺少文件 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
                     return 0;
                 }
             }
-            Debug.Log("检查结束：音频资源完整 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+            Debug.Log("检查结束：音频资源完整 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
             return 1;
         }
         catch (System.Exception e)
         {
-            Debug.Log("检查结束：检查出错 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+            Debug.Log("检查结束：检查出错 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
             Debug.Log(e);
             return -1;
         }
@@ -545,7 +545,7 @@ public class RecognitionResources
             }
         }
         Debug.Log("移除无用音频数：" + audioCount);
-        Debug.Log("移除无用资源文件结束 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+        Debug.Log("移除无用资源文件结束 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
         return 0;
     }
 
