@@ -166,18 +166,18 @@ public class DynamicLoadData : MonoBehaviour
         // added at a time.
         if (_readQueue.Count > 2)
         {
-            string temp = _readQueue[0];
-            _readQueue.Remove(temp);
+            string oldestBookID = _readQueue[0];
+            _readQueue.Remove(oldestBookID);
 
             // A book whose resource fetch failed, found no entry or was left before it ended was
             // queued without a controller.
             BookController b;
-            if (bookControllerDict.TryGetValue(temp, out b))
+            if (bookControllerDict.TryGetValue(oldestBookID, out b))
             {
-                bookControllerDict.Remove(temp);
+                bookControllerDict.Remove(oldestBookID);
 
-                GameObject g = bookObjectDict[temp];
-                bookObjectDict.Remove(temp);
+                GameObject g = bookObjectDict[oldestBookID];
+                bookObjectDict.Remove(oldestBookID);
 
                 b.Unload();
                 Destroy(g);
@@ -190,23 +190,23 @@ public class DynamicLoadData : MonoBehaviour
     private BookController GetBookController(string bookID)
     {
 
-        BookController temp = null;
+        BookController bookController = null;
         if (bookControllerDict.ContainsKey(bookID))
         {
             Debug.Log("已有book:" + bookID);
-            temp = bookControllerDict[bookID];
+            bookController = bookControllerDict[bookID];
         }
         else
         {
             Debug.Log("新book:" + bookID);
 
             GameObject g = new GameObject(bookID);
-            temp = new BookController(bookID, g);
+            bookController = new BookController(bookID, g);
 
             bookObjectDict.Add(bookID, g);
-            bookControllerDict.Add(bookID, temp);
+            bookControllerDict.Add(bookID, bookController);
         }
-        return temp;
+        return bookController;
     }
 
     private void CheckAndLoad(BookReader.POJO.TargetPOJO.TargetInfo info)
