@@ -116,8 +116,7 @@ public class ColorQuad : MonoBehaviour {
 	 bool PointinArea(Vector3[] area, Vector3 P , float expand = 1.5f){
 		// Returns on the first triangle that holds the point; an empty or short array gives false.
 		for(var i=1;i<area.Length-1;i++){
-			 bool pointResult = PointinTriangle (area [0], area [i],area[i+1], P , expand);
-			if (pointResult) {
+			if (PointinTriangle (area [0], area [i],area[i+1], P , expand)) {
 				return true;
 			}
 		}
