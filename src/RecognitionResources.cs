@@ -155,11 +155,10 @@ public class RecognitionResources
 
     public bool ResourcesExists()
     {
-        var result = File.Exists(RelateInfoPath)
+        return File.Exists(RelateInfoPath)
             && File.Exists(ImageInfoPath)
             && File.Exists(AudioInfoPath)
             && File.Exists(ContentInfoPath);
-        return result;
     }
 
     /// <summary>
@@ -168,8 +167,7 @@ public class RecognitionResources
     /// </summary>
     public bool IsIntegrity()
     {
-        var isIntegrity = IsRelateReady() && IsContentReady() && IsImageIntegrity() && IsAudioIntegrity();
-        return isIntegrity;
+        return IsRelateReady() && IsContentReady() && IsImageIntegrity() && IsAudioIntegrity();
     }
 
     public string RelateInfoPath
@@ -183,9 +181,8 @@ public class RecognitionResources
     public bool IsRelateReady()
     {
         ResVersion current = CurrentResVersion;
-        var result = current.targetVersion == ResInfoVersion
+        return current.targetVersion == ResInfoVersion
             && File.Exists(RelateInfoPath);
-        return result;
     }
 
     public string ImageInfoPath
@@ -204,8 +201,7 @@ public class RecognitionResources
     {
         ResVersion current = CurrentResVersion;
         var isEqualTarget = current.imageVersion == current.targetVersion && current.imageVersion != "none";
-        var result = isEqualTarget && (checkLatest ? current.imageVersion == ResInfoVersion : true);
-        return result;
+        return isEqualTarget && (checkLatest ? current.imageVersion == ResInfoVersion : true);
     }
 
     //验证图片资源是否完整
@@ -214,8 +210,7 @@ public class RecognitionResources
         ResVersion current = CurrentResVersion;
         // CheckImageInfo returns 1 for complete, 0 for missing or mismatched, -1 on a read or
         // parse error; only 1 counts.
-        var result = current.imageVersion == ResInfoVersion && CheckImageInfo() == 1;
-        return result;
+        return current.imageVersion == ResInfoVersion && CheckImageInfo() == 1;
     }
 
     public string AudioInfoPath
@@ -230,8 +225,7 @@ public class RecognitionResources
     public bool IsAudioIntegrity()
     {
         ResVersion current = CurrentResVersion;
-        var result = current.audioVersion == ResInfoVersion && CheckAudioInfo() == 1;
-        return result;
+        return current.audioVersion == ResInfoVersion && CheckAudioInfo() == 1;
     }
 
     public string ContentInfoPath
@@ -245,9 +239,8 @@ public class RecognitionResources
     public bool IsContentReady()
     {
         ResVersion current = CurrentResVersion;
-        var result = current.contentVersion == ResInfoVersion
+        return current.contentVersion == ResInfoVersion
             && File.Exists(ContentInfoPath);
-        return result;
     }
 
     /// <summary>
@@ -259,8 +252,7 @@ public class RecognitionResources
         {
             return null;
         }
-        var ret = new RecognitionResources(resInfo);
-        return ret;
+        return new RecognitionResources(resInfo);
     }
 
     public void WriteResInfo()
@@ -290,7 +282,7 @@ public class RecognitionResources
         {
             // Ticks are 100 ns, so dividing by 10000 gives milliseconds (25,000,000 ticks -> 2500
             // ms).
-            Debug.Log("检查结束：无图片list info 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+            Debug.Log("检查结束：无图片list info 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
             return 0; // 不存在 info 文件
         }
         try
@@ -304,22 +296,22 @@ public class RecognitionResources
                 {
                     if (item.version != Util.getFileHash(file))
                     {
-                        Debug.Log("检查结束：存在版本不一致的 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+                        Debug.Log("检查结束：存在版本不一致的 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
                         return 0;
                     }
                 }
                 else
                 {
-                    Debug.Log("检查结束：缺少文件 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+                    Debug.Log("检查结束：缺少文件 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
                     return 0;
                 }
             }
-            Debug.Log("检查结束：图片资源完整 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+            Debug.Log("检查结束：图片资源完整 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
             return 1;
         }
         catch (System.Exception e)
         {
-            Debug.Log("检查结束：检查出错 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+            Debug.Log("检查结束：检查出错 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
             Debug.Log(e);
             return -1;
         }
@@ -332,7 +324,7 @@ public class RecognitionResources
         var time = System.DateTime.Now.Ticks;
         if (!File.Exists(AudioInfoPath))
         {
-            Debug.Log("检查结束：无音频list info 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+            Debug.Log("检查结束：无音频list info 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
             return 0; // 不存在 info 文件
         }
         try
@@ -346,22 +338,22 @@ public class RecognitionResources
                 {
                     if (item.version != Util.getFileHash(file))
                     {
-                        Debug.Log("检查结束：存在版本不一致的 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+                        Debug.Log("检查结束：存在版本不一致的 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
                         return 0;
                     }
                 }
                 else
                 {
-                    Debug.Log("检查结束：缺少文件 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+                    Debug.Log("检查结束：缺少文件 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
                     return 0;
                 }
             }
-            Debug.Log("检查结束：音频资源完整 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+            Debug.Log("检查结束：音频资源完整 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
             return 1;
         }
         catch (System.Exception e)
         {
-            Debug.Log("检查结束：检查出错 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+            Debug.Log("检查结束：检查出错 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
             Debug.Log(e);
             return -1;
         }
@@ -378,11 +370,11 @@ public class RecognitionResources
         var net = ObservableWWW.Get(ContentInfoLink).Select(text =>
         {
             Debug.Log(Identity + " 网络下载");
-            var ret2 = JsonUtility.FromJson<APIFunctionModel.ContentInfo>(text);
+            var contentInfo = JsonUtility.FromJson<APIFunctionModel.ContentInfo>(text);
             // Saved after parsing, so a response that fails to parse leaves the local file as it
             // was.
             File.WriteAllText(ContentInfoPath, text);
-            return ret2;
+            return contentInfo;
         });
         // Deferred: the file is read on subscription, not when GetContents is called.
         var local = UniRx.Observable.Create<APIFunctionModel.ContentInfo>(o =>
@@ -423,7 +415,7 @@ public class RecognitionResources
         }
         return ret.Select(x =>
         {
-            var ret2 = new List<ResourceContent>();
+            var contents = new List<ResourceContent>();
             var i = 0;
             foreach (var item in x.contents)
             {
@@ -442,10 +434,10 @@ public class RecognitionResources
                     list.Add(new ResourceContent.AudioPart(item2.url, audioPath, item2.version, item2.start, item2.end, item2.total));
                 }
                 content.audios = list;
-                ret2.Add(content);
+                contents.Add(content);
                 i++;
             }
-            return ret2;
+            return contents;
         });
     }
 
@@ -553,7 +545,7 @@ public class RecognitionResources
             }
         }
         Debug.Log("移除无用音频数：" + audioCount);
-        Debug.Log("移除无用资源文件结束 耗时：" + (System.DateTime.Now.Ticks - time) / 10000 + "毫秒");
+        Debug.Log("移除无用资源文件结束 耗时：" + (System.DateTime.Now.Ticks - time) / System.TimeSpan.TicksPerMillisecond + "毫秒");
         return 0;
     }
 
