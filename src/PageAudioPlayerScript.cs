@@ -306,22 +306,22 @@ public class PageAudioPlayerScript : FairyGUIPage {
     /// Turns milliseconds into mm:ss, for example 125000 becomes "02:05". Minutes are not capped,
     /// so 6000000 gives "100:00".
     /// </summary>
-    public static string formatLongToTimeStr(long l) {
+    public static string formatLongToTimeStr(long milliseconds) {
         string minute = "00";
         string second = "00";
-        long second1 = 0;
-        second1 = l / 1000;
-        Int32 minute1 = 0;
+        long totalSeconds = 0;
+        totalSeconds = milliseconds / 1000;
+        Int32 seconds = 0;
 
-        if (second1 >= 60) {
-            long minute2 = (second1 / 60);
-            minute1 = (Int32) (second1 % 60);
-            minute = minute2 < 10 ? "0" + minute2 : string.Empty + minute2;
+        if (totalSeconds >= 60) {
+            long minutes = (totalSeconds / 60);
+            seconds = (Int32) (totalSeconds % 60);
+            minute = minutes < 10 ? "0" + minutes : string.Empty + minutes;
         }
         else {
-            minute1 = (Int32) (second1 % 60);
+            seconds = (Int32) (totalSeconds % 60);
         }
-        second = minute1 < 10 ? "0" + minute1 : string.Empty + minute1;
+        second = seconds < 10 ? "0" + seconds : string.Empty + seconds;
         return minute + ":" + second;
     }
 
