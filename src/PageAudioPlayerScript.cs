@@ -228,7 +228,7 @@ public class PageAudioPlayerScript : FairyGUIPage {
         player_control.enabled = true;
         GButton btn_playAndPause = player_control.GetChild("btn_play").asButton;
         GSlider sliderBar = player_control.GetChild("slider_bar").asSlider;
-        double duration = 1.0;
+        double interval = 1.0;
         if (progressBarTimerDisposable != null) {
             progressBarTimerDisposable.Dispose();
             progressBarTimerDisposable = null;
@@ -239,9 +239,9 @@ public class PageAudioPlayerScript : FairyGUIPage {
                 // Tracks shorter than 50000 ms are polled every 0.064 s so the bar moves smoothly.
                 // Longer tracks are polled once a second.
                 if (_player.GetDuration() < 50000) {
-                    duration = 0.064;
+                    interval = 0.064;
                 }
-                progressBarTimerDisposable = Observable.Interval(TimeSpan.FromSeconds(duration)).Subscribe(_ => {
+                progressBarTimerDisposable = Observable.Interval(TimeSpan.FromSeconds(interval)).Subscribe(_ => {
                         long allDuration = _player.GetDuration();
                         long currentPosition = _player.GetCurrentPosition();
                         Debug.Log("progressBarTimerDisposable " + currentPosition + "/" + allDuration);
