@@ -90,11 +90,11 @@ public class PageAudioPlayerScript : FairyGUIPage {
             progressBarChangeValue = sliderBar.value / 100f;
 
             long duration = _player.GetDuration();
-            long s = (long) (progressBarChangeValue * duration);
+            long position = (long) (progressBarChangeValue * duration);
 
             GTextField grip = player_control.GetChild("slider_bar").asCom.GetChild("grip").asCom.GetChild("text")
                 .asTextField;
-            grip.text = formatLongToTimeStr(s);
+            grip.text = formatLongToTimeStr(position);
         });
     }
 
@@ -105,9 +105,9 @@ public class PageAudioPlayerScript : FairyGUIPage {
     /// </summary>
     public void Update() {
         if (progressBarChangeValue != -1 && Input.touchCount == 0) {
-            long s = (long) (progressBarChangeValue * _player.GetDuration());
-            Debug.Log("SeekTo > " + s + " :" + progressBarChangeValue + " : " + _player.GetDuration());
-            _player.SeekTo(s);
+            long position = (long) (progressBarChangeValue * _player.GetDuration());
+            Debug.Log("SeekTo > " + position + " :" + progressBarChangeValue + " : " + _player.GetDuration());
+            _player.SeekTo(position);
             progressBarChangeValue = -1;
         }
     }
@@ -135,8 +135,8 @@ public class PageAudioPlayerScript : FairyGUIPage {
         base.Load();
         InitPlayer();
         applyPlayMode();
-        GComponent player_control2 = _detailPart.GetChild("player_control").asCom;
-        GSlider sliderBar = player_control2.GetChild("slider_bar").asSlider;
+        GComponent player_control = _detailPart.GetChild("player_control").asCom;
+        GSlider sliderBar = player_control.GetChild("slider_bar").asSlider;
         sliderBar.value = 0;
         sliderBar.GetChild("t1").text = "00:00";
         sliderBar.GetChild("t2").text = "00:00";
@@ -363,8 +363,8 @@ public class PageAudioPlayerScript : FairyGUIPage {
     /// player: timeScale 0 freezes it in place rather than resetting it.
     /// </summary>
     void UpdateUIBigPic(bool control = false, bool start = false) {
-        var playState = _detailPart.GetChild("img").asCom;
-        Transition t = playState.GetTransition("play");
+        var img = _detailPart.GetChild("img").asCom;
+        Transition t = img.GetTransition("play");
         if (control) {
             if (start) {
                 t.timeScale = 1;
@@ -386,8 +386,8 @@ public class PageAudioPlayerScript : FairyGUIPage {
     }
 
     private void FlashUI() {
-        GComponent component2 = _detailPart.GetChild("img").asCom;
-        component2.asCom.GetChild("icon").asLoader.url = CurItem.cover;
+        GComponent img = _detailPart.GetChild("img").asCom;
+        img.asCom.GetChild("icon").asLoader.url = CurItem.cover;
         updatePlayerController(_player.CurrentContent);
         GTextField detailTopText = _mainView.GetChild("topBar").asCom.GetChild("title").asTextField;
         detailTopText.text = CurItem.name + string.Empty;
