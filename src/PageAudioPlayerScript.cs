@@ -387,7 +387,7 @@ public class PageAudioPlayerScript : FairyGUIPage {
 
     private void FlashUI() {
         GComponent img = _detailPart.GetChild("img").asCom;
-        img.asCom.GetChild("icon").asLoader.url = CurItem.cover;
+        img.GetChild("icon").asLoader.url = CurItem.cover;
         updatePlayerController(_player.CurrentContent);
         GTextField detailTopText = _mainView.GetChild("topBar").asCom.GetChild("title").asTextField;
         detailTopText.text = CurItem.name + string.Empty;
@@ -528,7 +528,7 @@ public class PageAudioPlayerScript : FairyGUIPage {
         detailPart.scrollPane.SetPosY(0, false);
         detailPart.scrollPane.onScroll.Clear();
         detailPart.GetChild("btn_download").asCom.GetChild("process").asProgress.value = 0;
-        detailPart.GetChild("img").asCom.asCom.GetChild("icon").asLoader.url = null;
+        detailPart.GetChild("img").asCom.GetChild("icon").asLoader.url = null;
         // 清除 gList
         GList gList = detailPart.GetChild("list").asList;
         gList.RemoveChildrenToPool();
