@@ -68,7 +68,7 @@ public class PageAudioPlayerScript : FairyGUIPage {
                     _player.Resume();
                 }
                 else {
-                    checkNetworkBeforePlay((0));
+                    checkNetworkBeforePlay(0);
                 }
                 Debug.Log("btn_play clicked, _player.CurrentContent:" + _player.CurrentContent);
             }
@@ -404,7 +404,7 @@ public class PageAudioPlayerScript : FairyGUIPage {
         // earlier items.
         gList.itemPool.Clear();
         for (int i = 0; i < _playList.Count; i++) {
-            GComponent item = (gList.AddItemFromPool("ui://MainUI/ListItem5")).asCom;
+            GComponent item = gList.AddItemFromPool("ui://MainUI/ListItem5").asCom;
 
             item.GetChild("text_num").asTextField.text = (i + 1) + string.Empty;
             item.GetChild("img").asCom.width = 0;
