@@ -98,9 +98,8 @@ public static class Util
 
 	static System.Collections.Generic.Dictionary<AudioSource, IDisposable> _loading = new System.Collections.Generic.Dictionary<AudioSource, IDisposable> ();
 
-	public static void playAudioWithStreamingAssets(AudioSource _source, string path, float volume = 1f)
+	public static void playAudioWithStreamingAssets(AudioSource source, string path, float volume = 1f)
 	{
-		var source = _source;
 		Resources.UnloadUnusedAssets ();
 		// The request is asynchronous, so this returns before anything plays; a newer request on
 		// the same source cancels one still loading, so the last clip asked for is the one heard;
