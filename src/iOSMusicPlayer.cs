@@ -364,10 +364,10 @@ public class IOSContentPlayer : MonoBehaviour, PlayerInterface
     }
 
 
-    public void InAppAudioPlayerReceived(string x)
+    public void InAppAudioPlayerReceived(string message)
     {
-        Debug.Log("界面更新需要 " + x);
-        string[] values = x.Split(':');
+        Debug.Log("界面更新需要 " + message);
+        string[] values = message.Split(':');
         string data = values[1]; ;
         switch (values[0])
         {
