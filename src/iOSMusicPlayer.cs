@@ -13,8 +13,7 @@ public class iOSAudioClipPlayer
     {
         get
         {
-            bool temp = false;
-            return temp;
+            return false;
         }
     }
 
@@ -33,8 +32,7 @@ public class iOSAudioClipPlayer
     {
         get
         {
-            float temp = 0f;
-            return temp;
+            return 0f;
         }
         set
         {
@@ -44,8 +42,7 @@ public class iOSAudioClipPlayer
 
     public string GetCurAudioUrl()
     {
-        string temp = string.Empty;
-        return temp;
+        return string.Empty;
     }
 }
 
@@ -127,21 +124,18 @@ public class IOSContentPlayer : MonoBehaviour, PlayerInterface
 		public static void Pause() { }
 		public static bool IsPlaying()
 		{
-			bool temp = false;
-			return temp;
+			return false;
 		}
 		public static bool IsContentPlaying()
 		{
-			bool temp = false;
-			return temp;
+			return false;
 		}
 		public static void Stop() { }
 		public static void SetAudioContent(string content, int curIndex) { }
 		public static void PlayContent(int index) { }
 		public static int GetCurIndex()
 		{
-			int temp = -1;
-			return temp;
+			return -1;
 		}
 		public static void SetPlayMode(int playMode) { }
 		public static long GetCurrentPosition()
@@ -164,8 +158,7 @@ public class IOSContentPlayer : MonoBehaviour, PlayerInterface
 
         public static long GetCacheSize()
         {
-            long temp = 0L;
-            return temp;
+            return 0L;
         }
 
         public static void ClearCache()
