@@ -152,7 +152,7 @@ public class IOSContentPlayer : MonoBehaviour, PlayerInterface
 		}
 		public static void SeekTo(long position)
 		{
-			float v = (float)position / 1000; ;
+			float v = (float)position / 1000;
 		}
 		public static void SetSendMessageObjName(string name) { }
 
@@ -361,7 +361,7 @@ public class IOSContentPlayer : MonoBehaviour, PlayerInterface
     {
         Debug.Log("界面更新需要 " + message);
         string[] values = message.Split(':');
-        string data = values[1]; ;
+        string data = values[1];
         switch (values[0])
         {
             case "audio":
