@@ -68,7 +68,7 @@ public class PageAudioPlayerScript : FairyGUIPage {
                     _player.Resume();
                 }
                 else {
-                    checkNetworkBeforePlay((0));
+                    checkNetworkBeforePlay(0);
                 }
                 Debug.Log("btn_play clicked, _player.CurrentContent:" + _player.CurrentContent);
             }
@@ -90,11 +90,11 @@ public class PageAudioPlayerScript : FairyGUIPage {
             progressBarChangeValue = sliderBar.value / 100f;
 
             long duration = _player.GetDuration();
-            long s = (long) (progressBarChangeValue * duration);
+            long position = (long) (progressBarChangeValue * duration);
 
             GTextField grip = player_control.GetChild("slider_bar").asCom.GetChild("grip").asCom.GetChild("text")
                 .asTextField;
-            grip.text = formatLongToTimeStr(s);
+            grip.text = formatLongToTimeStr(position);
         });
     }
 
@@ -105,9 +105,9 @@ public class PageAudioPlayerScript : FairyGUIPage {
     /// </summary>
     public void Update() {
         if (progressBarChangeValue != -1 && Input.touchCount == 0) {
-            long s = (long) (progressBarChangeValue * _player.GetDuration());
-            Debug.Log("SeekTo > " + s + " :" + progressBarChangeValue + " : " + _player.GetDuration());
-            _player.SeekTo(s);
+            long position = (long) (progressBarChangeValue * _player.GetDuration());
+            Debug.Log("SeekTo > " + position + " :" + progressBarChangeValue + " : " + _player.GetDuration());
+            _player.SeekTo(position);
             progressBarChangeValue = -1;
         }
     }
@@ -135,8 +135,8 @@ public class PageAudioPlayerScript : FairyGUIPage {
         base.Load();
         InitPlayer();
         applyPlayMode();
-        GComponent player_control2 = _detailPart.GetChild("player_control").asCom;
-        GSlider sliderBar = player_control2.GetChild("slider_bar").asSlider;
+        GComponent player_control = _detailPart.GetChild("player_control").asCom;
+        GSlider sliderBar = player_control.GetChild("slider_bar").asSlider;
         sliderBar.value = 0;
         sliderBar.GetChild("t1").text = "00:00";
         sliderBar.GetChild("t2").text = "00:00";
@@ -228,7 +228,7 @@ public class PageAudioPlayerScript : FairyGUIPage {
         player_control.enabled = true;
         GButton btn_playAndPause = player_control.GetChild("btn_play").asButton;
         GSlider sliderBar = player_control.GetChild("slider_bar").asSlider;
-        double duration = 1.0;
+        double interval = 1.0;
         if (progressBarTimerDisposable != null) {
             progressBarTimerDisposable.Dispose();
             progressBarTimerDisposable = null;
@@ -239,9 +239,9 @@ public class PageAudioPlayerScript : FairyGUIPage {
                 // Tracks shorter than 50000 ms are polled every 0.064 s so the bar moves smoothly.
                 // Longer tracks are polled once a second.
                 if (_player.GetDuration() < 50000) {
-                    duration = 0.064;
+                    interval = 0.064;
                 }
-                progressBarTimerDisposable = Observable.Interval(TimeSpan.FromSeconds(duration)).Subscribe(_ => {
+                progressBarTimerDisposable = Observable.Interval(TimeSpan.FromSeconds(interval)).Subscribe(_ => {
                         long allDuration = _player.GetDuration();
                         long currentPosition = _player.GetCurrentPosition();
                         Debug.Log("progressBarTimerDisposable " + currentPosition + "/" + allDuration);
@@ -306,22 +306,22 @@ public class PageAudioPlayerScript : FairyGUIPage {
     /// Turns milliseconds into mm:ss, for example 125000 becomes "02:05". Minutes are not capped,
     /// so 6000000 gives "100:00".
     /// </summary>
-    public static string formatLongToTimeStr(long l) {
+    public static string formatLongToTimeStr(long milliseconds) {
         string minute = "00";
         string second = "00";
-        long second1 = 0;
-        second1 = l / 1000;
-        Int32 minute1 = 0;
+        long totalSeconds = 0;
+        totalSeconds = milliseconds / 1000;
+        Int32 seconds = 0;
 
-        if (second1 >= 60) {
-            long minute2 = (second1 / 60);
-            minute1 = (Int32) (second1 % 60);
-            minute = minute2 < 10 ? "0" + minute2 : string.Empty + minute2;
+        if (totalSeconds >= 60) {
+            long minutes = (totalSeconds / 60);
+            seconds = (Int32) (totalSeconds % 60);
+            minute = minutes < 10 ? "0" + minutes : string.Empty + minutes;
         }
         else {
-            minute1 = (Int32) (second1 % 60);
+            seconds = (Int32) (totalSeconds % 60);
         }
-        second = minute1 < 10 ? "0" + minute1 : string.Empty + minute1;
+        second = seconds < 10 ? "0" + seconds : string.Empty + seconds;
         return minute + ":" + second;
     }
 
@@ -363,8 +363,8 @@ public class PageAudioPlayerScript : FairyGUIPage {
     /// player: timeScale 0 freezes it in place rather than resetting it.
     /// </summary>
     void UpdateUIBigPic(bool control = false, bool start = false) {
-        var playState = _detailPart.GetChild("img").asCom;
-        Transition t = playState.GetTransition("play");
+        var img = _detailPart.GetChild("img").asCom;
+        Transition t = img.GetTransition("play");
         if (control) {
             if (start) {
                 t.timeScale = 1;
@@ -386,8 +386,8 @@ public class PageAudioPlayerScript : FairyGUIPage {
     }
 
     private void FlashUI() {
-        GComponent component2 = _detailPart.GetChild("img").asCom;
-        component2.asCom.GetChild("icon").asLoader.url = CurItem.cover;
+        GComponent img = _detailPart.GetChild("img").asCom;
+        img.GetChild("icon").asLoader.url = CurItem.cover;
         updatePlayerController(_player.CurrentContent);
         GTextField detailTopText = _mainView.GetChild("topBar").asCom.GetChild("title").asTextField;
         detailTopText.text = CurItem.name + string.Empty;
@@ -404,7 +404,7 @@ public class PageAudioPlayerScript : FairyGUIPage {
         // earlier items.
         gList.itemPool.Clear();
         for (int i = 0; i < _playList.Count; i++) {
-            GComponent item = (gList.AddItemFromPool("ui://MainUI/ListItem5")).asCom;
+            GComponent item = gList.AddItemFromPool("ui://MainUI/ListItem5").asCom;
 
             item.GetChild("text_num").asTextField.text = (i + 1) + string.Empty;
             item.GetChild("img").asCom.width = 0;
@@ -528,7 +528,7 @@ public class PageAudioPlayerScript : FairyGUIPage {
         detailPart.scrollPane.SetPosY(0, false);
         detailPart.scrollPane.onScroll.Clear();
         detailPart.GetChild("btn_download").asCom.GetChild("process").asProgress.value = 0;
-        detailPart.GetChild("img").asCom.asCom.GetChild("icon").asLoader.url = null;
+        detailPart.GetChild("img").asCom.GetChild("icon").asLoader.url = null;
         // 清除 gList
         GList gList = detailPart.GetChild("list").asList;
         gList.RemoveChildrenToPool();

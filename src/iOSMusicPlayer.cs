@@ -13,8 +13,7 @@ public class iOSAudioClipPlayer
     {
         get
         {
-            bool temp = false;
-            return temp;
+            return false;
         }
     }
 
@@ -33,8 +32,7 @@ public class iOSAudioClipPlayer
     {
         get
         {
-            float temp = 0f;
-            return temp;
+            return 0f;
         }
         set
         {
@@ -44,8 +42,7 @@ public class iOSAudioClipPlayer
 
     public string GetCurAudioUrl()
     {
-        string temp = string.Empty;
-        return temp;
+        return string.Empty;
     }
 }
 
@@ -127,21 +124,18 @@ public class IOSContentPlayer : MonoBehaviour, PlayerInterface
 		public static void Pause() { }
 		public static bool IsPlaying()
 		{
-			bool temp = false;
-			return temp;
+			return false;
 		}
 		public static bool IsContentPlaying()
 		{
-			bool temp = false;
-			return temp;
+			return false;
 		}
 		public static void Stop() { }
 		public static void SetAudioContent(string content, int curIndex) { }
 		public static void PlayContent(int index) { }
 		public static int GetCurIndex()
 		{
-			int temp = -1;
-			return temp;
+			return -1;
 		}
 		public static void SetPlayMode(int playMode) { }
 		public static long GetCurrentPosition()
@@ -158,14 +152,13 @@ public class IOSContentPlayer : MonoBehaviour, PlayerInterface
 		}
 		public static void SeekTo(long position)
 		{
-			float v = (float)position / 1000; ;
+			float v = (float)position / 1000;
 		}
 		public static void SetSendMessageObjName(string name) { }
 
         public static long GetCacheSize()
         {
-            long temp = 0L;
-            return temp;
+            return 0L;
         }
 
         public static void ClearCache()
@@ -364,11 +357,11 @@ public class IOSContentPlayer : MonoBehaviour, PlayerInterface
     }
 
 
-    public void InAppAudioPlayerReceived(string x)
+    public void InAppAudioPlayerReceived(string message)
     {
-        Debug.Log("界面更新需要 " + x);
-        string[] values = x.Split(':');
-        string data = values[1]; ;
+        Debug.Log("界面更新需要 " + message);
+        string[] values = message.Split(':');
+        string data = values[1];
         switch (values[0])
         {
             case "audio":
