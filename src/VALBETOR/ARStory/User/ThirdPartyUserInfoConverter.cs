@@ -17,31 +17,31 @@ namespace VALBETOR.ARStory.User
             switch (platform)
             {
                 case ThirdPartyPlatform.Weibo:
-                    WeiboLoginUserInfo w = JsonUtility.FromJson<WeiboLoginUserInfo>(userInfoJson);
-                    return new ThirdPartyUserInfo(userId, w.name, LoginType.Weibo)
+                    WeiboLoginUserInfo weiboUser = JsonUtility.FromJson<WeiboLoginUserInfo>(userInfoJson);
+                    return new ThirdPartyUserInfo(userId, weiboUser.name, LoginType.Weibo)
                     {
-                        Avatar = w.avatar_hd,
-                        Gender = (w.gender == "m") ? 1 :
-                                 (w.gender == "f") ? 2 : 0
+                        Avatar = weiboUser.avatar_hd,
+                        Gender = (weiboUser.gender == "m") ? 1 :
+                                 (weiboUser.gender == "f") ? 2 : 0
                     };
                 case ThirdPartyPlatform.Wechat:
-                    WechatLoginUserInfo c = JsonUtility.FromJson<WechatLoginUserInfo>(userInfoJson);
-                    return new ThirdPartyUserInfo(userId, c.nickname, LoginType.Wechat)
+                    WechatLoginUserInfo wechatUser = JsonUtility.FromJson<WechatLoginUserInfo>(userInfoJson);
+                    return new ThirdPartyUserInfo(userId, wechatUser.nickname, LoginType.Wechat)
                     {
-                        Avatar = c.headimgurl,
-                        Gender = (c.sex == 2) ? 1 :
-                                 (c.sex == 1) ? 2 : 0
+                        Avatar = wechatUser.headimgurl,
+                        Gender = (wechatUser.sex == 2) ? 1 :
+                                 (wechatUser.sex == 1) ? 2 : 0
                     };
                 case ThirdPartyPlatform.QQ:
-                    QQLoginUserInfo q = JsonUtility.FromJson<QQLoginUserInfo>(userInfoJson);
-                    return new ThirdPartyUserInfo(userId, q.nickname, LoginType.QQ)
+                    QQLoginUserInfo qqUser = JsonUtility.FromJson<QQLoginUserInfo>(userInfoJson);
+                    return new ThirdPartyUserInfo(userId, qqUser.nickname, LoginType.QQ)
                     {
                         Avatar =
-                            string.IsNullOrEmpty(q.figureurl_qq_2)
-                                ? q.figureurl_qq_1
-                                : q.figureurl_qq_2,
-                        Gender = (q.gender == "男") ? 1 :
-                                 (q.gender == "女") ? 2 : 0
+                            string.IsNullOrEmpty(qqUser.figureurl_qq_2)
+                                ? qqUser.figureurl_qq_1
+                                : qqUser.figureurl_qq_2,
+                        Gender = (qqUser.gender == "男") ? 1 :
+                                 (qqUser.gender == "女") ? 2 : 0
                     };
                 default:
                     return null;
