@@ -174,8 +174,8 @@ public class PageLoginScript : FairyGUIPage
                 var result = JsonUtility.FromJson<APIResult<UserToken>>(json);
                 if (result.code == 0) { 
                     MyLog("0：登录成功");
-                    VALBETOR.ARStory.User.UserInfo userInfo1 = new VALBETOR.ARStory.User.UserInfo(result.data.user_id, result.data.token);
-                    GetUserInfo(userInfo1);
+                    VALBETOR.ARStory.User.UserInfo user = new VALBETOR.ARStory.User.UserInfo(result.data.user_id, result.data.token);
+                    GetUserInfo(user);
                 }
                 else if (result.code == 102)
                 {
