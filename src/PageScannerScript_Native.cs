@@ -97,13 +97,13 @@ public class PageScannerScript_Native : FairyGUIPage {
             {
                 string path = MyDataStore.Instance.iOSDataBasePath;
                 var data = JsonUtility.FromJson<APIFunctionModel.Barcode>(dic);
-                var d = new Dictionary<string, APIFunctionModel.Barcode.ListItem>();
+                var dict = new Dictionary<string, APIFunctionModel.Barcode.ListItem>();
                 foreach (var item in data.list) {
                     // Dictionary.Add throws on a repeated barcode, so a list with duplicate
                     // barcodes fails here.
-                    d.Add(item.barcode, item);
+                    dict.Add(item.barcode, item);
                 }
-                barcodeDictionary = d;
+                barcodeDictionary = dict;
                 // The database path is set before the scanner starts, and the raw JSON string is
                 // passed to the native scanner as well.
                 __setDBPath(path);
