@@ -1,5 +1,5 @@
 /*
- * Test MonoBehaviour with empty Start and Update and a private method s that checks a local
+ * Test MonoBehaviour with empty Start and Update and a private method LogAudioSource that checks a local
  * AudioSource before logging it.
  */
 using UniRx.Diagnostics;
@@ -23,7 +23,7 @@ public class NewBehaviourScript1 : MonoBehaviour
     {
     }
 
-    private void s()
+    private void LogAudioSource()
     {
         AudioSource source = null;
 
