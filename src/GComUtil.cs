@@ -54,28 +54,28 @@ public class GComUtil {
             return false;
         }
         else {
-            // remain holds the tags not shown, ta the tags shown.
+            // remain holds the tags not shown, shownTags the tags shown.
             List<string> remain = new List<string>(tags);
 
-            List<string> ta = new List<string>();
+            List<string> shownTags = new List<string>();
             string str = string.Empty;
             for (int i = 0; i < tags.Length; i++) {
                 if (i > 0) {
                     str += "，";
                 }
                 str += tags[i];
-                ta.Add(tags[i]);
+                shownTags.Add(tags[i]);
                 remain.Remove(tags[i]);
                 t.text = str;
                 // On overflow, tags are dropped from the end, including the one just added, until
                 // the text plus "..." fits; e.g. "A，BB，CCC" becomes "A，BB...". The first tag has
                 // no "，" before it, so dropping it leaves only "...".
                 if (t.textHeight > t.height) {
-                    for (int j = ta.Count - 1; j >= 0; j--) {
-                        str = str.Substring(0, Mathf.Max(0, str.Length - ta[j].Length - "，".Length));
+                    for (int j = shownTags.Count - 1; j >= 0; j--) {
+                        str = str.Substring(0, Mathf.Max(0, str.Length - shownTags[j].Length - "，".Length));
                         t.text = str + "...";
-                        remain.Add(ta[j]);
-                        ta.RemoveAt(j);
+                        remain.Add(shownTags[j]);
+                        shownTags.RemoveAt(j);
                         if (t.textHeight <= t.height) {
                             // Each hidden search word is inserted at the front of the shown tags,
                             // so later matches come before earlier ones. The list is then laid out
@@ -84,12 +84,12 @@ public class GComUtil {
                                 bool hasSearch = false;
                                 foreach (string s in searchs) {
                                     if (remain.Contains(s)) {
-                                        ta.Insert(0, s);
+                                        shownTags.Insert(0, s);
                                         hasSearch = true;
                                     }
                                 }
                                 if (hasSearch) {
-                                    return SetAndCutBookItemTag(t, ta.ToArray());
+                                    return SetAndCutBookItemTag(t, shownTags.ToArray());
                                 }
                             }
                             // true means the tags were cut.
@@ -108,7 +108,7 @@ public class GComUtil {
     public static bool SetAndCutBookItemTag(GList tag_list, List<DetailData.Tag> tags, FairyGUIPage page) {
         // Running width of the items placed so far, with a 24-pixel gap before each item after the
         // first.
-        float pixelarr = 0f;
+        float usedWidth = 0f;
         for (int i = 0; i < tags.Count; i++) {
             GComponent Tag = tag_list.AddItemFromPool("ui://MainUI/Tag").asCom;
             DetailData.Tag tag = tags[i];
@@ -116,13 +116,13 @@ public class GComUtil {
             GTextField txt = Tag.GetChild("text").asTextField;
             txt.text = tag.name;
 
-            pixelarr += Tag.width;
+            usedWidth += Tag.width;
             if (i > 0) {
-                pixelarr += 48f / 2;
+                usedWidth += 48f / 2;
             }
 
             // 超界
-            if (pixelarr >= tag_list.width) {
+            if (usedWidth >= tag_list.width) {
                 // 删除当前元素
                 tag_list.RemoveChildToPool(Tag);
 
