@@ -176,7 +176,6 @@ public class GComUtil {
         GComponent t = e.sender as GComponent;
         // Height follows width by a fixed factor, e.g. a width of 100 gives a height of about
         // 166.9.
-        float height = 1.6689655f * t.width;
-        t.height = height;
+        t.height = 1.6689655f * t.width;
     }
 }
