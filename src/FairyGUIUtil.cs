@@ -100,9 +100,7 @@ public class FairyGUIUtil
         // Does nothing if the toast was never created.
         if (GROOT_TOAST != null)
         {
-            GComponent toast = null;
-            toast = GROOT_TOAST;
-            toast.visible = false;
+            GROOT_TOAST.visible = false;
         }
     }
 
