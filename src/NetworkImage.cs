@@ -11,8 +11,7 @@ public class NetworkImage : MonoBehaviour
     public void SetImage(string imageUrl)
     {
         this.imageUrl = imageUrl;
-        AsyncImageDownload downloader = AsyncImageDownload.GetInstance();
-        downloader.SetAsyncImage(this.imageUrl, image);
+        AsyncImageDownload.GetInstance().SetAsyncImage(this.imageUrl, image);
     }
 
     // Use this for initialization
