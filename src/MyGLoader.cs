@@ -156,10 +156,10 @@ public static string ImgCachePath;
         {
             if (index == _Corsor)
             {
-                string tttPath = Path.Combine(ImgCachePath, item.Key + ".t");
-                if (File.Exists(tttPath))
+                string stampPath = Path.Combine(ImgCachePath, item.Key + ".t");
+                if (File.Exists(stampPath))
                 {
-                    string tempStr = File.ReadAllText(tttPath);
+                    string tempStr = File.ReadAllText(stampPath);
                     // The .t file holds a Windows file time written by UpdateCacheList.
                     // TimeSpan.Days counts whole days, so an age of 3 days 23 hours gives 3 and
                     // the entry is kept; at 4 days it is deleted.
@@ -472,7 +472,7 @@ public static string ImgCachePath;
         // Cold observable: nothing is downloaded until the queue subscribes. ObserveOn(MainThread)
         // delivers the result, and so the file writes and the shared index, on the main thread,
         // where the loader and the cache sweep touch them too.
-        IObservable<LoadFromWWW_TempData> tempObssrvable1 = Observable
+        IObservable<LoadFromWWW_TempData> downloadObservable = Observable
         .FromCoroutine<LoadFromWWW_TempData>((observer, cancellationToken) => LoadFromWWW_Enumerator(url, observer, cancellationToken))
         .ObserveOn(Scheduler.MainThread);
 
@@ -484,7 +484,7 @@ public static string ImgCachePath;
             curSelfQueenWork = null;
         }
 
-        curSelfQueenWork = new LoadFromWWW_QueneWork(tempObssrvable1, this);
+        curSelfQueenWork = new LoadFromWWW_QueneWork(downloadObservable, this);
         LoadFromWWWQueue.Enqueue(curSelfQueenWork);
     }
 
@@ -539,13 +539,13 @@ public static string ImgCachePath;
             }
             else
             {
-                Texture2D tempTex1 = ResizeTexture(wwwTexture, this.width);
+                Texture2D resizedTexture = ResizeTexture(wwwTexture, this.width);
                 UnityEngine.Object.Destroy(wwwTexture);
-                this.onExternalLoadSuccess(new NTexture(tempTex1));
+                this.onExternalLoadSuccess(new NTexture(resizedTexture));
                 complete();
-                AddToMemoryCacheTextureList(tempUrl, tempTex1);
+                AddToMemoryCacheTextureList(tempUrl, resizedTexture);
 
-                temp.thumb = tempTex1.EncodeToJPG();
+                temp.thumb = resizedTexture.EncodeToJPG();
             }
 
             // Emission waits one fixed update after the texture is shown.
@@ -715,7 +715,7 @@ public static string ImgCachePath;
         SetPassage(false);
     }
 
-    private void SetPassage(bool b)
+    private void SetPassage(bool show)
     {
         // Shows or hides a sibling child named "passage" if the parent has one; a loader with no
         // parent does nothing.
@@ -725,7 +725,7 @@ public static string ImgCachePath;
         GObject p = this.parent.GetChild("passage");
         if (p != null)
         {
-            this.parent.GetChild("passage").visible = b;
+            this.parent.GetChild("passage").visible = show;
         }
     }
 
