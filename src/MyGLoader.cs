@@ -103,8 +103,7 @@ public static string ImgCachePath;
 
             if (File.Exists(CacheDataPath))//加载缓存数据
             {
-                FileInfo t = new FileInfo(CacheDataPath);
-                StreamReader sr = t.OpenText();
+                StreamReader sr = new FileInfo(CacheDataPath).OpenText();
                 string s;
                 while ((s = sr.ReadLine()) != null)
                 {
@@ -239,10 +238,8 @@ public static string ImgCachePath;
         Debug.Log("新下载的图片，写入文件");
         MyCacheList.Add(file_name, _item);
 
-        FileInfo t = new FileInfo(CacheDataPath);
-        StreamWriter _w = t.AppendText();
-        string _str = JsonUtility.ToJson(_item);
-        _w.WriteLine(_str);
+        StreamWriter _w = new FileInfo(CacheDataPath).AppendText();
+        _w.WriteLine(JsonUtility.ToJson(_item));
         _w.Close();
         _w.Dispose();
         UpdateCacheList(file_name);
