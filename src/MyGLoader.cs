@@ -631,7 +631,7 @@ public static string ImgCachePath;
         // Loads an existing thumbnail. One ImageData object is filled by the thread-pool read and
         // then passed through three coroutines, which UniRx's SelectMany runs in sequence, each
         // after the previous one yields.
-        string filePath = Path.Combine(ImgCachePath, string.Empty + GetThumbFileName(url));//请求的url是原始jpg图片地址
+        string filePath = Path.Combine(ImgCachePath, GetThumbFileName(url));//请求的url是原始jpg图片地址
         ImageData imageData = new ImageData();
 
         CurDisposable = Observable
@@ -696,7 +696,7 @@ public static string ImgCachePath;
         this.complete();
 
         //加载完成刷新缓存
-        UpdateCacheList(GetThumbFileName(url) + string.Empty);
+        UpdateCacheList(GetThumbFileName(url));
 
         //新加入的要检试一下
         CheckAndRemoveCache();
@@ -745,7 +745,7 @@ public static string ImgCachePath;
 
         Texture2D tempTexture = new Texture2D((int)w, (int)(w / texture.width * texture.height), texture.format, false);
 
-        float inv_x = 1.0f / (float)w;
+        float inv_x = 1.0f / w;
         float inv_y = 1.0f / (float)h;
         for (int y = 0; y < tempTexture.height; y++)
         {
