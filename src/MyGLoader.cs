@@ -103,8 +103,7 @@ public static string ImgCachePath;
 
             if (File.Exists(CacheDataPath))//加载缓存数据
             {
-                FileInfo t = new FileInfo(CacheDataPath);
-                StreamReader sr = t.OpenText();
+                StreamReader sr = new FileInfo(CacheDataPath).OpenText();
                 string s;
                 while ((s = sr.ReadLine()) != null)
                 {
@@ -156,10 +155,10 @@ public static string ImgCachePath;
         {
             if (index == _Corsor)
             {
-                string tttPath = Path.Combine(ImgCachePath, item.Key + ".t");
-                if (File.Exists(tttPath))
+                string stampPath = Path.Combine(ImgCachePath, item.Key + ".t");
+                if (File.Exists(stampPath))
                 {
-                    string tempStr = File.ReadAllText(tttPath);
+                    string tempStr = File.ReadAllText(stampPath);
                     // The .t file holds a Windows file time written by UpdateCacheList.
                     // TimeSpan.Days counts whole days, so an age of 3 days 23 hours gives 3 and
                     // the entry is kept; at 4 days it is deleted.
@@ -239,10 +238,8 @@ public static string ImgCachePath;
         Debug.Log("新下载的图片，写入文件");
         MyCacheList.Add(file_name, _item);
 
-        FileInfo t = new FileInfo(CacheDataPath);
-        StreamWriter _w = t.AppendText();
-        string _str = JsonUtility.ToJson(_item);
-        _w.WriteLine(_str);
+        StreamWriter _w = new FileInfo(CacheDataPath).AppendText();
+        _w.WriteLine(JsonUtility.ToJson(_item));
         _w.Close();
         _w.Dispose();
         UpdateCacheList(file_name);
@@ -472,7 +469,7 @@ public static string ImgCachePath;
         // Cold observable: nothing is downloaded until the queue subscribes. ObserveOn(MainThread)
         // delivers the result, and so the file writes and the shared index, on the main thread,
         // where the loader and the cache sweep touch them too.
-        IObservable<LoadFromWWW_TempData> tempObssrvable1 = Observable
+        IObservable<LoadFromWWW_TempData> downloadObservable = Observable
         .FromCoroutine<LoadFromWWW_TempData>((observer, cancellationToken) => LoadFromWWW_Enumerator(url, observer, cancellationToken))
         .ObserveOn(Scheduler.MainThread);
 
@@ -484,7 +481,7 @@ public static string ImgCachePath;
             curSelfQueenWork = null;
         }
 
-        curSelfQueenWork = new LoadFromWWW_QueneWork(tempObssrvable1, this);
+        curSelfQueenWork = new LoadFromWWW_QueneWork(downloadObservable, this);
         LoadFromWWWQueue.Enqueue(curSelfQueenWork);
     }
 
@@ -539,13 +536,13 @@ public static string ImgCachePath;
             }
             else
             {
-                Texture2D tempTex1 = ResizeTexture(wwwTexture, this.width);
+                Texture2D resizedTexture = ResizeTexture(wwwTexture, this.width);
                 UnityEngine.Object.Destroy(wwwTexture);
-                this.onExternalLoadSuccess(new NTexture(tempTex1));
+                this.onExternalLoadSuccess(new NTexture(resizedTexture));
                 complete();
-                AddToMemoryCacheTextureList(tempUrl, tempTex1);
+                AddToMemoryCacheTextureList(tempUrl, resizedTexture);
 
-                temp.thumb = tempTex1.EncodeToJPG();
+                temp.thumb = resizedTexture.EncodeToJPG();
             }
 
             // Emission waits one fixed update after the texture is shown.
@@ -634,7 +631,7 @@ public static string ImgCachePath;
         // Loads an existing thumbnail. One ImageData object is filled by the thread-pool read and
         // then passed through three coroutines, which UniRx's SelectMany runs in sequence, each
         // after the previous one yields.
-        string filePath = Path.Combine(ImgCachePath, string.Empty + GetThumbFileName(url));//请求的url是原始jpg图片地址
+        string filePath = Path.Combine(ImgCachePath, GetThumbFileName(url));//请求的url是原始jpg图片地址
         ImageData imageData = new ImageData();
 
         CurDisposable = Observable
@@ -699,7 +696,7 @@ public static string ImgCachePath;
         this.complete();
 
         //加载完成刷新缓存
-        UpdateCacheList(GetThumbFileName(url) + string.Empty);
+        UpdateCacheList(GetThumbFileName(url));
 
         //新加入的要检试一下
         CheckAndRemoveCache();
@@ -715,7 +712,7 @@ public static string ImgCachePath;
         SetPassage(false);
     }
 
-    private void SetPassage(bool b)
+    private void SetPassage(bool show)
     {
         // Shows or hides a sibling child named "passage" if the parent has one; a loader with no
         // parent does nothing.
@@ -725,7 +722,7 @@ public static string ImgCachePath;
         GObject p = this.parent.GetChild("passage");
         if (p != null)
         {
-            this.parent.GetChild("passage").visible = b;
+            this.parent.GetChild("passage").visible = show;
         }
     }
 
@@ -748,7 +745,7 @@ public static string ImgCachePath;
 
         Texture2D tempTexture = new Texture2D((int)w, (int)(w / texture.width * texture.height), texture.format, false);
 
-        float inv_x = 1.0f / (float)w;
+        float inv_x = 1.0f / w;
         float inv_y = 1.0f / (float)h;
         for (int y = 0; y < tempTexture.height; y++)
         {
