@@ -13,7 +13,7 @@ public class NavigationPage : FairyGUIPage
 {
     protected int NavigationNum = 0;
 
-    IDisposable IDisposable = null;
+    IDisposable _versionDisposable = null;
 
     public static void GotoReadingScene(FairyGUIPage page)
     {
@@ -131,12 +131,12 @@ public class NavigationPage : FairyGUIPage
     private void GoToDiscovery()
     {
         // Disposes an earlier version request first, so repeated taps open the browser only once.
-        if (IDisposable != null)
+        if (_versionDisposable != null)
         {
-            IDisposable.Dispose();
-            IDisposable = null;
+            _versionDisposable.Dispose();
+            _versionDisposable = null;
         }
-        IDisposable = APIFunction.Instance.GetVersion().Subscribe(v =>
+        _versionDisposable = APIFunction.Instance.GetVersion().Subscribe(v =>
         {
             WebBrowser.Open(v.discovery.path,"发现");
         },e=>

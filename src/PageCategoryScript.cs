@@ -13,7 +13,7 @@ public class PageCategoryScript : FairyGUIPage {
     public string CategoryName;
     private GList _gList;
     private List<APIFunctionModel.Category.ListItem> dataList = new List<APIFunctionModel.Category.ListItem>();
-    private IDisposable IDisposable;
+    private IDisposable _categoryLoadDisposable;
     private MyDropRefresh dropRefresh = new MyDropRefresh();
 
     protected override void Start() {
@@ -52,11 +52,11 @@ public class PageCategoryScript : FairyGUIPage {
         _mainView.GetChild("topBar").asCom.GetChild("title").asTextField.text = CategoryName;
         // Any earlier request is disposed first, so a pull-to-refresh cannot let an old reply
         // overwrite a newer list.
-        if (IDisposable != null) {
-            IDisposable.Dispose();
-            IDisposable = null;
+        if (_categoryLoadDisposable != null) {
+            _categoryLoadDisposable.Dispose();
+            _categoryLoadDisposable = null;
         }
-        IDisposable = APIFunction.Instance.GetCategory(CategoryId + string.Empty).Subscribe(categoryData => {
+        _categoryLoadDisposable = APIFunction.Instance.GetCategory(CategoryId + string.Empty).Subscribe(categoryData => {
             dataList = categoryData.list;
             SetGListItemsCount(_gList, dataList.Count);
             ShowLoading(false);
@@ -132,9 +132,9 @@ public class PageCategoryScript : FairyGUIPage {
         dataList = new List<APIFunctionModel.Category.ListItem>();
         // Leaves just the separator row, with an empty data list.
         SetGListItemsCount(_gList, 0);
-        if (IDisposable != null) {
-            IDisposable.Dispose();
-            IDisposable = null;
+        if (_categoryLoadDisposable != null) {
+            _categoryLoadDisposable.Dispose();
+            _categoryLoadDisposable = null;
         }
     }
 }

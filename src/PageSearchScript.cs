@@ -22,7 +22,7 @@ public class PageSearchScript : FairyGUIPage
     private GList _gList;
     private SearchResult _searchResult;
     
-    private IDisposable IDisposable;
+    private IDisposable _searchDisposable;
 
     public enum SearchType
     {
@@ -295,11 +295,11 @@ public class PageSearchScript : FairyGUIPage
         // result.
         _searchResult = null;
         // An earlier search still loading is dropped, so its late result cannot replace this one.
-        if (IDisposable != null)
+        if (_searchDisposable != null)
         {
-            IDisposable.Dispose();
+            _searchDisposable.Dispose();
         }
-        IDisposable = _DataSearch.Search(tempSearchKey, _searchType, new SearchResult())
+        _searchDisposable = _DataSearch.Search(tempSearchKey, _searchType, new SearchResult())
             .Subscribe(searchResult =>
             {
                 tempSearchKey = null;
@@ -664,10 +664,10 @@ public class PageSearchScript : FairyGUIPage
         _gList.itemPool.Clear();
 
         // 防止搜索在几分钟后还出结果，显示在别的页面上了
-        if (IDisposable != null)
+        if (_searchDisposable != null)
         {
-            IDisposable.Dispose();
-            IDisposable = null;
+            _searchDisposable.Dispose();
+            _searchDisposable = null;
         }
         if (_input != null)
         {

@@ -13,7 +13,7 @@ public class PageTagScript : FairyGUIPage {
     public int TagId;
     public string TagName;
     List<APIFunctionModel.TagData.ListItem> dataList = new List<APIFunctionModel.TagData.ListItem>();
-    private IDisposable IDisposable;
+    private IDisposable _tagLoadDisposable;
     public PageTagScript() : base() {
     }
 
@@ -50,11 +50,11 @@ public class PageTagScript : FairyGUIPage {
 
         // The previous request is disposed so a late response from an earlier load cannot
         // overwrite the new data.
-        if (IDisposable != null) {
-            IDisposable.Dispose();
-            IDisposable = null;
+        if (_tagLoadDisposable != null) {
+            _tagLoadDisposable.Dispose();
+            _tagLoadDisposable = null;
         }
-        IDisposable = APIFunction.Instance.GetTagData(TagId + string.Empty).Subscribe(tagData => {
+        _tagLoadDisposable = APIFunction.Instance.GetTagData(TagId + string.Empty).Subscribe(tagData => {
             dataList = tagData.list;
             // One extra row for the trailing separator; an empty result still shows one row.
             _gList.numItems = dataList.Count + 1;
@@ -138,9 +138,9 @@ public class PageTagScript : FairyGUIPage {
         dataList = new List<APIFunctionModel.TagData.ListItem>();
         gList.numItems = 0;
 
-        if (IDisposable != null) {
-            IDisposable.Dispose();
-            IDisposable = null;
+        if (_tagLoadDisposable != null) {
+            _tagLoadDisposable.Dispose();
+            _tagLoadDisposable = null;
         }
 
         _gList.itemPool.Clear();

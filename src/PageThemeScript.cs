@@ -15,7 +15,7 @@ public class PageThemeScript : FairyGUIPage {
     public int ThemeId;
     public string ThemeName;
     List<APIFunctionModel.Category.ListItem> dataList = new List<APIFunctionModel.Category.ListItem>();
-    private IDisposable IDisposable;
+    private IDisposable _listLoadDisposable;
     public PageThemeScript() : base() {
     }
 
@@ -67,13 +67,13 @@ public class PageThemeScript : FairyGUIPage {
         ShowLoading(true);
         _mainView.GetChild("topBar").asCom.GetChild("title").asTextField.text = ThemeName;
 
-        if (IDisposable != null) {
-            IDisposable.Dispose();
-            IDisposable = null;
+        if (_listLoadDisposable != null) {
+            _listLoadDisposable.Dispose();
+            _listLoadDisposable = null;
         }
 
         if (_type == 3) {
-            IDisposable = APIFunction.Instance.GetThemeData(ThemeId + string.Empty).Subscribe(categoryData => {
+            _listLoadDisposable = APIFunction.Instance.GetThemeData(ThemeId + string.Empty).Subscribe(categoryData => {
                 Debug.LogWarning("数量:+" + categoryData.list.Count);
                 dataList = categoryData.list;
                 SetGListItemsCount(_gList, dataList.Count);
@@ -88,7 +88,7 @@ public class PageThemeScript : FairyGUIPage {
 
         } else if (_type == 5) {
             Debug.Log("当前加载：" + _type);
-            IDisposable = APIFunction.Instance.GetMixBooks().Subscribe(data => {
+            _listLoadDisposable = APIFunction.Instance.GetMixBooks().Subscribe(data => {
                 // The existing list is reused and cleared here, unlike the type 3 branch, which
                 // replaces it.
                 dataList.Clear();
@@ -202,9 +202,9 @@ public class PageThemeScript : FairyGUIPage {
         dataList = new List<APIFunctionModel.Category.ListItem>();
         SetGListItemsCount(_gList, 0);
         _gList.itemPool.Clear();
-        if (IDisposable != null) {
-            IDisposable.Dispose();
-            IDisposable = null;
+        if (_listLoadDisposable != null) {
+            _listLoadDisposable.Dispose();
+            _listLoadDisposable = null;
         }
     }
 }
